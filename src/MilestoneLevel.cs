@@ -1,0 +1,11 @@
+/// <summary>
+/// Threshold level at which a booster is granted.
+/// </summary>
+public class MilestoneLevel
+{
+  public Booster booster;
+  public long level;
+  public float requirementMultiplier;
+
+  public static readonly MilestoneLevel ZERO_LEVEL = new MilestoneLevel { level = 0, requirementMultiplier = 0f };
+}

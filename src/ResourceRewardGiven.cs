@@ -1,0 +1,12 @@
+using UniRx;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using UnityEngine.Playables;
+using Zenject;
+
+/// <summary>
+/// Adds nothing to RewardGiven; the type alone marks resource rewards.
+/// </summary>
+public class ResourceRewardGiven : RewardGiven
+{
+}

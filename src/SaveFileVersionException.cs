@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Exception carrying a message about a save file version.
+/// </summary>
+public class SaveFileVersionException : Exception
+{
+	public SaveFileVersionException(string message) : base(message)
+	{
+	}
+}
