@@ -5,7 +5,6 @@ using System.Linq;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.SocialPlatforms;
 
 /// <summary>

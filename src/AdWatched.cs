@@ -1,14 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using TapjoyUnity;
-using AdColony;
-using UnityEngine.Monetization;
 using UnityEngine.UI;
 using Zenject;
-using GoogleMobileAds.Api;
 using UniRx;
-using SharedModel;
 
 
 public class AdWatched

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
-using DG.Tweening;
-using I2.Loc;
 using Big;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
 using Zenject;
 
 public class BlueprintBuildingManager : MonoBehaviour

@@ -1,5 +1,4 @@
 using Big;
-using SimpleJSON;
 using Zenject;
 
 public class BuildingEconomy

@@ -2,7 +2,6 @@ using System;
 using UniRx;
 using Big;
 using Zenject;
-using JetBrains.Annotations;
 
 [Serializable]
 public class BuildingState

@@ -54,10 +54,10 @@ public class FrequencyCaps
 			// The first two rows are headers. An empty cell means no cooldown, and an empty cap
 			// cell means a cap of 100.
 			var placementCaps = data.Skip(2).Select(row => new FrequencyCapOfStartingMinute(
-				startingMinute: row.asLong(0, _ => 0),
-				frequencyCap: new FrequencyCap(
-					coolDown: row.asCustom(p.index, v => TimeSpan.FromMinutes(long.Parse(v)), _ => TimeSpan.FromSeconds(0)),
-					capSize: row.asLong(p.index + 1, _ => 100)
+				_startingMinute: row.asLong(0, _ => 0),
+				_frequencyCap: new FrequencyCap(
+					_coolDown: row.asCustom(p.index, v => TimeSpan.FromMinutes(long.Parse(v)), _ => TimeSpan.FromSeconds(0)),
+					_capSize: row.asLong(p.index + 1, _ => 100)
 				)
 			)).ToList();
 			dict[p.placement] = placementCaps;

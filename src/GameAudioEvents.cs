@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DG.Tweening;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Big;
 using UnityEngine;
-using UnityEngine.Analytics;
 using Zenject;
 using UniRx;
 using UnityEngine.SceneManagement;
-using UnityScript.Steps;
 
 /// <summary>
 /// Central game state: builds one economy runner per building spot, sums their earnings, and routes

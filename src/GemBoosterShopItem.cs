@@ -74,7 +74,7 @@ public class GemBoosterShopItem : MonoBehaviour
         {
             rewardService.AddBoosterReward(Booster.Reward, IncomeType.UPGRADE);
         }
-        else throw new SystemException("Unsupported GemBoosterType");
+        else throw new System.SystemException("Unsupported GemBoosterType");
 
         ThankYouNotification();
         // Force-notify so that buying the same booster twice still signals. This re-rolls the

@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using TSVParser;
+using static TSVParser;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UniRx;
-using UniRx.Diagnostics;
 using TheNextFlow.UnityPlugins;
 using Zenject;
 using Fabric.Crashlytics;

@@ -1,5 +1,4 @@
 using UniRx;
-using UniRx.Diagnostics;
 
 
 public class MainDependencyInstaller : AbstractDependencyInstaller

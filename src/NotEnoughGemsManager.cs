@@ -3,7 +3,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Zenject;
-using IndianOceanGames.PopupNativeMobile;
 using System.Linq;
 using Button = UnityEngine.UI.Button;
 using Text = UnityEngine.UI.Text;

@@ -110,7 +110,7 @@ public abstract class PlantingManager : LotSpecificManager
           .Select(amount => (long)(amount * Price.Value > player.Money.Value ? 1 : amount))
           .Subscribe(amount =>
           {
-            economyRunner.BuyWithGold(amount * Price.Value, () =>
+            gameService.BuyWithGold(amount * Price.Value, () =>
             {
               Level.Value += amount;
               LifetimeUpgrade.Value += (int)amount;

@@ -101,7 +101,7 @@ public class ProfitManager: LotSpecificManager
 			.Where(_ => !carnival.CarnivalEventOn.Value)
 			.Subscribe(money =>
 			{
-				ayo.AddFundsGold(money);
+				gameService.AddFundsGold(money);
 				myState.GenerationEarnings.Value += money;
 			})
 			.AddTo(this);

@@ -1,7 +1,6 @@
 using UniRx;
 using UnityEngine;
 using UnityEngine.Advertisements;
-using UnityEngine.Playables;
 using Zenject;
 
 /// <summary>

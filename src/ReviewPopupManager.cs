@@ -4,7 +4,6 @@ using System;
 using UniRx;
 using Big;
 using UnityEngine.UI;
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// Opens the review pop-up after a set number of buildings erected, once the review service is

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Big;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UniRx;
 
 public class BuildingRewardedSuitcase : RewardGiven

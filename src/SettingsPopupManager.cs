@@ -2,7 +2,6 @@ using UnityEngine;
 using Zenject;
 using UniRx;
 using UnityEngine.UI;
-using DarkTonic.MasterAudio;
 using System;
 using Big;
 

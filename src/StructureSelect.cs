@@ -24,7 +24,7 @@ public class StructureSelectManager : LotSpecificManager
     /// </summary>
     protected override void bindSubscriptions()
     {
-        info = ayo.StructureSelectInfos[myState.BlockSpot];
+        info = gameService.StructureSelectInfos[myState.BlockSpot];
         bindEnabled();
     }
 

@@ -1,5 +1,3 @@
-using EltaDex.ThirdParty.DataServices;
-using EltaDex.ThirdParty.DataServices.GameData.Sync;
 using System.Collections.Generic;
 
 

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using Zenject;
 using UniRx;
-using sia;
-using RSG;
 using System.Linq;
 
 public class TaxbreakRunner : IInitializable {

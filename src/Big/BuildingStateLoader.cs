@@ -4,6 +4,7 @@ using System.Linq;
 using Big;
 using UniRx;
 using Zenject;
+using static JSONExtracting;
 
 public class BuildingStateLoader
 {
