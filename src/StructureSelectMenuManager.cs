@@ -1,3 +1,4 @@
+using System;
 using Big;
 using System.Linq;
 using UniRx;

@@ -1,0 +1,113 @@
+// Stand-in for Unity's application services: Application, Debug, PlayerPrefs, Screen, SystemInfo, Random, attributes, enums.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum SystemLanguage { Arabic = 1, Chinese = 6, Dutch = 9, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34, Turkish = 37, Unknown = 42 }
+    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+
+    public sealed class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        internal static void RaiseLog(string condition, string stackTrace, LogType type) { var h = logMessageReceived; if (h != null) h(condition, stackTrace, type); }
+
+        public static string persistentDataPath { get { Directory.CreateDirectory(Engine.PersistentDataPath); return Engine.PersistentDataPath; } }
+        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
+        public static string version { get { return Engine.Version; } }
+        public static string bundleIdentifier { get { return "com.company.product"; } }
+        public static bool genuine { get { return true; } }
+        public static bool genuineCheckAvailable { get { return false; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static int targetFrameRate { get; set; }
+        public static void OpenURL(string url) { Console.Error.WriteLine("OpenURL: " + url); }
+        public static void Quit() { Engine.Quit(); }
+    }
+
+    public sealed class Debug
+    {
+        public static bool isDebugBuild { get { return false; } }
+        static void Write(LogType type, string text, string trace)
+        {
+            Console.Error.WriteLine((type == LogType.Log ? "" : type + ": ") + text);
+            Application.RaiseLog(text, trace, type);
+        }
+        public static void Log(object message) { Write(LogType.Log, "" + message, ""); }
+        public static void LogWarning(object message) { Write(LogType.Warning, "" + message, ""); }
+        public static void LogError(object message) { Write(LogType.Error, "" + message, ""); }
+        public static void LogException(Exception exception)
+        {
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+            Console.Error.WriteLine(exception.StackTrace);
+        }
+    }
+
+    // Kept as a JSON map in <persistentDataPath>/PlayerPrefs.json, written on every change.
+    public sealed class PlayerPrefs
+    {
+        static Dictionary<string, string> prefs;
+        static string loadedFrom;
+        static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+        static Dictionary<string, string> Prefs
+        {
+            get
+            {
+                if (prefs == null || loadedFrom != File_)
+                {
+                    loadedFrom = File_;
+                    prefs = File.Exists(loadedFrom) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(loadedFrom)) : new Dictionary<string, string>();
+                }
+                return prefs;
+            }
+        }
+        static void Set(string key, string value) { Prefs[key] = value; Save(); }
+        static string Get(string key) { string v; return Prefs.TryGetValue(key, out v) ? v : null; }
+        public static void Save() { File.WriteAllText(File_, JsonSerializer.Serialize(Prefs)); }
+        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
+        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
+        public static void DeleteAll() { Prefs.Clear(); Save(); }
+        public static void SetString(string key, string value) { Set(key, value); }
+        public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
+        public static void SetInt(string key, int value) { Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+        public static int GetInt(string key, int defaultValue = 0) { int v; return int.TryParse(Get(key), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : defaultValue; }
+    }
+
+    public sealed class Screen
+    {
+        public static int width { get { return 1080; } }
+        public static int height { get { return 1920; } }
+        public static int sleepTimeout { get; set; }
+    }
+
+    public sealed class SleepTimeout { public const int NeverSleep = -1; }
+
+    public sealed class SystemInfo
+    {
+        public static string deviceModel { get { return "Stand-in device"; } }
+        public static string operatingSystem { get { return "Android OS (stand-in)"; } }
+    }
+
+    public static class AndroidJNIHelper { public static bool debug { get; set; } }
+
+    public static class Random
+    {
+        static System.Random rng = new System.Random();
+        public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public abstract class PropertyAttribute : Attribute { }
+    public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute { public Type m_Type0; public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; } }
+    public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
+}
+

@@ -1,0 +1,111 @@
+// Stand-in for Unity's animation, audio, particles, camera, textures, sprites and immediate-mode GUI: they hold state, nothing is drawn or played.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct AnimatorStateInfo
+    {
+        public int fullPathHash { get; internal set; }
+    }
+
+    // The controller is a small map the scene builder or prefab gives: EnableState is reached on enable, TriggerStates[trigger] on that trigger.
+    public class Animator : Behaviour
+    {
+        public string EnableState;
+        public Dictionary<string, string> TriggerStates = new Dictionary<string, string>();
+        public string state;
+        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+
+        void OnEnable() { if (EnableState != null) state = EnableState; }
+
+        public static int StringToHash(string name)
+        {
+            unchecked { int h = (int)2166136261; foreach (char c in name) h = (h ^ c) * 16777619; return h; }
+        }
+        static string FullPath(string s) { return s == null || s.Contains(".") ? s : "Base Layer." + s; }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { fullPathHash = state == null ? 0 : StringToHash(FullPath(state)) }; }
+        public void SetTrigger(string name)
+        {
+            string s;
+            if (TriggerStates != null && TriggerStates.TryGetValue(name, out s)) state = s;
+        }
+        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public void Play(string stateName) { state = stateName; }
+    }
+
+    public sealed class AudioClip : Object { }
+
+    public sealed class AudioListener : Behaviour { public static bool pause { get; set; } }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float volume { get; set; } = 1f;
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = clip != null; }
+        public void Stop() { isPlaying = false; }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
+    }
+
+    // Counts the particles emitted.
+    public sealed class ParticleSystem : Component
+    {
+        public int emitted;
+        public void Emit(int count) { emitted += count; }
+    }
+
+    // Screen and world coordinates are the same.
+    public sealed class Camera : Behaviour
+    {
+        public static Camera main { get { return (Camera)Object.FindObjectOfType(typeof(Camera)); } }
+        public float orthographicSize { get; set; } = 5f;
+        public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
+        public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
+    }
+
+    public class Texture : Object
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+    }
+
+    // Keeps the PNG bytes it was given; width and height come from the PNG header.
+    public sealed class Texture2D : Texture
+    {
+        byte[] png;
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
+            png = (byte[])data.Clone();
+            width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
+            height = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+            return true;
+        }
+        public byte[] EncodeToPNG() { return png == null ? null : (byte[])png.Clone(); }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
+    }
+
+    public sealed class GUIStyle
+    {
+        public TextAnchor alignment { get; set; }
+        public int fontSize { get; set; }
+    }
+    public sealed class GUISkin : Object { public GUIStyle box { get; set; } = new GUIStyle(); }
+    public sealed class GUI
+    {
+        public static GUISkin skin { get; set; } = new GUISkin();
+        public static Color backgroundColor { get; set; }
+        public static Color contentColor { get; set; }
+        public static void Box(Rect position, string text) { }
+    }
+}
