@@ -24,7 +24,7 @@ public class IAPItem
     /// Without store metadata the gem amount stands in as the price, so the comparisons in the
     /// gem-pack search still work.
     /// </summary>
-    public decimal PriceOrDefault => StoreProduct != null ? StoreProduct.localizedPrice : Reward.Amount;
+    public decimal PriceOrDefault => StoreProduct != null ? StoreProduct.localizedPrice : (decimal)Reward.Amount;
 
     public string PriceStringOrNull => StoreProduct != null ? StoreProduct.localizedPriceString : null;
 

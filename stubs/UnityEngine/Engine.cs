@@ -35,9 +35,11 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
         public static void RegisterServer(string urlPrefix, Func<WWWRequest, WWWResponse> handler) { servers[urlPrefix] = handler; }
         public static GameObject NewPrefab(string name) { return new GameObject(name) { asset = true }; }
+        public static IEnumerable<GameObject> Roots { get { return objects.Where(x => (object)x.transform.parent == null && !x.asset && !x.destroyed).ToList(); } }
 
         // Gives the null serialized fields of the game's components under root what a Unity scene or prefab holds: a
-        // child named after the field (made if missing) with the field's component, "" for strings, empty arrays and lists.
+        // child named after the field (made if missing) with the field's component, "" for strings, empty arrays and lists,
+        // a new instance for [Serializable] classes.
         public static void FillFields(GameObject root)
         {
             foreach (var c in root.GetComponentsInChildren<Component>(true)) FillFields(c);
@@ -55,6 +57,7 @@ namespace UnityEngine
                     if (ft == typeof(string)) f.SetValue(c, "");
                     else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(ft));
                     else if (ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
                     {
                         var child = c.transform.Cast<Transform>().Select(k => k.gameObject).FirstOrDefault(k => k.name == f.Name);

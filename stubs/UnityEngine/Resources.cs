@@ -16,7 +16,8 @@ namespace UnityEngine
         public byte[] bytes { get { return m_Bytes; } }
     }
 
-    // A prefab text (Resources/<path>.prefab) names one component type a line, or "Child: Name Type Type" for a named child
+    // A prefab text (Resources/<path>.prefab) names one component type a line, or "Child: Name Type Type" (Name may be
+    // "Parent/Name") for a named child
     // with those components; an empty file is a blank placeholder. The asset is made once per path, its null fields
     // filled by Engine.FillFields (a field named like a child points at that child).
     public sealed class Resources
@@ -59,8 +60,13 @@ namespace UnityEngine
                 if (line.StartsWith("Child:"))
                 {
                     var parts = line.Substring(6).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                    var child = new GameObject(parts[0]);
-                    child.transform.SetParent(go.transform, false);
+                    var child = go;
+                    foreach (var name in parts[0].Split('/'))
+                    {
+                        var next = child.transform.Cast<Transform>().Select(k => k.gameObject).FirstOrDefault(k => k.name == name);
+                        if (next == null) { next = Engine.NewPrefab(name); next.transform.SetParent(child.transform, false); }
+                        child = next;
+                    }
                     foreach (var t in parts.Skip(1)) child.AddComponent(Find(t));
                 }
                 else go.AddComponent(Find(line));

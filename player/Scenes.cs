@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The host's part of the scenes: builds the Init and Main scenes the way their Unity scenes hold
+/// the game's components, with the stand-in servers registered. Fields left null get placeholder
+/// children (Engine.FillFields).
+/// </summary>
+public static class Scenes {
+  /// <summary>The cloud-save stand-in's address, as the bundled Settings name it.</summary>
+  public const string CloudSyncUrl = "http://localhost/cloudsave/";
+
+  /// <summary>Sets the save folder, registers the servers and the scenes, and loads Init.</summary>
+  public static void Start(string data) {
+    Directory.CreateDirectory(data);
+    Engine.PersistentDataPath = Path.GetFullPath(data);
+    ConfigChannelServer.Register(ConfigChannelServer.Failing);
+    CloudSaveServer.Register(CloudSyncUrl, Path.Combine(Path.GetDirectoryName(Engine.PersistentDataPath), "cloud"));
+    Engine.RegisterScene("Init", BuildInit);
+    Engine.RegisterScene("Main", BuildMain);
+    SceneManager.LoadScene("Init");
+  }
+
+  static void BuildInit() {
+    var root = Add(null, "Init", typeof(InitializeDependencyInstaller), typeof(InitializationManager));
+    var cover = Add(null, "Cover", typeof(Animator)).GetComponent<Animator>();
+    cover.EnableState = "CoveringScreenIdle";
+    cover.TriggerStates["LoadingDone"] = "ExitDone";
+    cover.gameObject.SetActive(false);
+    root.GetComponent<InitializationManager>().TransitionAnimator = cover;
+    Engine.FillFields(root);
+  }
+
+  static void BuildMain() {
+    var root = Add(null, "Main", typeof(MainDependencyInstaller)).transform;
+
+    var hud = Add(root, "HUD", typeof(HudManager)).GetComponent<HudManager>();
+    hud.NotificationBanner = Prefab("NotificationBanner", typeof(NotificationItem));
+    Children(hud.transform, typeof(TutorialGoalManager), typeof(PlayerXPManager), typeof(LevelUpManager),
+      typeof(VisualCurrenciesRunner), typeof(FacebookManager), typeof(TaxBreaksWorldManager), typeof(CarnivalManager),
+      typeof(TownUpgradeManager), typeof(SuitcaseBadgeManager), typeof(SuitcaseFoundManager), typeof(SuitcaseInfoManager),
+      typeof(PowerWarningManager), typeof(PlantingTogglingManager), typeof(NotificationManager), typeof(AdManager),
+      typeof(AndroidQuitButton), typeof(DebugManager), typeof(XPromoManager), typeof(ZaltatiaIndicatorManager),
+      typeof(GameAudioEvents), typeof(SettingsPopupManager));
+    Add(Get<VisualCurrenciesRunner>(hud.transform).transform, "VisualLoveText", typeof(Text), typeof(CurrencyRunner));
+    Add(Get<CarnivalManager>(hud.transform).transform, "TimeLeft", typeof(Text), typeof(Button));
+    foreach (var type in new[] { RewardType.addToHours, RewardType.addToDays, RewardType.multiplyGlobal }) {
+      var overlay = Add(hud.transform, "GemBoosterOverlay." + type, typeof(GemBoosterOverlay)).GetComponent<GemBoosterOverlay>();
+      Set(overlay, "BoosterType", type);
+      overlay.gameObject.SetActive(false);
+      Set(overlay, "DescLocKey", "gemBooster.overlay." + (type == RewardType.addToHours ? "hours" : type == RewardType.addToDays ? "days" : "global"));
+    }
+    var dropdown = Add(Get<DebugManager>(hud.transform).transform, "LanguageDropdown", typeof(Dropdown)).GetComponent<Dropdown>();
+    foreach (var language in new[] { "English", "German", "Default" }) dropdown.options.Add(new Dropdown.OptionData(language));
+
+    var city = Add(root, "City").transform;
+    var lots = TSVParser.parser.parseResource("structure_mapping").Skip(1).Count();
+    var buildings = Add(city, "Buildings", typeof(BuildingManagerInstantiator)).transform;
+    for (int i = 1; i <= lots; i++) Add(buildings, "Lot" + i, typeof(BuildingManager));
+    Lots(city, "Profit", lots, typeof(ProfitManager));
+    Lots(city, "Unlock", lots, typeof(UnlockManager), typeof(Button));
+    Lots(city, "PowerUnlock", lots, typeof(PowerUnlockManager), typeof(Button));
+    Lots(Panel(city, "ConstructMenu", Menu.Construct).transform, "Construct", lots, typeof(ConstructManager), typeof(Button));
+    Lots(Panel(city, "PowerMenu", Menu.Power).transform, "Power", lots, typeof(PowerManager), typeof(Button));
+    Lots(city, "Shortage", lots, typeof(PowerShortageNotificationManager));
+    Lots(city, "StructureSelect", lots, typeof(StructureSelectManager));
+
+    var menus = Add(root, "Menus").transform;
+    Children(menus, typeof(InstaShortageManager), typeof(StructureSelectMenuManager), typeof(StructureIntroSequenceManager),
+      typeof(StructureUpgradeSequenceManager), typeof(PlatinumStructureUpgradeSequenceManager), typeof(IAPShopManager),
+      typeof(GemBoosterManager));
+    Set(Get<IAPShopManager>(menus), "PrefabIAPShopItem", Prefab("IAPShopItem", typeof(IAPShopItem)).GetComponent<IAPShopItem>());
+    var boosters = Get<GemBoosterManager>(menus);
+    boosters.AddToHoursItem = BoosterItem();
+    boosters.AddToDaysItem = BoosterItem();
+    boosters.GlobalMultiplierItem = BoosterItem();
+    Panel(menus, "TaxBreaks", Menu.TaxBreaks, typeof(TaxBreaksPopupManager));
+    Panel(menus, "Carnival", Menu.Carnival, typeof(CarnivalInfoManager));
+    Panel(menus, "CarnivalSuccessfull", Menu.CarnivalSuccessfull, typeof(CarnivalSuccessManager));
+    Panel(menus, "Population", Menu.Population);
+    var mailbox = Get<GiftingManager>(Panel(menus, "MailboxPopup", Menu.MailboxPopup, typeof(GiftingManager)).transform);
+    mailbox.ReceiveGiftListItem = Prefab("ReceiveGiftListItem", typeof(GiftMenuItem), typeof(Button), typeof(Animator));
+    mailbox.DeveloperGift = Prefab("DeveloperGift", typeof(GiftMenuItem), typeof(Button), typeof(Animator));
+    mailbox.SendGiftListItem = Prefab("SendGiftListItem", typeof(SendGiftMenuItem), typeof(Button), typeof(Animator));
+    Get<CloudSyncPopupManager>(Panel(menus, "CloudSyncPopup", Menu.CloudSyncPopup, typeof(CloudSyncPopupManager)).transform).hud = hud;
+    Panel(menus, "NotEnoughGems", Menu.NotEnoughGems, typeof(NotEnoughGemsManager));
+    var opening = Get<NewSuitCaseOpeningManager>(Panel(menus, "SuitcaseOpening", Menu.SuitcaseOpening, typeof(NewSuitCaseOpeningManager)).transform);
+    foreach (var kind in new[] { "Love", "Coin", "Gem" }) Set(opening, "BluePrint" + kind + "Prefab", Prefab("BluePrint" + kind, typeof(BlueprintResourceManager)));
+    foreach (var kind in new[] { "Common", "Rare", "Legendary" }) Set(opening, "BluePrint" + kind + "Prefab", BlueprintCard(kind));
+    Panel(menus, "SuitcaseInfo", Menu.SuitcaseInfo, typeof(SuitcaseManager), typeof(PurchaseSuitcaseNormalManager),
+      typeof(PurchaseSuitcaseSilverManager), typeof(PurchaseSuitcaseGoldManager));
+    Panel(menus, "WelcomeBackPopup", Menu.WelcomeBackPopup, typeof(WelcomeBackManager));
+    Panel(menus, "ReviewPopup", Menu.ReviewPopup, typeof(ReviewPopupManager));
+    Panel(menus, "BlockingPopUp", Menu.BlockingPopUp);
+    hud.AdFailedPopup = Panel(menus, "AdFailedPopup", Menu.AdFailedPopup);
+    hud.AdSkippedPopup = Panel(menus, "AdSkippedPopup", Menu.AdSkippedPopup);
+    Panel(menus, "AndroidQuitPopup", Menu.AndroidQuitPopup);
+    Panel(menus, "CrossPromo", Menu.CrossPromo);
+    var town = Add(menus, "TownUpgrades", typeof(ParentMenuOpener));
+    town.GetComponent<ParentMenuOpener>().menus = new[] { Menu.TownUpgrades };
+    Children(town.transform, typeof(CoinUpgradeManager), typeof(LoveUpgradeManager), typeof(LoveInfoManager));
+    foreach (var upgrade in town.GetComponentsInChildren<UpgradeManager>(true)) Add(upgrade.transform, "BuyButton", typeof(Button), typeof(Animator));
+    var briefcase = Add(menus, "BriefcasePopup", typeof(ParentMenuOpener));
+    briefcase.GetComponent<ParentMenuOpener>().menus = new[] { Menu.BriefcasePopup };
+    Children(briefcase.transform, typeof(CardCollectionManager), typeof(ZaltatiaPopupManager));
+
+    Engine.FillFields(root.gameObject);
+  }
+
+  /// <summary>A panel shown while its menu is open, with one child per manager.</summary>
+  static GameObject Panel(Transform parent, string name, Menu menu, params Type[] managers) {
+    var panel = Add(parent, name, typeof(MenuOpener));
+    panel.GetComponent<MenuOpener>().menus = new[] { menu };
+    Children(panel.transform, managers);
+    return panel;
+  }
+
+  /// <summary>An overlay per lot: one spot a lot under a PlotSpecificInstantiator of the prefab.</summary>
+  static void Lots(Transform parent, string name, int lots, params Type[] prefab) {
+    var instantiator = Add(parent, name, typeof(PlotSpecificInstantiator));
+    instantiator.GetComponent<PlotSpecificInstantiator>().Prefab = Prefab(name + "Overlay", prefab);
+    for (int i = 1; i <= lots; i++) Add(instantiator.transform, "Lot" + i);
+  }
+
+  static GameObject BoosterItem() {
+    var item = Engine.NewPrefab("GemBoosterShopItem");
+    Add(item.transform, "BuyButton", typeof(Button), typeof(Animator));
+    item.AddComponent<GemBoosterShopItem>();
+    Engine.FillFields(item);
+    return item;
+  }
+
+  static GameObject BlueprintCard(string kind) {
+    var card = Engine.NewPrefab("BluePrint" + kind);
+    Add(card.transform, "SliderContainer", typeof(CardSliderManager));
+    Add(card.transform, "PlatinumSliderContainer", typeof(PlatinumCardSliderManager));
+    card.AddComponent<BlueprintBuildingManager>();
+    Engine.FillFields(card);
+    return card;
+  }
+
+  static void Children(Transform parent, params Type[] managers) {
+    foreach (var type in managers) Add(parent, type.Name, type);
+  }
+
+  /// <summary>The manager child that Children made for type T.</summary>
+  static T Get<T>(Transform parent) {
+    return parent.Cast<Transform>().First(c => c.name == typeof(T).Name).GetComponent<T>();
+  }
+
+  static GameObject Prefab(string name, params Type[] components) {
+    var go = Engine.NewPrefab(name);
+    foreach (var type in components) go.AddComponent(type);
+    Engine.FillFields(go);
+    return go;
+  }
+
+  static GameObject Add(Transform parent, string name, params Type[] components) {
+    var go = parent != null && IsPrefab(parent) ? Engine.NewPrefab(name) : new GameObject(name);
+    if (parent != null) go.transform.SetParent(parent, false);
+    foreach (var type in components) go.AddComponent(type);
+    return go;
+  }
+
+  static bool IsPrefab(Transform t) {
+    return !Engine.Roots.Contains(t.root.gameObject);
+  }
+
+  static void Set(object target, string field, object value) {
+    target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+  }
+}

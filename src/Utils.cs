@@ -1,0 +1,4 @@
+public static class Utils
+{
+	public const long TicksInOneSec = System.TimeSpan.TicksPerSecond;
+}
