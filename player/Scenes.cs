@@ -57,6 +57,9 @@ public static class Scenes {
     }
     var dropdown = Add(Get<DebugManager>(hud.transform).transform, "LanguageDropdown", typeof(Dropdown)).GetComponent<Dropdown>();
     foreach (var language in new[] { "English", "German", "Default" }) dropdown.options.Add(new Dropdown.OptionData(language));
+    var taxbreaks = Get<TaxBreaksWorldManager>(hud.transform);
+    taxbreaks.TaxBreakEntry = Add(taxbreaks.transform, "TaxBreakEntry", typeof(Button)).GetComponent<Button>();
+    taxbreaks.TaxBreakEntry.onClick.AddListener(() => hud.OpenMenu("TaxBreaks"));
 
     var city = Add(root, "City").transform;
     var lots = TSVParser.parser.parseResource("structure_mapping").Skip(1).Count();

@@ -222,8 +222,8 @@ public class LotEconomyRunner : IInitializable {
             // least one round completed.
             if(ticksAwayWithTaxbreak > 0 && !taxbreakRunner.TaxbreakEventOn.Value) {
                 // Both operands are long, so the division already drops the partial round before
-                // FloorToInt.
-                var readyRoundsWithTaxbreak = Mathf.FloorToInt(ticksAwayWithTaxbreak / fullRoundLength.Value);
+                // FloorToInt. Only rounds that are ready count, so a manual lot gets at most one.
+                var readyRoundsWithTaxbreak = Mathf.Min(readyRounds, Mathf.FloorToInt(ticksAwayWithTaxbreak / fullRoundLength.Value));
                 // Each round inside the taxbreak window adds profit times (taxbreak multiplier -
                 // 1), but never less than one extra round. With a multiplier of 3 that is 2 extra
                 // rounds' profit per round.
