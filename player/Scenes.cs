@@ -76,9 +76,9 @@ public static class Scenes {
       typeof(GemBoosterManager));
     Set(Get<IAPShopManager>(menus), "PrefabIAPShopItem", Prefab("IAPShopItem", typeof(IAPShopItem)).GetComponent<IAPShopItem>());
     var boosters = Get<GemBoosterManager>(menus);
-    boosters.AddToHoursItem = BoosterItem();
-    boosters.AddToDaysItem = BoosterItem();
-    boosters.GlobalMultiplierItem = BoosterItem();
+    boosters.AddToHoursItem = BoosterItem("AddToHoursItem");
+    boosters.AddToDaysItem = BoosterItem("AddToDaysItem");
+    boosters.GlobalMultiplierItem = BoosterItem("GlobalMultiplierItem");
     Panel(menus, "TaxBreaks", Menu.TaxBreaks, typeof(TaxBreaksPopupManager));
     Panel(menus, "Carnival", Menu.Carnival, typeof(CarnivalInfoManager));
     Panel(menus, "CarnivalSuccessfull", Menu.CarnivalSuccessfull, typeof(CarnivalSuccessManager));
@@ -110,6 +110,7 @@ public static class Scenes {
     Children(briefcase.transform, typeof(CardCollectionManager), typeof(ZaltatiaPopupManager));
 
     Engine.FillFields(root.gameObject);
+    Get<CarnivalManager>(hud.transform).CarnivalEntry.onClick.AddListener(() => hud.OpenMenu("Carnival"));
   }
 
   /// <summary>A panel shown while its menu is open, with one child per manager.</summary>
@@ -127,8 +128,8 @@ public static class Scenes {
     for (int i = 1; i <= lots; i++) Add(instantiator.transform, "Lot" + i);
   }
 
-  static GameObject BoosterItem() {
-    var item = Engine.NewPrefab("GemBoosterShopItem");
+  static GameObject BoosterItem(string name) {
+    var item = Engine.NewPrefab(name);
     Add(item.transform, "BuyButton", typeof(Button), typeof(Animator));
     item.AddComponent<GemBoosterShopItem>();
     Engine.FillFields(item);

@@ -167,6 +167,6 @@ public class CarnivalRunner
   {
     // The per-plot tap rate is capped by 10000000 / fullRoundLength, so a long round allows fewer
     // taps.
-    return gameSettings.CarnivalDuration * Mathf.Min( gameSettings.CarnivalMaxTapsPerSecondsPerPlot, 10000000 / r.fullRoundLength.Value );
+    return gameSettings.CarnivalDuration * Mathf.Min( gameSettings.CarnivalMaxTapsPerSecondsPerPlot, 10000000f / r.fullRoundLength.Value );
   }
 }

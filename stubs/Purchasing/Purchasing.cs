@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that initialises with the products asked for, at the prices it is given, answers every purchase unpaid unless a test sets the next one paid, and has nothing to restore.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that initialises with the products asked for, at the prices it is given, answers every purchase (a moment later, as the store's dialog takes) unpaid unless a test sets the next one paid, and has nothing to restore.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -104,17 +104,19 @@ namespace UnityEngine.Purchasing
 		{
 			var store = new Store(listener, builder.products);
 			Debug.Log("UnityPurchasing: initialising with " + builder.products.Count + " products");
-			NextFrame(() =>
+			After(0, () =>
 			{
 				if (builder.products.Count == 0) listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
 				else listener.OnInitialized(store, store);
 			});
 		}
 
-		internal static void NextFrame(Action action)
+		/// <summary>Runs the action once at least that much unscaled time has passed (0: the next frame).</summary>
+		internal static void After(float seconds, Action action)
 		{
+			float end = Time.unscaledTime + seconds;
 			Action once = null;
-			once = () => { Engine.Tick -= once; action(); };
+			once = () => { if (Time.unscaledTime < end) return; Engine.Tick -= once; action(); };
 			Engine.Tick += once;
 		}
 	}
@@ -145,19 +147,19 @@ namespace UnityEngine.Purchasing
 			if (!UnityPurchasing.NextPurchasePaid)
 			{
 				Debug.Log("UnityPurchasing: " + productId + " not paid");
-				UnityPurchasing.NextFrame(() => listener.OnPurchaseFailed(product, UnityPurchasing.UnpaidReason));
+				UnityPurchasing.After(1, () => listener.OnPurchaseFailed(product, UnityPurchasing.UnpaidReason));
 				return;
 			}
 			UnityPurchasing.NextPurchasePaid = false;
 			product.transactionID = "stand-in." + ++transactions;
 			product.receipt = CrossPlatformValidator.MakeReceipt(product.definition.storeSpecificId, product.transactionID);
 			Debug.Log("UnityPurchasing: " + productId + " paid, transaction " + product.transactionID);
-			UnityPurchasing.NextFrame(() => listener.ProcessPurchase(new PurchaseEventArgs(product)));
+			UnityPurchasing.After(1, () => listener.ProcessPurchase(new PurchaseEventArgs(product)));
 		}
 
 		public T GetExtension<T>() where T : IStoreExtension => (T)(IStoreExtension)this;
 
-		public void RestoreTransactions(Action<bool> callback) { UnityPurchasing.NextFrame(() => callback(true)); }
+		public void RestoreTransactions(Action<bool> callback) { UnityPurchasing.After(0, () => callback(true)); }
 
 		public void RegisterPurchaseDeferredListener(Action<Product> callback) { }
 	}
