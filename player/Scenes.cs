@@ -139,7 +139,10 @@ public static class Scenes {
     var card = Engine.NewPrefab("BluePrint" + kind);
     Add(card.transform, "SliderContainer", typeof(CardSliderManager));
     Add(card.transform, "PlatinumSliderContainer", typeof(PlatinumCardSliderManager));
-    card.AddComponent<BlueprintBuildingManager>();
+    var manager = card.AddComponent<BlueprintBuildingManager>();
+    // The name and the amount sit in frames that the card hides and shows.
+    foreach (var text in new[] { "BusinessNameText", "BlueprintAmountText" })
+      Set(manager, text, Add(Add(card.transform, text.Replace("Text", "")).transform, text, typeof(Text)).GetComponent<Text>());
     Engine.FillFields(card);
     return card;
   }

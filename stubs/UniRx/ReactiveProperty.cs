@@ -23,11 +23,11 @@ namespace UniRx
         public ReactiveProperty(T initialValue) { value = initialValue; }
 
         // Subscribes to source at once; without an initial value the property holds none until the source gives one.
-        internal ReactiveProperty(IObservable<T> source, bool hasInitial, T initialValue)
+        internal ReactiveProperty(IObservable<T> source, bool hasInitial, T initialValue, bool distinct = true)
         {
             value = initialValue;
             canPublishValueOnSubscribe = hasInitial;
-            source.Subscribe(new SourceObserver(this));
+            source.Subscribe(new SourceObserver(this, distinct));
         }
 
         public T Value
@@ -63,8 +63,9 @@ namespace UniRx
         sealed class SourceObserver : IObserver<T>
         {
             readonly ReactiveProperty<T> parent;
-            public SourceObserver(ReactiveProperty<T> parent) { this.parent = parent; }
-            public void OnNext(T value) { parent.Value = value; }
+            readonly bool distinct;
+            public SourceObserver(ReactiveProperty<T> parent, bool distinct) { this.parent = parent; this.distinct = distinct; }
+            public void OnNext(T value) { if (distinct) parent.Value = value; else parent.SetValueAndForceNotify(value); }
             public void OnError(Exception e) { parent.error = e; if (parent.publisher != null) parent.publisher.OnError(e); }
             public void OnCompleted() { }
         }
@@ -75,13 +76,14 @@ namespace UniRx
     [Serializable] public class FloatReactiveProperty : ReactiveProperty<float> { public FloatReactiveProperty() { } public FloatReactiveProperty(float initialValue) : base(initialValue) { } }
     [Serializable] public class BoolReactiveProperty : ReactiveProperty<bool> { public BoolReactiveProperty() { } public BoolReactiveProperty(bool initialValue) : base(initialValue) { } }
 
-    // The latest value of a source, read-only; equal values in a row notify once.
+    // The latest value of a source, read-only; every value of the source notifies, equal ones too, as the callers
+    // need (the suitcase buttons map each click to true, SuitcaseRunner's found suitcases repeat their source).
     public class ReadOnlyReactiveProperty<T> : IObservable<T>
     {
         readonly ReactiveProperty<T> inner;
         internal ReadOnlyReactiveProperty(IObservable<T> source, bool hasInitial, T initialValue)
         {
-            inner = new ReactiveProperty<T>(source, hasInitial, initialValue);
+            inner = new ReactiveProperty<T>(source, hasInitial, initialValue, false);
         }
         public T Value { get { return inner.Value; } }
         public IDisposable Subscribe(IObserver<T> observer) { return inner.Subscribe(observer); }
