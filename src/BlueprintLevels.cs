@@ -20,7 +20,7 @@ public class BlueprintLevels
     {
         // Counts up to and including the last table requirement come from the table; anything
         // above is extrapolated from the last entry.
-        return blueprintAmount <= last.BlueprintRequirement
+        return blueprintAmount < last.BlueprintRequirement
             ? economies.BlueprintLevels
                        .LastOr(bl => bl.BlueprintRequirement <= blueprintAmount, () => ZERO_LEVEL)
             : outOfRangeLevel(outOfRangeCurrentLevel(blueprintAmount));
@@ -28,9 +28,8 @@ public class BlueprintLevels
 
     public BlueprintLevel NextLevel(int blueprintAmount)
     {
-        // At exactly the last requirement no entry is greater, so the last entry is returned as
-        // its own next level.
-        return blueprintAmount <= last.BlueprintRequirement
+        // From the last requirement on, the next level is extrapolated like the current one.
+        return blueprintAmount < last.BlueprintRequirement
             ? economies.BlueprintLevels
                        .FirstOr(bl => bl.BlueprintRequirement > blueprintAmount, () => economies.BlueprintLevels.Last())
             : outOfRangeLevel(1 + outOfRangeCurrentLevel(blueprintAmount));

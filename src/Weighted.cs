@@ -25,8 +25,6 @@ public class WeightState<T>
 
 public static class WeightedExt
 {
-	static readonly Random random = new Random();
-
 	/// <summary>
 	/// A random pick where each value's chance is its share of the total weight. Values weighing 0
 	/// or less are never picked; with nothing to pick it gives default(T).
@@ -56,7 +54,7 @@ public static class WeightedExt
 
 	static int allotIndex<T>(List<WeightedObject<T>> candidates)
 	{
-		var roll = random.NextDouble() * candidates.Sum(w => w.weight);
+		var roll = UnityEngine.Random.value * candidates.Sum(w => w.weight);
 		for (int i = 0; i < candidates.Count; i++)
 		{
 			roll -= candidates[i].weight;

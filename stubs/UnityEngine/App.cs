@@ -101,6 +101,8 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
+        public static float value { get { return (float)rng.NextDouble(); } }
+        public static void InitState(int seed) { rng = new System.Random(seed); }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
