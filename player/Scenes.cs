@@ -57,6 +57,17 @@ public static class Scenes {
     }
     var dropdown = Add(Get<DebugManager>(hud.transform).transform, "LanguageDropdown", typeof(Dropdown)).GetComponent<Dropdown>();
     foreach (var language in new[] { "English", "German", "Default" }) dropdown.options.Add(new Dropdown.OptionData(language));
+    foreach (var content in new[] { "FARMAWAYPopupContent", "FARMAWAYButonContent", "MOREGAMESPopupContent", "MOREGAMESButonContent" })
+      Add(Get<XPromoManager>(hud.transform).transform, content).SetActive(false);
+    var settings = Get<SettingsPopupManager>(hud.transform);
+    settings.SoundToggle = Add(settings.transform, "SoundToggle", typeof(Toggle)).GetComponent<Toggle>();
+    settings.SoundToggle.onValueChanged.AddListener(_ => settings.ToggleSounds());
+    settings.MusicToggle = Add(settings.transform, "MusicToggle", typeof(Toggle)).GetComponent<Toggle>();
+    settings.MusicToggle.onValueChanged.AddListener(_ => settings.ToggleMusic());
+    foreach (var name in new[] { "ConstructToggle", "PowerToggle" }) {
+      var toggle = Add(Get<PlantingTogglingManager>(hud.transform).transform, name, typeof(Toggle), typeof(AndroidBackButtonForToggle));
+      toggle.GetComponent<AndroidBackButtonForToggle>().toggle = toggle.GetComponent<Toggle>();
+    }
 
     var city = Add(root, "City").transform;
     var lots = TSVParser.parser.parseResource("structure_mapping").Skip(1).Count();
@@ -99,7 +110,7 @@ public static class Scenes {
     Panel(menus, "BlockingPopUp", Menu.BlockingPopUp);
     hud.AdFailedPopup = Panel(menus, "AdFailedPopup", Menu.AdFailedPopup);
     hud.AdSkippedPopup = Panel(menus, "AdSkippedPopup", Menu.AdSkippedPopup);
-    Panel(menus, "AndroidQuitPopup", Menu.AndroidQuitPopup);
+    Add(Panel(menus, "AndroidQuitPopup", Menu.AndroidQuitPopup).transform, "QuitButton", typeof(Button)).GetComponent<Button>().onClick.AddListener(Get<AndroidQuitButton>(hud.transform).Quit);
     Panel(menus, "CrossPromo", Menu.CrossPromo);
     var town = Add(menus, "TownUpgrades", typeof(ParentMenuOpener));
     town.GetComponent<ParentMenuOpener>().menus = new[] { Menu.TownUpgrades };
@@ -108,6 +119,11 @@ public static class Scenes {
     var briefcase = Add(menus, "BriefcasePopup", typeof(ParentMenuOpener));
     briefcase.GetComponent<ParentMenuOpener>().menus = new[] { Menu.BriefcasePopup };
     Children(briefcase.transform, typeof(CardCollectionManager), typeof(ZaltatiaPopupManager));
+    // The parent menus' back buttons first: a back key that closes a popup leaves its parent menu open.
+    foreach (var panel in menus.Cast<Transform>().OrderBy(p => p.GetComponent<ParentMenuOpener>() == null).ToList())
+      if (panel.GetComponent<ParentMenuOpener>() != null) CloseButton(panel, "CloseButton", typeof(AndroidBackButtonParentMenu), () => hud.CloseParentMenu("CloseButton"));
+      else if (panel.GetComponent<MenuOpener>() != null && panel.name != "BlockingPopUp" && panel.name != "MailboxPopup") CloseButton(panel, "CloseButton", typeof(AndroidBackButton), () => hud.CloseMenus("CloseButton"));
+    CloseButton(mailbox.transform, "BackButtonSpecial", typeof(AndroidBackButtonMailbox), () => hud.CloseMenus("CloseButton"));
 
     Engine.FillFields(root.gameObject);
   }
@@ -118,6 +134,11 @@ public static class Scenes {
     panel.GetComponent<MenuOpener>().menus = new[] { menu };
     Children(panel.transform, managers);
     return panel;
+  }
+
+  /// <summary>A popup's close button: a click closes the menu, and the back key clicks it.</summary>
+  static void CloseButton(Transform panel, string name, Type back, UnityEngine.Events.UnityAction close) {
+    Add(panel, name, typeof(Button), back).GetComponent<Button>().onClick.AddListener(close);
   }
 
   /// <summary>An overlay per lot: one spot a lot under a PlotSpecificInstantiator of the prefab.</summary>

@@ -77,15 +77,15 @@ public class NotificationManager : MonoBehaviour
             .Subscribe(decidedOnNotifications => NotifyTaxBreaksButton.SetActive(!decidedOnNotifications))
             .AddTo(root);
 
-        // Both subscriptions fire on resume only; on resume every scheduled reminder is cancelled
-        // and a fresh set is built, so the set always reflects the latest state.
+        // On resume every scheduled reminder is cancelled; on pause a fresh set is built, so the
+        // set always reflects the latest state.
         Observable.EveryApplicationPause()
             .Where(p => !p)
             .Subscribe(_ => CancelLocalNotifications())
             .AddTo(root);
 
 		Observable.EveryApplicationPause()
-            .Where(p => !p)
+            .Where(p => p)
             .Subscribe(_ => SetLocalNotifications())
             .AddTo(root);
 

@@ -26,7 +26,7 @@ namespace UnityEngine
         public static bool genuineCheckAvailable { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English; // the device's language (a test may set it)
         public static int targetFrameRate { get; set; }
         public static void OpenURL(string url) { Console.Error.WriteLine("OpenURL: " + url); }
         public static void Quit() { Engine.Quit(); }

@@ -108,15 +108,17 @@ namespace UnityEngine
         }
 
         // Update (0) or LateUpdate (1) of every started, active and enabled behaviour, through delegates made once per behaviour.
+        // As in Unity, one enabled during the loop is first called on the next frame.
         static void Broadcast(int which, int n)
         {
-            for (int i = 0; i < n && i < behaviours.Count; i++)
+            var live = behaviours.Take(n).Select(b => b.isActiveAndEnabled).ToArray();
+            for (int i = 0; i < live.Length; i++)
             {
                 var b = behaviours[i];
                 if (b.loop == null)
                     b.loop = new[] { "Update", "LateUpdate" }.Select(x => FindMessage(b.GetType(), x, 0)).Select(m => (object)m == null ? null : (Action)Delegate.CreateDelegate(typeof(Action), b, m)).ToArray();
                 var a = b.loop[which];
-                if (a == null || !b.started || b.destroyed || !b.isActiveAndEnabled) continue;
+                if (a == null || !live[i] || !b.started || b.destroyed || !b.isActiveAndEnabled) continue;
                 try { a(); } catch (Exception e) { Debug.LogException(e); }
             }
         }
