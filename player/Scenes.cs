@@ -47,6 +47,12 @@ public static class Scenes {
       typeof(PowerWarningManager), typeof(PlantingTogglingManager), typeof(NotificationManager), typeof(AdManager),
       typeof(AndroidQuitButton), typeof(DebugManager), typeof(XPromoManager), typeof(ZaltatiaIndicatorManager),
       typeof(GameAudioEvents), typeof(SettingsPopupManager));
+    Group(Get<TutorialGoalManager>(hud.transform), "Panel", "GoalText", "ProgressSlider", "ProgressText");
+    Group(Get<LevelUpManager>(hud.transform), "LevelUpEffect", "NewLevelNumberText", "NewTitleText").SetActive(false);
+    var replace = Add(hud.transform, "StructureSelectButton", typeof(Button), typeof(TutorialSetActive));
+    replace.GetComponent<Button>().onClick.AddListener(() => hud.OpenMenu("StructureSelect"));
+    Set(replace.GetComponent<TutorialSetActive>(), "Step", "Replace1");
+    Set(replace.GetComponent<TutorialSetActive>(), "Op", TutorialSetActiveOp.GreaterOrEq);
     Add(Get<VisualCurrenciesRunner>(hud.transform).transform, "VisualLoveText", typeof(Text), typeof(CurrencyRunner));
     Add(Get<CarnivalManager>(hud.transform).transform, "TimeLeft", typeof(Text), typeof(Button));
     foreach (var type in new[] { RewardType.addToHours, RewardType.addToDays, RewardType.multiplyGlobal }) {
@@ -74,6 +80,9 @@ public static class Scenes {
     Children(menus, typeof(InstaShortageManager), typeof(StructureSelectMenuManager), typeof(StructureIntroSequenceManager),
       typeof(StructureUpgradeSequenceManager), typeof(PlatinumStructureUpgradeSequenceManager), typeof(IAPShopManager),
       typeof(GemBoosterManager));
+    Get<StructureIntroSequenceManager>(menus).gameObject.SetActive(false);
+    Get<StructureUpgradeSequenceManager>(menus).gameObject.SetActive(false);
+    Get<PlatinumStructureUpgradeSequenceManager>(menus).gameObject.SetActive(false);
     Set(Get<IAPShopManager>(menus), "PrefabIAPShopItem", Prefab("IAPShopItem", typeof(IAPShopItem)).GetComponent<IAPShopItem>());
     var boosters = Get<GemBoosterManager>(menus);
     boosters.AddToHoursItem = BoosterItem();
@@ -125,6 +134,17 @@ public static class Scenes {
     var instantiator = Add(parent, name, typeof(PlotSpecificInstantiator));
     instantiator.GetComponent<PlotSpecificInstantiator>().Prefab = Prefab(name + "Overlay", prefab);
     for (int i = 1; i <= lots; i++) Add(instantiator.transform, "Lot" + i);
+  }
+
+  /// <summary>The manager's child group set in its field of that name, holding the manager's fields of the given names.</summary>
+  static GameObject Group(Component manager, string name, params string[] fields) {
+    var group = Add(manager.transform, name);
+    Set(manager, name, group);
+    foreach (var field in fields) {
+      var type = manager.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).FieldType;
+      Set(manager, field, Add(group.transform, field, type).GetComponent(type));
+    }
+    return group;
   }
 
   static GameObject BoosterItem() {
