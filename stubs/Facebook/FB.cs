@@ -44,6 +44,7 @@ namespace Facebook.Unity
 			public List<Request> Requests = new List<Request>();
 		}
 
+		const string BlankPicture = "iVBORw0KGgoAAAANSUhEUgAAAHgAAAB4CAAAAAAcD2kOAAAATUlEQVR42u3NAQkAAAwDoPVPtWiLcThawPRIxGKxWCwWi8VisVgsFovFYrFYLBaLxWKxWCwWi8VisVgsFovFYrFYLBaLxWKxWCwWf4sHlvkyd45w5ckAAAAASUVORK5CYII=";
 		static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
 		static string loadedPath;
 		static Store store;
@@ -60,6 +61,7 @@ namespace Facebook.Unity
 				if ( path != loadedPath ) {
 					loadedPath = path;
 					initialized = false;
+					pending.Clear();
 					store = File.Exists( path ) ? JsonSerializer.Deserialize<Store>( File.ReadAllText( path ), Options ) : Seed();
 				}
 				return store;
@@ -109,8 +111,8 @@ namespace Facebook.Unity
 
 		public static void Init( Action onInitComplete )
 		{
-			var s = S;
-			initialized = true;
+			if ( S != null )
+				initialized = true;
 			Later( () => { if ( onInitComplete != null ) onInitComplete(); } );
 		}
 
@@ -186,7 +188,9 @@ namespace Facebook.Unity
 				return r.Set( d );
 			}
 			if ( path[1] == "picture" ) {
-				r.Texture = new Texture2D( 120, 120 );
+				// A blank grey 120 x 120 PNG stands for every profile picture.
+				r.Texture = new Texture2D( 2, 2 );
+				r.Texture.LoadImage( Convert.FromBase64String( BlankPicture ) );
 				r.RawResult = "";
 				return r;
 			}
