@@ -47,6 +47,12 @@ public static class Scenes {
       typeof(PowerWarningManager), typeof(PlantingTogglingManager), typeof(NotificationManager), typeof(AdManager),
       typeof(AndroidQuitButton), typeof(DebugManager), typeof(XPromoManager), typeof(ZaltatiaIndicatorManager),
       typeof(GameAudioEvents), typeof(SettingsPopupManager));
+    Group(Get<TutorialGoalManager>(hud.transform), "Panel", "GoalText", "ProgressSlider", "ProgressText");
+    Group(Get<LevelUpManager>(hud.transform), "LevelUpEffect", "NewLevelNumberText", "NewTitleText").SetActive(false);
+    var replace = Add(hud.transform, "StructureSelectButton", typeof(Button), typeof(TutorialSetActive));
+    replace.GetComponent<Button>().onClick.AddListener(() => hud.OpenMenu("StructureSelect"));
+    Set(replace.GetComponent<TutorialSetActive>(), "Step", "Replace1");
+    Set(replace.GetComponent<TutorialSetActive>(), "Op", TutorialSetActiveOp.GreaterOrEq);
     Add(Get<VisualCurrenciesRunner>(hud.transform).transform, "VisualLoveText", typeof(Text), typeof(CurrencyRunner));
     Add(Get<CarnivalManager>(hud.transform).transform, "TimeLeft", typeof(Text), typeof(Button));
     foreach (var type in new[] { RewardType.addToHours, RewardType.addToDays, RewardType.multiplyGlobal }) {
@@ -57,6 +63,17 @@ public static class Scenes {
     }
     var dropdown = Add(Get<DebugManager>(hud.transform).transform, "LanguageDropdown", typeof(Dropdown)).GetComponent<Dropdown>();
     foreach (var language in new[] { "English", "German", "Default" }) dropdown.options.Add(new Dropdown.OptionData(language));
+    foreach (var content in new[] { "FARMAWAYPopupContent", "FARMAWAYButonContent", "MOREGAMESPopupContent", "MOREGAMESButonContent" })
+      Add(Get<XPromoManager>(hud.transform).transform, content).SetActive(false);
+    var settings = Get<SettingsPopupManager>(hud.transform);
+    settings.SoundToggle = Add(settings.transform, "SoundToggle", typeof(Toggle)).GetComponent<Toggle>();
+    settings.SoundToggle.onValueChanged.AddListener(_ => settings.ToggleSounds());
+    settings.MusicToggle = Add(settings.transform, "MusicToggle", typeof(Toggle)).GetComponent<Toggle>();
+    settings.MusicToggle.onValueChanged.AddListener(_ => settings.ToggleMusic());
+    foreach (var name in new[] { "ConstructToggle", "PowerToggle" }) {
+      var toggle = Add(Get<PlantingTogglingManager>(hud.transform).transform, name, typeof(Toggle), typeof(AndroidBackButtonForToggle));
+      toggle.GetComponent<AndroidBackButtonForToggle>().toggle = toggle.GetComponent<Toggle>();
+    }
 
     var city = Add(root, "City").transform;
     var lots = TSVParser.parser.parseResource("structure_mapping").Skip(1).Count();
@@ -74,6 +91,9 @@ public static class Scenes {
     Children(menus, typeof(InstaShortageManager), typeof(StructureSelectMenuManager), typeof(StructureIntroSequenceManager),
       typeof(StructureUpgradeSequenceManager), typeof(PlatinumStructureUpgradeSequenceManager), typeof(IAPShopManager),
       typeof(GemBoosterManager));
+    Get<StructureIntroSequenceManager>(menus).gameObject.SetActive(false);
+    Get<StructureUpgradeSequenceManager>(menus).gameObject.SetActive(false);
+    Get<PlatinumStructureUpgradeSequenceManager>(menus).gameObject.SetActive(false);
     Set(Get<IAPShopManager>(menus), "PrefabIAPShopItem", Prefab("IAPShopItem", typeof(IAPShopItem)).GetComponent<IAPShopItem>());
     var boosters = Get<GemBoosterManager>(menus);
     boosters.AddToHoursItem = BoosterItem();
@@ -99,7 +119,7 @@ public static class Scenes {
     Panel(menus, "BlockingPopUp", Menu.BlockingPopUp);
     hud.AdFailedPopup = Panel(menus, "AdFailedPopup", Menu.AdFailedPopup);
     hud.AdSkippedPopup = Panel(menus, "AdSkippedPopup", Menu.AdSkippedPopup);
-    Panel(menus, "AndroidQuitPopup", Menu.AndroidQuitPopup);
+    Add(Panel(menus, "AndroidQuitPopup", Menu.AndroidQuitPopup).transform, "QuitButton", typeof(Button)).GetComponent<Button>().onClick.AddListener(Get<AndroidQuitButton>(hud.transform).Quit);
     Panel(menus, "CrossPromo", Menu.CrossPromo);
     var town = Add(menus, "TownUpgrades", typeof(ParentMenuOpener));
     town.GetComponent<ParentMenuOpener>().menus = new[] { Menu.TownUpgrades };
@@ -108,6 +128,11 @@ public static class Scenes {
     var briefcase = Add(menus, "BriefcasePopup", typeof(ParentMenuOpener));
     briefcase.GetComponent<ParentMenuOpener>().menus = new[] { Menu.BriefcasePopup };
     Children(briefcase.transform, typeof(CardCollectionManager), typeof(ZaltatiaPopupManager));
+    // The parent menus' back buttons first: a back key that closes a popup leaves its parent menu open.
+    foreach (var panel in menus.Cast<Transform>().OrderBy(p => p.GetComponent<ParentMenuOpener>() == null).ToList())
+      if (panel.GetComponent<ParentMenuOpener>() != null) CloseButton(panel, "CloseButton", typeof(AndroidBackButtonParentMenu), () => hud.CloseParentMenu("CloseButton"));
+      else if (panel.GetComponent<MenuOpener>() != null && panel.name != "BlockingPopUp" && panel.name != "MailboxPopup") CloseButton(panel, "CloseButton", typeof(AndroidBackButton), () => hud.CloseMenus("CloseButton"));
+    CloseButton(mailbox.transform, "BackButtonSpecial", typeof(AndroidBackButtonMailbox), () => hud.CloseMenus("CloseButton"));
 
     Engine.FillFields(root.gameObject);
   }
@@ -120,11 +145,27 @@ public static class Scenes {
     return panel;
   }
 
+  /// <summary>A popup's close button: a click closes the menu, and the back key clicks it.</summary>
+  static void CloseButton(Transform panel, string name, Type back, UnityEngine.Events.UnityAction close) {
+    Add(panel, name, typeof(Button), back).GetComponent<Button>().onClick.AddListener(close);
+  }
+
   /// <summary>An overlay per lot: one spot a lot under a PlotSpecificInstantiator of the prefab.</summary>
   static void Lots(Transform parent, string name, int lots, params Type[] prefab) {
     var instantiator = Add(parent, name, typeof(PlotSpecificInstantiator));
     instantiator.GetComponent<PlotSpecificInstantiator>().Prefab = Prefab(name + "Overlay", prefab);
     for (int i = 1; i <= lots; i++) Add(instantiator.transform, "Lot" + i);
+  }
+
+  /// <summary>The manager's child group set in its field of that name, holding the manager's fields of the given names.</summary>
+  static GameObject Group(Component manager, string name, params string[] fields) {
+    var group = Add(manager.transform, name);
+    Set(manager, name, group);
+    foreach (var field in fields) {
+      var type = manager.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).FieldType;
+      Set(manager, field, Add(group.transform, field, type).GetComponent(type));
+    }
+    return group;
   }
 
   static GameObject BoosterItem() {
