@@ -67,7 +67,11 @@ public static class Scenes {
     Lots(city, "PowerUnlock", lots, typeof(PowerUnlockManager), typeof(Button));
     Lots(Panel(city, "ConstructMenu", Menu.Construct).transform, "Construct", lots, typeof(ConstructManager), typeof(Button));
     Lots(Panel(city, "PowerMenu", Menu.Power).transform, "Power", lots, typeof(PowerManager), typeof(Button));
-    Lots(city, "Shortage", lots, typeof(PowerShortageNotificationManager));
+    Lots(city, "Shortage", lots, typeof(PowerShortageNotificationManager), typeof(Animator));
+    // The overlay's own animator plays ShortageCleared, whose clip ends with the overlay inactive.
+    var shortage = city.Cast<Transform>().First(c => c.name == "Shortage").GetComponent<PlotSpecificInstantiator>().Prefab;
+    var cleared = shortage.GetComponent<PowerShortageNotificationManager>().ShortageAnimator = shortage.GetComponent<Animator>();
+    cleared.TriggerStates["ShortageCleared"] = cleared.InactiveState = "ShortageCleared";
     Lots(city, "StructureSelect", lots, typeof(StructureSelectManager));
 
     var menus = Add(root, "Menus").transform;

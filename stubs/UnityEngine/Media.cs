@@ -13,6 +13,7 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public string EnableState;
+        public string InactiveState; // a state whose clip ends by keying the animator's object inactive
         public Dictionary<string, string> TriggerStates = new Dictionary<string, string>();
         public string state;
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -28,8 +29,9 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { fullPathHash = state == null ? 0 : StringToHash(FullPath(state)) }; }
         public void SetTrigger(string name)
         {
-            string s;
+            string s = null;
             if (TriggerStates != null && TriggerStates.TryGetValue(name, out s)) state = s;
+            if (s != null && s == InactiveState) gameObject.SetActive(false);
         }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public void Play(string stateName) { state = stateName; }
