@@ -26,7 +26,7 @@ namespace UnityEngine
         public static bool genuineCheckAvailable { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English; // the device's language (a test may set it)
         public static int targetFrameRate { get; set; }
         public static void OpenURL(string url) { Console.Error.WriteLine("OpenURL: " + url); }
         public static void Quit() { Engine.Quit(); }
@@ -101,6 +101,8 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
+        public static float value { get { return (float)rng.NextDouble(); } }
+        public static void InitState(int seed) { rng = new System.Random(seed); }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
