@@ -1,8 +1,7 @@
-// Stand-in for Unity's application services: Application, Debug, PlayerPrefs, Screen, SystemInfo, Random, attributes, enums.
+// Stand-in for Unity's application services: Application, Debug, Screen, SystemInfo, Random, attributes, enums.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -48,36 +47,6 @@ namespace UnityEngine
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
             Console.Error.WriteLine(exception.StackTrace);
         }
-    }
-
-    // Kept as a JSON map in <persistentDataPath>/PlayerPrefs.json, written on every change.
-    public sealed class PlayerPrefs
-    {
-        static Dictionary<string, string> prefs;
-        static string loadedFrom;
-        static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
-        static Dictionary<string, string> Prefs
-        {
-            get
-            {
-                if (prefs == null || loadedFrom != File_)
-                {
-                    loadedFrom = File_;
-                    prefs = File.Exists(loadedFrom) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(loadedFrom)) : new Dictionary<string, string>();
-                }
-                return prefs;
-            }
-        }
-        static void Set(string key, string value) { Prefs[key] = value; Save(); }
-        static string Get(string key) { string v; return Prefs.TryGetValue(key, out v) ? v : null; }
-        public static void Save() { File.WriteAllText(File_, JsonSerializer.Serialize(Prefs)); }
-        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
-        public static void DeleteAll() { Prefs.Clear(); Save(); }
-        public static void SetString(string key, string value) { Set(key, value); }
-        public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
-        public static void SetInt(string key, int value) { Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-        public static int GetInt(string key, int defaultValue = 0) { int v; return int.TryParse(Get(key), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : defaultValue; }
     }
 
     public sealed class Screen
