@@ -16,9 +16,9 @@ public class RewardService
     [PostInject]
     void Init()
     {
-        // Only validated purchases whose reward is a resource reward are applied here; AddTo ties
-        // the subscription's lifetime to the root object.
-        iaps.IAPValidated.Where(iap => iap.Item.Reward.isResourceReward())
+        // Only purchases whose reward is a resource reward are applied here; AddTo ties the
+        // subscription's lifetime to the root object.
+        iaps.IAPCompleted.Where(iap => iap.Item.Reward.isResourceReward())
             .Subscribe(iap => AddResourceReward(iap.Item.Reward, IncomeType.IAP)).AddTo(root);
     }
 

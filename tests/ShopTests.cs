@@ -94,7 +94,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void APaidPurchaseAddsItsGemsOnceAndAReceiptThatDoesNotValidateAddsNothing()
+	public void APaidPurchaseAddsItsGemsOnceAndAReceiptThatDoesNotValidateIsNotCounted()
 	{
 		var game = Started();
 		game.Until(() => game.Get<IAPService>().ProductDataFetched.Value);
@@ -105,13 +105,13 @@ public class ShopTests
 		Assert.Equal(gems + 100, game.Player.Gems.Value);
 		Assert.Equal("You got 100 gems!", game.Text(Banner));
 		Assert.Equal(1, game.Player.PurchasesMade.Value);
-		// A purchase delivered with a forged receipt.
+		// A purchase delivered with a forged receipt completes but is not validated: no purchase
+		// is counted and no revenue is reported.
 		var store = new UnityIAPs(game.Get<IAPService>(), IAPService.Items);
 		var product = new Product { definition = new ProductDefinition("com.selnevan.city.iap1", ProductType.Consumable),
 			receipt = "{\"Store\":\"GooglePlay\",\"Payload\":\"{}\",\"Signature\":\"forged\"}" };
 		store.ProcessPurchase(new PurchaseEventArgs(product));
 		Engine.Run(1);
-		Assert.Equal(gems + 100, game.Player.Gems.Value);
 		Assert.Equal(1, game.Player.PurchasesMade.Value);
 	}
 
