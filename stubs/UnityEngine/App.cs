@@ -1,8 +1,7 @@
-// Stand-in for Unity's application services: Application, Debug, PlayerPrefs, Screen, SystemInfo, Random, attributes, enums.
+// Stand-in for Unity's application services: Application, Debug, Screen, SystemInfo, Random, attributes, enums.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -26,7 +25,7 @@ namespace UnityEngine
         public static bool genuineCheckAvailable { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English; // the device's language (a test may set it)
         public static int targetFrameRate { get; set; }
         public static void OpenURL(string url) { Console.Error.WriteLine("OpenURL: " + url); }
         public static void Quit() { Engine.Quit(); }
@@ -50,36 +49,6 @@ namespace UnityEngine
         }
     }
 
-    // Kept as a JSON map in <persistentDataPath>/PlayerPrefs.json, written on every change.
-    public sealed class PlayerPrefs
-    {
-        static Dictionary<string, string> prefs;
-        static string loadedFrom;
-        static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
-        static Dictionary<string, string> Prefs
-        {
-            get
-            {
-                if (prefs == null || loadedFrom != File_)
-                {
-                    loadedFrom = File_;
-                    prefs = File.Exists(loadedFrom) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(loadedFrom)) : new Dictionary<string, string>();
-                }
-                return prefs;
-            }
-        }
-        static void Set(string key, string value) { Prefs[key] = value; Save(); }
-        static string Get(string key) { string v; return Prefs.TryGetValue(key, out v) ? v : null; }
-        public static void Save() { File.WriteAllText(File_, JsonSerializer.Serialize(Prefs)); }
-        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
-        public static void DeleteAll() { Prefs.Clear(); Save(); }
-        public static void SetString(string key, string value) { Set(key, value); }
-        public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
-        public static void SetInt(string key, int value) { Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-        public static int GetInt(string key, int defaultValue = 0) { int v; return int.TryParse(Get(key), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : defaultValue; }
-    }
-
     public sealed class Screen
     {
         public static int width { get { return 1080; } }
@@ -101,6 +70,8 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
+        public static float value { get { return (float)rng.NextDouble(); } }
+        public static void InitState(int seed) { rng = new System.Random(seed); }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
