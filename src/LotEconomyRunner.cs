@@ -150,8 +150,8 @@ public class LotEconomyRunner : IInitializable {
             .ToReadOnlyReactiveProperty();
 
         // Earnings from time away arrive as seconds spent under a taxbreak and are converted to
-        // ticks.
-        taxbreakRunner.LastSecsAwayWithTaxBreak.Select(secsWithTaxbreak => secsWithTaxbreak * Utils.TicksInOneSec).Subscribe(ticks => advanceIdle((long) ticks)).AddTo(root);
+        // ticks. Skip(1) drops the replayed value, so they wait for TaxbreakRunner's own count.
+        taxbreakRunner.LastSecsAwayWithTaxBreak.Skip(1).Select(secsWithTaxbreak => secsWithTaxbreak * Utils.TicksInOneSec).Subscribe(ticks => advanceIdle((long) ticks)).AddTo(root);
 
         bindTimeLeft();
         bindStartingOfCycleInitial();

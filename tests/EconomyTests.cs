@@ -158,4 +158,19 @@ public class EconomyTests
 		// 5 more.
 		Assert.InRange(lot.myState.AccumulatedProfit.Value.ToFloat(), 85995, 86000);
 	}
+
+	[Fact]
+	public void ANewStartAfterTimeAwayCountsTheTaxBreakOnlyForTheTimeItRan()
+	{
+		var game = new Game();
+		town(game).myState.PowerLevel.Value = 1;
+		game.Player.TaxbreakTimer.Value = 100;
+		game.Run("pause");
+		UnbiasedTime.Instance.secondsMovedForward += 3600;
+		var again = new Game(game.Data);
+		// The first profit, 1, about 1800 rounds of 5, and the 50 under the tax break earn 5 more.
+		Assert.InRange(town(again).myState.AccumulatedProfit.Value.ToFloat(), 9251, 9281);
+		Assert.Equal(0, again.Player.TaxbreakTimer.Value);
+		Assert.Equal(Menu.WelcomeBackPopup, again.Get<UIState>().MenuOpen.Value);
+	}
 }
