@@ -58,6 +58,9 @@ public static class Program {
         UnbiasedTime.Instance.secondsMovedForward += seconds(1);
         Engine.SetPaused(false); Engine.Frame();
         return "";
+      case "network":
+        Application.internetReachability = arg(1) == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+        Engine.Frame(); return "";
       case "back": Engine.PressKey(KeyCode.Escape); Engine.Frame(); Engine.Frame(); return "";
       case "quit": Application.Quit(); return "";
     }

@@ -59,6 +59,9 @@ public static class Scenes {
     foreach (var language in new[] { "English", "German", "Default" }) dropdown.options.Add(new Dropdown.OptionData(language));
 
     var city = Add(root, "City").transform;
+    var facebook = Get<FacebookManager>(hud.transform);
+    facebook.SocialCar1 = SocialCar(city, facebook, 0);
+    facebook.SocialCar2 = SocialCar(city, facebook, 1);
     var lots = TSVParser.parser.parseResource("structure_mapping").Skip(1).Count();
     var buildings = Add(city, "Buildings", typeof(BuildingManagerInstantiator)).transform;
     for (int i = 1; i <= lots; i++) Add(buildings, "Lot" + i, typeof(BuildingManager));
@@ -84,9 +87,9 @@ public static class Scenes {
     Panel(menus, "CarnivalSuccessfull", Menu.CarnivalSuccessfull, typeof(CarnivalSuccessManager));
     Panel(menus, "Population", Menu.Population);
     var mailbox = Get<GiftingManager>(Panel(menus, "MailboxPopup", Menu.MailboxPopup, typeof(GiftingManager)).transform);
-    mailbox.ReceiveGiftListItem = Prefab("ReceiveGiftListItem", typeof(GiftMenuItem), typeof(Button), typeof(Animator));
-    mailbox.DeveloperGift = Prefab("DeveloperGift", typeof(GiftMenuItem), typeof(Button), typeof(Animator));
-    mailbox.SendGiftListItem = Prefab("SendGiftListItem", typeof(SendGiftMenuItem), typeof(Button), typeof(Animator));
+    mailbox.ReceiveGiftListItem = GiftItem("ReceiveGiftListItem", typeof(GiftMenuItem));
+    mailbox.DeveloperGift = GiftItem("DeveloperGift", typeof(GiftMenuItem));
+    mailbox.SendGiftListItem = GiftItem("SendGiftListItem", typeof(SendGiftMenuItem));
     Get<CloudSyncPopupManager>(Panel(menus, "CloudSyncPopup", Menu.CloudSyncPopup, typeof(CloudSyncPopupManager)).transform).hud = hud;
     Panel(menus, "NotEnoughGems", Menu.NotEnoughGems, typeof(NotEnoughGemsManager));
     var opening = Get<NewSuitCaseOpeningManager>(Panel(menus, "SuitcaseOpening", Menu.SuitcaseOpening, typeof(NewSuitCaseOpeningManager)).transform);
@@ -133,6 +136,28 @@ public static class Scenes {
     item.AddComponent<GemBoosterShopItem>();
     Engine.FillFields(item);
     return item;
+  }
+
+  /// <summary>A car that drives a friend's picture between two waypoints; hidden until FacebookManager shows it.</summary>
+  static GameObject SocialCar(Transform city, FacebookManager facebook, int index) {
+    var car = Add(city, "SocialCar" + (index + 1), typeof(TrafficMoveSocialCar)).GetComponent<TrafficMoveSocialCar>();
+    car.fbm = facebook;
+    car.CarIndex = index;
+    car.wayPoints = Enumerable.Range(0, 2).Select(i => Add(city, car.name + "Waypoint" + i, typeof(TrafficWaypoint)).GetComponent<TrafficWaypoint>()).ToArray();
+    car.wayPoints[1].transform.position = new Vector3(10f, 0f, 0f);
+    car.gameObject.SetActive(false);
+    return car.gameObject;
+  }
+
+  /// <summary>A mailbox item: its "OpenGift" clip ends with an animation event that calls AnimationEndCallback.</summary>
+  static GameObject GiftItem(string name, Type item) {
+    var go = Prefab(name, typeof(Animator), typeof(Button));
+    var animator = go.GetComponent<Animator>();
+    animator.TriggerStates["OpenGift"] = animator.TriggerStates["OpenTimeGift"] = "Open";
+    animator.StateEvents["Open"] = "AnimationEndCallback";
+    Set(go.AddComponent(item), "Animator", animator);
+    Engine.FillFields(go);
+    return go;
   }
 
   static GameObject BlueprintCard(string kind) {

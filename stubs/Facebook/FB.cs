@@ -28,7 +28,7 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
-		/// <summary>Test knob: the next login fails with an error (then resets).</summary>
+		/// <summary>Test knob: the next login fails with an error (then resets); every login fails while offline.</summary>
 		public static bool FailNextLogin;
 		/// <summary>Every event given to LogAppEvent, as "name value k=v,...".</summary>
 		public static readonly List<string> LoggedEvents = new List<string>();
@@ -120,7 +120,7 @@ namespace Facebook.Unity
 		{
 			Later( () => {
 				var r = new Result();
-				if ( FailNextLogin ) {
+				if ( FailNextLogin || Application.internetReachability == NetworkReachability.NotReachable ) {
 					FailNextLogin = false;
 					Fail( r, "Login failed" );
 				}

@@ -25,7 +25,8 @@ namespace UnityEngine
         public static bool genuine { get { return true; } }
         public static bool genuineCheckAvailable { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        // The player's "network off" makes the device offline.
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static int targetFrameRate { get; set; }
         public static void OpenURL(string url) { Console.Error.WriteLine("OpenURL: " + url); }

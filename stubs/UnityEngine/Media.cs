@@ -14,8 +14,20 @@ namespace UnityEngine
     {
         public string EnableState;
         public Dictionary<string, string> TriggerStates = new Dictionary<string, string>();
+        // StateEvents[state] names the method that an animation event at the end of that state's clip calls on this object's behaviours, EventDelay s after the state is reached while the Animator runs.
+        public Dictionary<string, string> StateEvents = new Dictionary<string, string>();
+        public float EventDelay = 1f;
         public string state;
+        float eventTime = -1f;
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+
+        void Reach(string s) { state = s; eventTime = s != null && StateEvents.ContainsKey(s) ? Time.time + EventDelay : -1f; }
+        void Update()
+        {
+            if (eventTime < 0f || Time.time < eventTime) return;
+            eventTime = -1f;
+            foreach (var b in GetComponents<MonoBehaviour>()) Engine.Send(b, StateEvents[state]);
+        }
 
         void OnEnable() { if (EnableState != null) state = EnableState; }
 
@@ -29,10 +41,10 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             string s;
-            if (TriggerStates != null && TriggerStates.TryGetValue(name, out s)) state = s;
+            if (TriggerStates != null && TriggerStates.TryGetValue(name, out s)) Reach(s);
         }
         public void SetBool(string name, bool value) { parameters[name] = value; }
-        public void Play(string stateName) { state = stateName; }
+        public void Play(string stateName) { Reach(stateName); }
     }
 
     public sealed class AudioClip : Object { }

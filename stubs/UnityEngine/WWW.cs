@@ -25,7 +25,7 @@ namespace UnityEngine
             doneFrame = Time.frameCount + 1;
             var req = new WWWRequest { url = url, method = postData == null ? "GET" : "POST", body = postData, headers = headers ?? new Dictionary<string, string>() };
             var server = Engine.servers.Where(s => url.StartsWith(s.Key, StringComparison.Ordinal)).OrderByDescending(s => s.Key.Length).Select(s => s.Value).FirstOrDefault();
-            if (server == null) { m_Error = "Cannot resolve destination host"; return; }
+            if (server == null || Application.internetReachability == NetworkReachability.NotReachable) { m_Error = "Cannot resolve destination host"; return; }
             WWWResponse res;
             try { res = server(req); }
             catch (Exception e) { Debug.LogException(e); res = new WWWResponse { status = 500, text = "" }; }
