@@ -86,10 +86,14 @@ public static class Scenes {
     Panel(menus, "Carnival", Menu.Carnival, typeof(CarnivalInfoManager));
     Panel(menus, "CarnivalSuccessfull", Menu.CarnivalSuccessfull, typeof(CarnivalSuccessManager));
     Panel(menus, "Population", Menu.Population);
-    var mailbox = Get<GiftingManager>(Panel(menus, "MailboxPopup", Menu.MailboxPopup, typeof(GiftingManager)).transform);
+    // GiftingManager runs while the mailbox is closed too (it keeps the HUD's gift counter); the popup holds its lists.
+    var mailbox = Add(menus, "GiftingManager", typeof(GiftingManager)).GetComponent<GiftingManager>();
     mailbox.ReceiveGiftListItem = GiftItem("ReceiveGiftListItem", typeof(GiftMenuItem));
     mailbox.DeveloperGift = GiftItem("DeveloperGift", typeof(GiftMenuItem));
     mailbox.SendGiftListItem = GiftItem("SendGiftListItem", typeof(SendGiftMenuItem));
+    Engine.FillFields(mailbox.gameObject);
+    var popup = Panel(menus, "MailboxPopup", Menu.MailboxPopup).transform;
+    foreach (Transform t in mailbox.transform) if (!t.name.StartsWith("Gift")) t.SetParent(popup, false);
     Get<CloudSyncPopupManager>(Panel(menus, "CloudSyncPopup", Menu.CloudSyncPopup, typeof(CloudSyncPopupManager)).transform).hud = hud;
     Panel(menus, "NotEnoughGems", Menu.NotEnoughGems, typeof(NotEnoughGemsManager));
     var opening = Get<NewSuitCaseOpeningManager>(Panel(menus, "SuitcaseOpening", Menu.SuitcaseOpening, typeof(NewSuitCaseOpeningManager)).transform);

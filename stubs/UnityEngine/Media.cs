@@ -16,7 +16,7 @@ namespace UnityEngine
         public Dictionary<string, string> TriggerStates = new Dictionary<string, string>();
         // StateEvents[state] names the method that an animation event at the end of that state's clip calls on this object's behaviours, EventDelay s after the state is reached while the Animator runs.
         public Dictionary<string, string> StateEvents = new Dictionary<string, string>();
-        public float EventDelay = 1f;
+        const float EventDelay = 1f;
         public string state;
         float eventTime = -1f;
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
