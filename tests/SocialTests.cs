@@ -160,6 +160,20 @@ public class SocialTests
 		game.Until(() => gifting.SendItems.Count == 3);
 	}
 
+	[Fact]
+	public void TheDailyPopupOpensTheSendTabOncePerCooldown()
+	{
+		var game = LoggedIn();
+		// The daily popup gives way to the daily-double ad while that is available.
+		game.Get<SessionStartPopups>().DailyAdAvailable.Value = false;
+		game.Run("away 90000");
+		Assert.Equal(Menu.MailboxPopup, game.Get<UIState>().MenuOpen.Value);
+		Assert.True(Program.Find("Main/Menus/MailboxPopup/SendboxToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+		game.Get<UIState>().MenuOpen.Value = Menu.None;
+		game.Run("away 3700");
+		Assert.Equal(Menu.None, game.Get<UIState>().MenuOpen.Value);
+	}
+
 	// Issue 32
 
 	static string Devices() { return Path.Combine(Path.GetTempPath(), "devices-" + Guid.NewGuid()); }
