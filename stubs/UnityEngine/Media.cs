@@ -13,6 +13,7 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public string EnableState;
+        public string InactiveState; // a state whose clip ends by keying the animator's object inactive
         public Dictionary<string, string> TriggerStates = new Dictionary<string, string>();
         // StateEvents[state] names the method that an animation event at the end of that state's clip calls on this object's behaviours, EventDelay s after the state is reached while the Animator runs.
         public Dictionary<string, string> StateEvents = new Dictionary<string, string>();
@@ -40,8 +41,9 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { fullPathHash = state == null ? 0 : StringToHash(FullPath(state)) }; }
         public void SetTrigger(string name)
         {
-            string s;
+            string s = null;
             if (TriggerStates != null && TriggerStates.TryGetValue(name, out s)) Reach(s);
+            if (s != null && s == InactiveState) gameObject.SetActive(false);
         }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public void Play(string stateName) { Reach(stateName); }
