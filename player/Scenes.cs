@@ -63,6 +63,9 @@ public static class Scenes {
     }
     var dropdown = Add(Get<DebugManager>(hud.transform).transform, "LanguageDropdown", typeof(Dropdown)).GetComponent<Dropdown>();
     foreach (var language in new[] { "English", "German", "Default" }) dropdown.options.Add(new Dropdown.OptionData(language));
+    var taxbreaks = Get<TaxBreaksWorldManager>(hud.transform);
+    taxbreaks.TaxBreakEntry = Add(taxbreaks.transform, "TaxBreakEntry", typeof(Button)).GetComponent<Button>();
+    taxbreaks.TaxBreakEntry.onClick.AddListener(() => hud.OpenMenu("TaxBreaks"));
     foreach (var content in new[] { "FARMAWAYPopupContent", "FARMAWAYButonContent", "MOREGAMESPopupContent", "MOREGAMESButonContent" })
       Add(Get<XPromoManager>(hud.transform).transform, content).SetActive(false);
     var settings = Get<SettingsPopupManager>(hud.transform);
