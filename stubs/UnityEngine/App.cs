@@ -24,7 +24,8 @@ namespace UnityEngine
         public static bool genuine { get { return true; } }
         public static bool genuineCheckAvailable { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        // The player's "network off" makes the device offline.
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English; // the device's language (a test may set it)
         public static int targetFrameRate { get; set; }
         public static void OpenURL(string url) { Console.Error.WriteLine("OpenURL: " + url); }
