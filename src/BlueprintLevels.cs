@@ -20,7 +20,7 @@ public class BlueprintLevels
     {
         // Counts up to and including the last table requirement come from the table; anything
         // above is extrapolated from the last entry.
-        return blueprintAmount < last.BlueprintRequirement
+        return blueprintAmount <= last.BlueprintRequirement
             ? economies.BlueprintLevels
                        .LastOr(bl => bl.BlueprintRequirement <= blueprintAmount, () => ZERO_LEVEL)
             : outOfRangeLevel(outOfRangeCurrentLevel(blueprintAmount));
