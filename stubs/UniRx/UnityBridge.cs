@@ -12,7 +12,7 @@ namespace UniRx
 {
     // Hidden component that UniRx adds to a GameObject: disposes what was added to it when the object is destroyed,
     // and passes on its enable, disable and pointer messages. Its state is not copied by Instantiate.
-    internal sealed class ObservableTrigger : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+    internal sealed class ObservableTrigger : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler
     {
         [NonSerialized] bool ended;
         [NonSerialized] List<IDisposable> disposables = new List<IDisposable>();
@@ -69,8 +69,6 @@ namespace UniRx
         public void OnPointerClick(PointerEventData eventData) { Raise("OnPointerClick", eventData); }
         public void OnPointerDown(PointerEventData eventData) { Raise("OnPointerDown", eventData); }
         public void OnPointerUp(PointerEventData eventData) { Raise("OnPointerUp", eventData); }
-        public void OnPointerEnter(PointerEventData eventData) { Raise("OnPointerEnter", eventData); }
-        public void OnPointerExit(PointerEventData eventData) { Raise("OnPointerExit", eventData); }
     }
 
     // Runs coroutines on a hidden GameObject kept across scene loads.
@@ -169,6 +167,7 @@ namespace UniRx.Triggers
         public static IObservable<PointerEventData> OnPointerClickAsObservable(this Component component) { return Stream<PointerEventData>(component, "OnPointerClick"); }
         public static IObservable<PointerEventData> OnPointerDownAsObservable(this Component component) { return Stream<PointerEventData>(component, "OnPointerDown"); }
         public static IObservable<PointerEventData> OnPointerUpAsObservable(this Component component) { return Stream<PointerEventData>(component, "OnPointerUp"); }
+        // The host never moves the pointer onto or off an object: enter and exit never come.
         public static IObservable<PointerEventData> OnPointerEnterAsObservable(this Component component) { return Stream<PointerEventData>(component, "OnPointerEnter"); }
         public static IObservable<PointerEventData> OnPointerExitAsObservable(this Component component) { return Stream<PointerEventData>(component, "OnPointerExit"); }
 

@@ -91,7 +91,7 @@ namespace UnityEngine
                     var b = behaviours[i];
                     if (!b.started && b.isActiveAndEnabled && !b.destroyed) { b.started = true; Send(b, "Start"); }
                 }
-                Broadcast(0, n);
+                Update(n);
                 RunCoroutines();
                 foreach (var inv in invokes.Where(x => x.due <= Time.time).ToList())
                 {
@@ -101,25 +101,26 @@ namespace UnityEngine
                 if (Tick != null)
                     foreach (Action h in Tick.GetInvocationList())
                         try { h(); } catch (Exception e) { Debug.LogException(e); }
-                Broadcast(1, behaviours.Count);
                 EndOfFrame();
             }
             finally { depth--; }
         }
 
-        // Update (0) or LateUpdate (1) of every started, active and enabled behaviour, through delegates made once per behaviour.
+        // Update of every started, active and enabled behaviour, through a delegate made once per behaviour.
         // As in Unity, one enabled during the loop is first called on the next frame.
-        static void Broadcast(int which, int n)
+        static void Update(int n)
         {
             var live = behaviours.Take(n).Select(b => b.isActiveAndEnabled).ToArray();
             for (int i = 0; i < live.Length; i++)
             {
                 var b = behaviours[i];
-                if (b.loop == null)
-                    b.loop = new[] { "Update", "LateUpdate" }.Select(x => FindMessage(b.GetType(), x, 0)).Select(m => (object)m == null ? null : (Action)Delegate.CreateDelegate(typeof(Action), b, m)).ToArray();
-                var a = b.loop[which];
-                if (a == null || !live[i] || !b.started || b.destroyed || !b.isActiveAndEnabled) continue;
-                try { a(); } catch (Exception e) { Debug.LogException(e); }
+                if (b.update == null)
+                {
+                    var m = FindMessage(b.GetType(), "Update", 0);
+                    b.update = (object)m == null ? delegate { } : (Action)Delegate.CreateDelegate(typeof(Action), b, m);
+                }
+                if (!live[i] || !b.started || b.destroyed || !b.isActiveAndEnabled) continue;
+                try { b.update(); } catch (Exception e) { Debug.LogException(e); }
             }
         }
 
@@ -312,11 +313,7 @@ namespace UnityEngine
         // ---- host input ----
         public static void SetPaused(bool paused)
         {
-            Deliver(() =>
-            {
-                foreach (var b in behaviours.ToList()) if (b.isActiveAndEnabled) Send(b, "OnApplicationPause", paused);
-                if (ApplicationPause != null) ApplicationPause(paused);
-            });
+            Deliver(() => { if (ApplicationPause != null) ApplicationPause(paused); });
         }
 
         internal static void Quit()
@@ -330,8 +327,6 @@ namespace UnityEngine
         public static bool Click(GameObject go) { return Pointer<IPointerClickHandler>(go, (h, e) => h.OnPointerClick(e)); }
         public static bool PointerDown(GameObject go) { return Pointer<IPointerDownHandler>(go, (h, e) => h.OnPointerDown(e)); }
         public static bool PointerUp(GameObject go) { return Pointer<IPointerUpHandler>(go, (h, e) => h.OnPointerUp(e)); }
-        public static bool PointerEnter(GameObject go) { return Pointer<IPointerEnterHandler>(go, (h, e) => h.OnPointerEnter(e)); }
-        public static bool PointerExit(GameObject go) { return Pointer<IPointerExitHandler>(go, (h, e) => h.OnPointerExit(e)); }
 
         // Calls the handler on every enabled component of an active object; false when the object is not active.
         static bool Pointer<T>(GameObject go, Action<T, PointerEventData> call) where T : class
@@ -372,36 +367,31 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-    public struct Touch { public TouchPhase phase { get; set; } public Vector2 position { get; set; } }
+    public enum KeyCode { Escape = 27 }
+    public enum TouchPhase { Began = 0, Moved = 1 }
+    public struct Touch { public TouchPhase phase; public Vector2 position; }
 
     public static class Input
     {
         public static bool GetKeyUp(KeyCode key) { return Engine.keysNow.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return Engine.keysNow.Contains(key); }
         public static int touchCount { get { return 0; } }
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
     }
 
-    public class YieldInstruction { }
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner; internal IEnumerator routine; internal object wait; internal bool done; internal int frame;
     }
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         internal string scene; internal bool done;
         public bool isDone { get { return done; } }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
     }
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
     }
     public sealed class WaitUntil : CustomYieldInstruction
     {

@@ -1,5 +1,4 @@
 // Stand-in for Unity's animation, audio, particles, camera, textures, sprites and immediate-mode GUI: they hold state, nothing is drawn or played.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,16 +17,14 @@ namespace UnityEngine
         // StateEvents[state] names the method that an animation event at the end of that state's clip calls on this object's behaviours, EventDelay s after the state is reached while the Animator runs.
         public Dictionary<string, string> StateEvents = new Dictionary<string, string>();
         const float EventDelay = 1f;
-        public string state;
+        string state;
         float eventTime = -1f;
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 
-        void Reach(string s) { state = s; eventTime = s != null && StateEvents.ContainsKey(s) ? Time.time + EventDelay : -1f; }
         void Update()
         {
             if (eventTime < 0f || Time.time < eventTime) return;
             eventTime = -1f;
-            foreach (var b in GetComponents<MonoBehaviour>()) Engine.Send(b, StateEvents[state]);
+            foreach (var b in gameObject.GetComponents<MonoBehaviour>()) Engine.Send(b, StateEvents[state]);
         }
 
         void OnEnable() { if (EnableState != null) state = EnableState; }
@@ -36,17 +33,16 @@ namespace UnityEngine
         {
             unchecked { int h = (int)2166136261; foreach (char c in name) h = (h ^ c) * 16777619; return h; }
         }
-        static string FullPath(string s) { return s == null || s.Contains(".") ? s : "Base Layer." + s; }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { fullPathHash = state == null ? 0 : StringToHash(FullPath(state)) }; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { fullPathHash = state == null ? 0 : StringToHash("Base Layer." + state) }; }
         public void SetTrigger(string name)
         {
-            string s = null;
-            if (TriggerStates != null && TriggerStates.TryGetValue(name, out s)) Reach(s);
-            if (s != null && s == InactiveState) gameObject.SetActive(false);
+            string s;
+            if (!TriggerStates.TryGetValue(name, out s)) return;
+            state = s;
+            eventTime = StateEvents.ContainsKey(s) ? Time.time + EventDelay : -1f;
+            if (s == InactiveState) gameObject.SetActive(false);
         }
-        public void SetBool(string name, bool value) { parameters[name] = value; }
-        public void Play(string stateName) { Reach(stateName); }
     }
 
     public sealed class AudioClip : Object { }
@@ -65,11 +61,9 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 
-    // Counts the particles emitted.
     public sealed class ParticleSystem : Component
     {
-        public int emitted;
-        public void Emit(int count) { emitted += count; }
+        public void Emit(int count) { }
     }
 
     // Screen and world coordinates are the same.
@@ -105,8 +99,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
     }
 
     public sealed class GUIStyle

@@ -40,24 +40,18 @@ namespace UnityEngine
             foreach (var g in Engine.objects.ToList())
                 if (g.Live && g.activeInHierarchy)
                 {
-                    if (type == typeof(GameObject)) return g;
                     var c = g.GetComponent(type);
                     if ((object)c != null) return c;
                 }
             return null;
         }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static Object Instantiate(Object original)
+        public static GameObject Instantiate(GameObject original)
         {
-            var comp = original as Component;
-            var go = (object)comp != null ? comp.gameObject : original as GameObject;
-            if ((object)go == null) { var o = (Object)original.MemberwiseClone(); o.destroyed = false; return o; }
-            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            var copy = Cloner.CloneTree(go, map);
-            copy.name = go.name + "(Clone)";
+            var copy = Cloner.CloneTree(original);
+            copy.name = original.name + "(Clone)";
             if (copy.Live && !Engine.building) Engine.Activate(copy);
-            return (object)comp != null ? (Object)map[comp] : copy;
+            return copy;
         }
     }
 
@@ -66,7 +60,6 @@ namespace UnityEngine
         internal List<Component> comps = new List<Component>();
         internal bool active = true, asset, keep;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -107,17 +100,10 @@ namespace UnityEngine
         public Component GetComponent(Type type) { foreach (var c in comps) if (type.IsInstanceOfType(c) && !c.destroyed) return c; return null; }
         public T GetComponent<T>() { foreach (var c in comps) if (c is T && !c.destroyed) return (T)(object)c; return default(T); }
         public T[] GetComponents<T>() { return comps.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        // Every caller includes the inactive objects.
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            var list = new List<T>();
-            Collect(this, includeInactive, list);
-            return list.ToArray();
-        }
-        static void Collect<T>(GameObject g, bool all, List<T> list)
-        {
-            if (!all && !g.activeInHierarchy) return;
-            list.AddRange(g.GetComponents<T>());
-            foreach (var t in g.transform.kids) Collect(t.gameObject, all, list);
+            return GetComponents<T>().Concat(transform.kids.SelectMany(t => t.gameObject.GetComponentsInChildren<T>(true))).ToArray();
         }
     }
 
@@ -127,15 +113,13 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.transform; } }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
     }
 
     public class Behaviour : Component
     {
         bool m_Enabled = true;
         internal bool awoken, enabledSent, started;
-        internal Action[] loop;
+        internal Action update;
         public bool enabled
         {
             get { return m_Enabled; }
@@ -165,12 +149,10 @@ namespace UnityEngine
         internal Transform m_Parent;
         internal List<Transform> kids = new List<Transform>();
         public Vector3 position;
-        public Quaternion rotation = Quaternion.identity;
+        public Quaternion rotation;
 
-        public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
+        public Transform parent { get { return m_Parent; } }
         public Transform root { get { var t = this; while ((object)t.m_Parent != null) t = t.m_Parent; return t; } }
-        public int childCount { get { return kids.Count; } }
-        public Transform GetChild(int index) { return kids[index]; }
         public IEnumerator GetEnumerator() { return kids.ToList().GetEnumerator(); }
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -203,8 +185,9 @@ namespace UnityEngine
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
+        internal static GameObject CloneTree(GameObject src)
         {
+            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var copy = Shell(src, null, map);
             foreach (var pair in map.ToList())
                 if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map, true, 0);
@@ -219,7 +202,7 @@ namespace UnityEngine
             var st = src.transform; var t = (RectTransform)g.transform;
             map[st] = t;
             var sr = (RectTransform)st;
-            t.position = st.position; t.rotation = st.rotation; t.anchorMin = sr.anchorMin; t.anchorMax = sr.anchorMax;
+            t.position = st.position; t.anchorMin = sr.anchorMin; t.anchorMax = sr.anchorMax;
             if ((object)parent != null) { t.m_Parent = parent; parent.kids.Add(t); }
             foreach (var c in src.comps.Skip(1))
             {

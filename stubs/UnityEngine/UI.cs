@@ -1,5 +1,4 @@
 // Stand-in for Unity's UI (UnityEngine.UI), events (UnityEngine.Events) and pointer events (UnityEngine.EventSystems): state only, nothing is drawn.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
@@ -17,7 +16,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
         public void RemoveListener(UnityAction call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke() { foreach (var c in calls.ToList()) c(); }
     }
 
@@ -25,29 +23,22 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (var c in calls.ToList()) c(arg0); }
     }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
 
-    public abstract class AbstractEventData { }
-    public class BaseEventData : AbstractEventData { }
-    public class PointerEventData : BaseEventData { }
+    public class PointerEventData { }
 
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake() { }
-        public virtual bool IsActive() { return isActiveAndEnabled; }
+        public bool IsActive() { return isActiveAndEnabled; }
     }
 }
 
@@ -60,12 +51,10 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        public virtual void SetVerticesDirty() { }
+        public void SetVerticesDirty() { }
     }
 
-    public abstract class MaskableGraphic : Graphic { }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         [SerializeField] string m_Text = "";
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
@@ -73,29 +62,24 @@ namespace UnityEngine.UI
         public TextAnchor alignment;
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public Sprite sprite { get; set; }
         public float fillAmount { get; set; } = 1f;
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+    public class Selectable : UIBehaviour
     {
         [SerializeField] bool m_Interactable = true;
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public virtual bool IsInteractable() { return m_Interactable; }
-        public virtual void OnPointerDown(PointerEventData eventData) { }
-        public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler
     {
         public class ButtonClickedEvent : UnityEvent { }
         ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) m_OnClick.Invoke(); }
+        public ButtonClickedEvent onClick { get { return m_OnClick; } }
+        public void OnPointerClick(PointerEventData eventData) { if (IsActive() && interactable) m_OnClick.Invoke(); }
     }
 
     public class Toggle : Selectable, IPointerClickHandler
@@ -103,7 +87,6 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         [SerializeField] bool m_IsOn;
-        public ToggleGroup group;
         public bool isOn
         {
             get { return m_IsOn; }
@@ -111,37 +94,30 @@ namespace UnityEngine.UI
             {
                 if (m_IsOn == value) return;
                 m_IsOn = value;
-                if (value && group != null)
-                    foreach (var t in Engine.behaviours.OfType<Toggle>().Where(t => t != this && t.group == group && !t.destroyed).ToList()) t.isOn = false;
                 onValueChanged.Invoke(value);
             }
         }
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            if (m_IsOn && group != null && !group.allowSwitchOff) return;
-            isOn = !isOn;
-        }
+        public void OnPointerClick(PointerEventData eventData) { if (IsActive() && interactable) isOn = !isOn; }
     }
 
-    public class ToggleGroup : UIBehaviour { public bool allowSwitchOff; }
+    public class ToggleGroup : UIBehaviour { }
 
     public class Slider : Selectable
     {
         [SerializeField] float m_Value;
-        public float minValue = 0f, maxValue = 1f;
-        public virtual float value
+        public float maxValue = 1f;
+        public float value
         {
             get { return m_Value; }
-            set { m_Value = Mathf.Clamp(value, minValue, maxValue); }
+            set { m_Value = Mathf.Clamp(value, 0f, maxValue); }
         }
     }
 
     public class Dropdown : Selectable
     {
-        public class OptionData { public string text { get; set; } public OptionData() { } public OptionData(string text) { this.text = text; } }
-        public List<OptionData> options { get; set; } = new List<OptionData>();
-        public Text captionText { get; set; }
+        public class OptionData { public string text; public OptionData(string text) { this.text = text; } }
+        public List<OptionData> options = new List<OptionData>();
+        public Text captionText;
         int m_Value;
         public int value
         {
@@ -156,12 +132,11 @@ namespace UnityEngine.UI
         public abstract void ModifyMesh(VertexHelper vh);
     }
 
-    public class VertexHelper : IDisposable
+    public class VertexHelper
     {
         readonly List<UIVertex> stream = new List<UIVertex>();
         public void GetUIVertexStream(List<UIVertex> output) { output.Clear(); output.AddRange(stream); }
         public void AddUIVertexTriangleStream(List<UIVertex> verts) { stream.AddRange(verts); }
         public void Clear() { stream.Clear(); }
-        public void Dispose() { }
     }
 }
