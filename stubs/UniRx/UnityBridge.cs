@@ -124,9 +124,9 @@ namespace UniRx
     // HTTP through the engine's WWW: the request starts on subscribe; the finished WWW comes once, or an error.
     public static class ObservableWWW
     {
-        public static IObservable<WWW> GetWWW(string url, Dictionary<string, string> headers = null)
+        public static IObservable<WWW> GetWWW(string url)
         {
-            return Fetch(() => headers == null ? new WWW(url) : new WWW(url, null, headers));
+            return Fetch(() => new WWW(url));
         }
 
         public static IObservable<WWW> PostWWW(string url, byte[] postData, Dictionary<string, string> headers)

@@ -3,17 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
     public class TextAsset : Object
     {
-        readonly byte[] m_Bytes;
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text); }
-        internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
-        public string text { get { return Encoding.UTF8.GetString(m_Bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return m_Bytes; } }
+        public string text { get; internal set; }
     }
 
     // A prefab text (Resources/<path>.prefab) names one component type a line, or "Child: Name Type Type" (Name may be
@@ -27,13 +22,8 @@ namespace UnityEngine
         static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
         public static Object Load(string path) { return (Object)LoadPrefab(path) ?? LoadText(path); }
-        public static T Load<T>(string path) where T : Object
-        {
-            if (typeof(T) == typeof(GameObject)) return LoadPrefab(path) as T;
-            if (typeof(T) == typeof(TextAsset)) return LoadText(path) as T;
-            return Load(path) as T;
-        }
-        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true, progress = 1f }; }
+        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
+        public static void UnloadUnusedAssets() { }
 
         static TextAsset LoadText(string path)
         {
@@ -43,7 +33,7 @@ namespace UnityEngine
                 var dir = Path.GetDirectoryName(file);
                 file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(file) + ".*").Where(f => !f.EndsWith(".prefab")).OrderBy(f => f).FirstOrDefault() : null;
             }
-            return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(path) };
+            return file == null ? null : new TextAsset { text = File.ReadAllText(file), name = Path.GetFileNameWithoutExtension(path) };
         }
 
         static GameObject LoadPrefab(string path)
