@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace UniRx
 {
-    internal sealed class MainThreadScheduler : IScheduler, ISchedulerPeriodic, IStopwatchProvider, IServiceProvider
+    internal sealed class MainThreadScheduler : IScheduler, ISchedulerPeriodic, IServiceProvider
     {
         internal static readonly MainThreadScheduler Instance = new MainThreadScheduler();
         static readonly DateTimeOffset Epoch = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
@@ -120,18 +120,10 @@ namespace UniRx
             return item;
         }
 
-        public IStopwatch StartStopwatch() { return new Watch(GameTime); }
-
-        sealed class Watch : IStopwatch
-        {
-            readonly double start;
-            public Watch(double start) { this.start = start; }
-            public TimeSpan Elapsed { get { return TimeSpan.FromSeconds(GameTime - start); } }
-        }
-
+        // Rx asks for the periodic scheduling here; its stopwatches read Now.
         public object GetService(Type serviceType)
         {
-            return serviceType == typeof(ISchedulerPeriodic) || serviceType == typeof(IStopwatchProvider) ? this : null;
+            return serviceType == typeof(ISchedulerPeriodic) ? this : null;
         }
     }
 }

@@ -9,7 +9,7 @@ using Rx = System.Reactive.Linq.Observable;
 
 namespace UniRx
 {
-    public enum FrameCountType { Update, FixedUpdate, EndOfFrame }
+    public enum FrameCountType { Update }
 
     // A hot stream without replay.
     public sealed class Subject<T> : IObserver<T>, IObservable<T>
@@ -45,12 +45,12 @@ namespace UniRx
 
         // ---- frames and the application ----
         public static IObservable<long> EveryUpdate() { return MainThreadScheduler.Frames(0, 1); }
-        public static IObservable<Unit> NextFrame(FrameCountType frameCountType = FrameCountType.Update) { return Rx.Select(MainThreadScheduler.Frames(1, 0), _ => Unit.Default); }
-        public static IObservable<long> IntervalFrame(int intervalFrameCount, FrameCountType frameCountType = FrameCountType.Update) { return MainThreadScheduler.Frames(intervalFrameCount, intervalFrameCount); }
-        public static IObservable<long> TimerFrame(int dueTimeFrameCount, FrameCountType frameCountType = FrameCountType.Update) { return MainThreadScheduler.Frames(dueTimeFrameCount, 0); }
+        public static IObservable<Unit> NextFrame() { return Rx.Select(MainThreadScheduler.Frames(1, 0), _ => Unit.Default); }
+        public static IObservable<long> IntervalFrame(int intervalFrameCount) { return MainThreadScheduler.Frames(intervalFrameCount, intervalFrameCount); }
+        public static IObservable<long> TimerFrame(int dueTimeFrameCount, FrameCountType frameCountType) { return MainThreadScheduler.Frames(dueTimeFrameCount, 0); }
 
         // Each value (and the completion) comes frameCount frames later; an error passes at once.
-        public static IObservable<T> DelayFrame<T>(this IObservable<T> source, int frameCount, FrameCountType frameCountType = FrameCountType.Update)
+        public static IObservable<T> DelayFrame<T>(this IObservable<T> source, int frameCount)
         {
             return Rx.Create<T>(o =>
             {

@@ -87,7 +87,6 @@ namespace UniRx
         }
         public T Value { get { return inner.Value; } }
         public IDisposable Subscribe(IObserver<T> observer) { return inner.Subscribe(observer); }
-        public override string ToString() { return inner.ToString(); }
     }
 
     public static class ReactivePropertyExtensions

@@ -106,8 +106,7 @@ namespace UniRx
 
     public static class UnityUIComponentExtensions
     {
-        public static IDisposable SubscribeToText(this IObservable<string> source, Text text) { return source.Subscribe(x => text.text = x); }
-        public static IDisposable SubscribeToText<T>(this IObservable<T> source, Text text) { return source.Subscribe(x => text.text = x.ToString()); }
+        public static IDisposable SubscribeToText<T>(this IObservable<T> source, Text text) { return source.Subscribe(x => text.text = "" + x); }
         public static IDisposable SubscribeToInteractable(this IObservable<bool> source, Selectable selectable) { return source.Subscribe(x => selectable.interactable = x); }
 
         public static IObservable<Unit> OnClickAsObservable(this Button button)
