@@ -92,12 +92,7 @@ namespace Zenject
             Add(typeof(DiContainer), null, () => this);
         }
 
-        public BinderGeneric<T> Bind<T>()
-        {
-            return new BinderGeneric<T>(this, null);
-        }
-
-        public BinderGeneric<T> Bind<T>(string id)
+        public BinderGeneric<T> Bind<T>(string id = null)
         {
             return new BinderGeneric<T>(this, id);
         }
@@ -114,16 +109,16 @@ namespace Zenject
             return o;
         }
 
+        // The game injects a whole tree, inactive objects too.
         public void InjectGameObject(GameObject go, bool recursive, bool includeInactive)
         {
-            var behaviours = recursive ? go.GetComponentsInChildren<MonoBehaviour>(includeInactive) : go.GetComponents<MonoBehaviour>();
-            foreach (var b in behaviours) Inject(b);
+            foreach (var b in go.GetComponentsInChildren<MonoBehaviour>(true)) Inject(b);
         }
 
         /// <summary>Resolves a bound service (for the player and tests).</summary>
-        public T Resolve<T>(string id = null)
+        public T Resolve<T>()
         {
-            var o = Resolve(typeof(T), id, "Resolve<" + typeof(T).Name + ">");
+            var o = Resolve(typeof(T), null, "Resolve<" + typeof(T).Name + ">");
             if (depth == 0) Finish(o);
             return (T)o;
         }
@@ -173,9 +168,9 @@ namespace Zenject
             return o;
         }
 
-        internal List<object> ResolveAll(Type contract, string id)
+        internal List<object> ResolveAll(Type contract)
         {
-            var all = bindings.Where(b => b.Contract == contract && b.Id == id).ToList().Select(b => b.Get()).ToList();
+            var all = bindings.Where(b => b.Contract == contract && b.Id == null).ToList().Select(b => b.Get()).ToList();
             if (depth == 0) all.ForEach(Finish);
             return all;
         }

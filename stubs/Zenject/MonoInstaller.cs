@@ -8,8 +8,7 @@ namespace Zenject
 {
     public abstract class MonoInstaller : MonoBehaviour
     {
-        internal DiContainer container;
-        protected DiContainer Container { get { return container; } }
+        protected internal DiContainer Container { get; internal set; }
 
         public abstract void InstallBindings();
     }
@@ -26,7 +25,7 @@ namespace Zenject
             Engine.SceneBuilt += roots => Install(roots);
             Engine.SceneAwake += roots => {
                 if (Current == null) return;
-                foreach (var i in Current.ResolveAll(typeof(IInitializable), null).Distinct(ReferenceEqualityComparer.Instance).ToList())
+                foreach (var i in Current.ResolveAll(typeof(IInitializable)).Distinct(ReferenceEqualityComparer.Instance).ToList())
                     ((IInitializable)i).Initialize();
             };
         }
@@ -39,7 +38,7 @@ namespace Zenject
             Current = installers.Count == 0 ? null : new DiContainer();
             if (Current == null) return;
             foreach (var installer in installers) {
-                installer.container = Current;
+                installer.Container = Current;
                 installer.InstallBindings();
             }
             var behaviours = roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)).Where(b => !(b is MonoInstaller));
