@@ -24,7 +24,6 @@ namespace UnityEngine
         public static implicit operator bool(Object exists) { return !Dead(exists); }
         public override bool Equals(object o) { return o is Object ? this == (Object)o : (object)o == null && destroyed; }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if (!Dead(obj)) Engine.destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
