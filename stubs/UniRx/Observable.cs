@@ -78,7 +78,7 @@ namespace UniRx
         }
 
         // Runs the coroutine: the first step at once, the rest on the engine's coroutines (AsyncOperation, Coroutine
-        // and CustomYieldInstruction are waited for). Emits at every yield when publishEveryYield, and once at the end.
+        // and WaitUntil are waited for). Emits at every yield when publishEveryYield, and once at the end.
         public static IObservable<Unit> ToObservable(this IEnumerator coroutine, bool publishEveryYield = false)
         {
             return Rx.Create<Unit>(o =>

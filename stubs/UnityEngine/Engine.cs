@@ -255,7 +255,7 @@ namespace UnityEngine
         {
             if (w is Coroutine) return ((Coroutine)w).done;
             if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
-            if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
+            if (w is WaitUntil) return ((WaitUntil)w).predicate();
             return true;
         }
 
@@ -389,15 +389,10 @@ namespace UnityEngine
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
     }
-    public abstract class CustomYieldInstruction
+    public sealed class WaitUntil
     {
-        public abstract bool keepWaiting { get; }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return !m_Predicate(); } }
+        internal readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
     }
 }
 
