@@ -57,7 +57,7 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         [SerializeField] string m_Text = "";
-        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public int fontSize = 14;
         public TextAnchor alignment;
     }
