@@ -14,19 +14,15 @@ public class CarnivalAdTests
 {
 	const string Entry = "Main/HUD/CarnivalManager/CarnivalEntry";
 
-	static bool Interactable(string path) { return Program.Find(path).GetComponent<Button>().interactable; }
-
-	static LotEconomyRunner TownHall(Game game) { return game.Get<GameService>().EconomyRunners.Values.First(r => r.myState.Active.Value); }
-
 	[Fact]
 	public void ACarnivalFromTheAdToThePayout()
 	{
 		var game = new Game();
 		var carnival = game.Get<CarnivalRunner>();
-		var lot = TownHall(game).myState;
+		var lot = game.Lot().myState;
 		game.Player.TutorialStep.Value = 3; // past the Carnival1 goal
-		Assert.False(Interactable(Entry)); // no ad is ready yet
-		game.Until(() => Interactable(Entry));
+		Assert.False(game.Interactable(Entry)); // no ad is ready yet
+		game.Until(() => game.Interactable(Entry));
 		game.Run("click " + Entry);
 		Assert.Equal(Menu.Carnival, game.Get<UIState>().MenuOpen.Value);
 		game.Run("call Main/Menus/Carnival/CarnivalInfoManager CarnivalInfoManager.TryShowAd");
@@ -50,7 +46,7 @@ public class CarnivalAdTests
 	{
 		var game = new Game();
 		var carnival = game.Get<CarnivalRunner>();
-		var lot = TownHall(game);
+		var lot = game.Lot();
 		// At the step after the Carnival1 goal, with no ad ready, the event starts without an ad.
 		game.Player.TutorialStep.Value = 3;
 		game.Run("call Main/Menus/Carnival/CarnivalInfoManager CarnivalInfoManager.TryShowAd");
@@ -85,11 +81,7 @@ public class CarnivalAdTests
 		var networks = new List<AdNetwork>();
 		ads.AdStarted.Subscribe(a => networks.Add(a.network));
 		for (int i = 1; i <= 30; i++)
-		{
-			game.Until(() => ads.AdReady.Value);
-			game.Run("call Main/HUD/AdManager AdManager.ShowTaxbreakAd");
-			game.Until(() => game.Player.AdsInLifetime == i);
-		}
+			game.Watch("call Main/HUD/AdManager AdManager.ShowTaxbreakAd");
 		// The first ad uses the first weight row; AppLovin weighs 0 in the row after it.
 		Assert.DoesNotContain(AdNetwork.AppLovin, networks.Skip(1));
 		Assert.Contains(AdNetwork.UnityAds, networks);
@@ -108,22 +100,18 @@ public class CarnivalAdTests
 	{
 		var game = new Game();
 		game.Player.TutorialStep.Value = 9;
-		var ads = game.Get<AdService>();
 		bool daily = false;
 		game.Get<FrequencyCaps>().placementEnabledByCapping(AdPlacement.dailydouble).Subscribe(b => daily = b);
-		game.Until(() => Interactable(Entry));
-		game.Run("call Main/HUD/AdManager AdManager.ShowCarnivalAd");
-		game.Until(() => game.Player.AdsInLifetime == 1);
+		game.Until(() => game.Interactable(Entry));
+		game.Watch("call Main/HUD/AdManager AdManager.ShowCarnivalAd");
 		Engine.Run(100); // the event is over, the 2 minute cooldown is not
-		Assert.False(Interactable(Entry));
+		Assert.False(game.Interactable(Entry));
 		Engine.Run(25);
-		Assert.True(Interactable(Entry));
+		Assert.True(game.Interactable(Entry));
 		for (int i = 2; i <= 6; i++)
 		{
 			Assert.True(daily);
-			game.Until(() => ads.AdReady.Value);
-			game.Run("call Main/HUD/AdManager AdManager.ShowDailyDoubleAd");
-			game.Until(() => game.Player.AdsInLifetime == i);
+			game.Watch("call Main/HUD/AdManager AdManager.ShowDailyDoubleAd");
 		}
 		Engine.Run(60); // 5 a day, no cooldown
 		Assert.False(daily);

@@ -13,8 +13,6 @@ public class EconomyTests
 	const string TaxbreakAd = "call Main/HUD/AdManager AdManager.ShowTaxbreakAd";
 	const long Second = 10000000L;
 
-	static LotEconomyRunner town(Game game) { return game.Get<GameService>().EconomyRunners[1]; }
-
 	/// <summary>A new game whose ad networks have had time (their 2 s polls) to get ads ready.</summary>
 	static Game withAd()
 	{
@@ -24,14 +22,6 @@ public class EconomyTests
 		return game;
 	}
 
-	/// <summary>Shows an ad and runs until it has been watched to the end.</summary>
-	static void watch(Game game, string command)
-	{
-		var watched = game.Player.AdsInLifetime;
-		game.Run(command);
-		game.Until(() => game.Player.AdsInLifetime > watched);
-	}
-
 	[Fact]
 	public void CollectingARoundAddsItsProfitToTheMoneyAndStartsTheNextRound()
 	{
@@ -39,20 +29,20 @@ public class EconomyTests
 		// A new town hall holds its first profit, 1.
 		game.Run(Collect);
 		Assert.Equal("1", game.Text("Main/HUD/PlayerMoneyText"));
-		Assert.False(Program.Find(Profit + "ProfitAmount").activeSelf);
+		Assert.False(game.Shown(Profit + "ProfitAmount"));
 		game.Run("wait 2.1");
 		Assert.Equal("5", game.Text(Profit + "ProfitAmount"));
 		game.Run(Collect);
 		Assert.Equal("6", game.Text("Main/HUD/PlayerMoneyText"));
-		Assert.False(Program.Find(Profit + "ProfitAmount").activeSelf);
-		Assert.InRange(town(game).timeLeft.Value, 1, 2 * Second);
+		Assert.False(game.Shown(Profit + "ProfitAmount"));
+		Assert.InRange(game.Lot().timeLeft.Value, 1, 2 * Second);
 	}
 
 	[Fact]
 	public void RoundsFollowTheLevelsAndMilestonesAndAutomatedLotsCollectThemUntilACarnivalTakesTheMoney()
 	{
 		var game = new Game();
-		var lot = town(game);
+		var lot = game.Lot();
 		Assert.Equal(2 * Second, lot.fullRoundLength.Value);
 		Assert.Equal((BigDouble)5, lot.currentRoundProfit.Value);
 		// Level 10 is a construction milestone: profit x2.
@@ -80,10 +70,10 @@ public class EconomyTests
 		game.Player.TutorialStep.Value = 5;
 		game.Run("click Main/HUD/TaxBreaksWorldManager/TaxBreakEntry");
 		Assert.Equal(Menu.TaxBreaks, game.Get<UIState>().MenuOpen.Value);
-		watch(game, "call Main/Menus/TaxBreaks/TaxBreaksPopupManager TaxBreaksPopupManager.TryShowAd");
+		game.Watch("call Main/Menus/TaxBreaks/TaxBreaksPopupManager TaxBreaksPopupManager.TryShowAd");
 		Assert.Equal("4h 0m 0s ", game.Text("Main/HUD/TaxBreaksWorldManager/TaxbreakTimerText"));
 		Assert.True(Program.Find("Main/HUD/TaxBreaksWorldManager/TaxBreakActive").activeSelf);
-		Assert.Equal((BigDouble)10, town(game).currentRoundProfit.Value);
+		Assert.Equal((BigDouble)10, game.Lot().currentRoundProfit.Value);
 		game.Run(Collect);
 		game.Run("wait 2.1");
 		Assert.Equal("10", game.Text(Profit + "ProfitAmount"));
@@ -94,10 +84,10 @@ public class EconomyTests
 	{
 		var game = withAd();
 		var timer = game.Player.TaxbreakTimer;
-		watch(game, TaxbreakAd);
-		watch(game, TaxbreakAd);
+		game.Watch(TaxbreakAd);
+		game.Watch(TaxbreakAd);
 		Assert.InRange(timer.Value, 6 * 3600 - 3, 6 * 3600);
-		for (int i = 0; i < 4; i++) watch(game, TaxbreakAd);
+		for (int i = 0; i < 4; i++) game.Watch(TaxbreakAd);
 		Assert.InRange(timer.Value, 12 * 3600 - 2, 12 * 3600);
 		Assert.Equal(6, game.Player.LifetimeTaxbreaks.Value);
 		var before = timer.Value;
@@ -109,14 +99,14 @@ public class EconomyTests
 		game.Run("wait 2");
 		Assert.Equal(0, timer.Value);
 		Assert.Equal(1f, game.Get<TaxbreakRunner>().TaxbreakProfitMultiplier.Value);
-		Assert.Equal((BigDouble)5, town(game).currentRoundProfit.Value);
+		Assert.Equal((BigDouble)5, game.Lot().currentRoundProfit.Value);
 	}
 
 	[Fact]
 	public void TimeAwayCreditsTheRoundsAndTheDailyDoubleAdDoublesThem()
 	{
 		var game = withAd();
-		var lot = town(game);
+		var lot = game.Lot();
 		// Power automates the lot (as the power unlock does); its first round starts now.
 		lot.myState.PowerLevel.Value = 1;
 		game.Run("away 3600");
@@ -126,7 +116,7 @@ public class EconomyTests
 		Assert.Equal(Menu.WelcomeBackPopup, game.Get<UIState>().MenuOpen.Value);
 		Assert.Equal("9.00K", game.Text("Main/Menus/WelcomeBackPopup/WelcomeBackManager/GoldEarnedText"));
 		Assert.True(Program.Find("Main/Menus/WelcomeBackPopup/WelcomeBackManager/DoubleButton").activeSelf);
-		watch(game, "call Main/Menus/WelcomeBackPopup/WelcomeBackManager WelcomeBackManager.DoubleButtonClicked");
+		game.Watch("call Main/Menus/WelcomeBackPopup/WelcomeBackManager WelcomeBackManager.DoubleButtonClicked");
 		Assert.Equal((BigDouble)18002, lot.myState.AccumulatedProfit.Value);
 		game.Run(Collect);
 		Assert.Equal((BigDouble)18002, game.Player.Money.Value);
@@ -136,7 +126,7 @@ public class EconomyTests
 	public void AManualLotHoldsOneRoundAwayAndTheTaxBreakAddsItsShareOfTheRoundsItCovered()
 	{
 		var game = withAd();
-		var lot = town(game);
+		var lot = game.Lot();
 		game.Run(Collect);
 		game.Run("away 60");
 		game.Run("wait 0.5");
@@ -146,13 +136,13 @@ public class EconomyTests
 
 		// The 4 h tax break ends while away: the covered rounds earn their share on top.
 		game.Run(Collect);
-		watch(game, TaxbreakAd);
+		game.Watch(TaxbreakAd);
 		game.Run("away 20000");
 		Assert.Equal((BigDouble)10, lot.myState.AccumulatedProfit.Value);
 
 		game.Run(Collect);
 		lot.myState.PowerLevel.Value = 1;
-		watch(game, TaxbreakAd);
+		game.Watch(TaxbreakAd);
 		game.Run("away 20000");
 		// 10000 rounds of 5, and the 7200 (less one a second the timer ran) under the tax break earn
 		// 5 more.
@@ -163,13 +153,13 @@ public class EconomyTests
 	public void ANewStartAfterTimeAwayCountsTheTaxBreakOnlyForTheTimeItRan()
 	{
 		var game = new Game();
-		town(game).myState.PowerLevel.Value = 1;
+		game.Lot().myState.PowerLevel.Value = 1;
 		game.Player.TaxbreakTimer.Value = 100;
 		game.Run("pause");
 		UnbiasedTime.Instance.secondsMovedForward += 3600;
 		var again = new Game(game.Data);
 		// The first profit, 1, about 1800 rounds of 5, and the 50 under the tax break earn 5 more.
-		Assert.InRange(town(again).myState.AccumulatedProfit.Value.ToFloat(), 9251, 9281);
+		Assert.InRange(again.Lot().myState.AccumulatedProfit.Value.ToFloat(), 9251, 9281);
 		Assert.Equal(0, again.Player.TaxbreakTimer.Value);
 		Assert.Equal(Menu.WelcomeBackPopup, again.Get<UIState>().MenuOpen.Value);
 	}

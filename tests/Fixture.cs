@@ -18,7 +18,7 @@ public class Game
 
 	public Game(string data = null)
 	{
-		Data = data ?? Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid(), "save");
+		Data = data ?? Path.Combine(NewFolder(), "save");
 		Scenes.Start(Data);
 		Until(() => Started);
 	}
@@ -32,10 +32,29 @@ public class Game
 
 	public PlayerData Player { get { return Get<PlayerData>(); } }
 
+	/// <summary>A lot's economy runner; lot 1 is the town hall.</summary>
+	public LotEconomyRunner Lot(int id = 1) { return Get<GameService>().EconomyRunners[id]; }
+
+	/// <summary>A new temporary folder's path, for save folders of the test's own.</summary>
+	public static string NewFolder() { return Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid()); }
+
 	/// <summary>Runs a player command (click, hold, call, wait, show, ...).</summary>
 	public string Run(string command) { return Program.Run(command); }
 
 	public string Text(string path) { return Program.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+
+	public bool Shown(string path) { return Program.Find(path).activeInHierarchy; }
+
+	public bool Interactable(string path) { return Program.Find(path).GetComponent<UnityEngine.UI.Button>().interactable; }
+
+	/// <summary>Shows an ad once one is ready and runs until it has been watched to the end.</summary>
+	public void Watch(string command)
+	{
+		Until(() => Get<AdService>().AdReady.Value);
+		var watched = Player.AdsInLifetime;
+		Run(command);
+		Until(() => Player.AdsInLifetime > watched);
+	}
 
 	/// <summary>Runs frames until the condition holds, at most a minute of game time.</summary>
 	public void Until(Func<bool> condition)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Big;
 using UniRx;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -24,10 +23,6 @@ public class LotTests
 
 	public LotTests() { game.Get<UIState>().Notifications.Subscribe(banners.Add); }
 
-	LotEconomyRunner Lot(int id) { return game.Get<GameService>().EconomyRunners[id]; }
-
-	bool Shown(string path) { return Program.Find(path).activeInHierarchy; }
-
 	[Fact]
 	public void UnlockingALotTakesItsCostBuildsItAndStartsItsProduction()
 	{
@@ -36,28 +31,28 @@ public class LotTests
 		int erected = player.BuildingsErected.Value, constructed = player.LifetimeConstructed.Value;
 		player.Money.Value = 9;
 		game.Run("click " + unlock);
-		Assert.False(Program.Find(unlock).GetComponent<Button>().interactable);
-		Assert.False(Lot(2).myState.Active.Value);
+		Assert.False(game.Interactable(unlock));
+		Assert.False(game.Lot(2).myState.Active.Value);
 		Assert.Equal("9", game.Text(Money));
 
 		player.Money.Value = 15;
 		game.Run("click " + unlock);
 		Assert.Equal("5", game.Text(Money));
-		Assert.True(Lot(2).myState.Active.Value);
-		Assert.False(Shown(unlock));
+		Assert.True(game.Lot(2).myState.Active.Value);
+		Assert.False(game.Shown(unlock));
 		Assert.Equal(erected + 1, player.BuildingsErected.Value);
 		Assert.Equal(constructed + 1, player.LifetimeConstructed.Value);
-		Assert.True(Shown("Main/City/Buildings/Lot2/Bsns_BakeryLvl1(Clone)"));
+		Assert.True(game.Shown("Main/City/Buildings/Lot2/Bsns_BakeryLvl1(Clone)"));
 		Assert.Equal("Bakery is open!", game.Text("Main/Menus/StructureIntroSequenceManager/BusinessFoundText"));
 		game.Run("click " + Toggles + "ConstructToggle");
-		Assert.True(Shown("Main/City/ConstructMenu/Construct/Lot2/ConstructOverlay(Clone)"));
+		Assert.True(game.Shown("Main/City/ConstructMenu/Construct/Lot2/ConstructOverlay(Clone)"));
 		game.Run("wait 3.1");
 		Assert.Equal("10", game.Text("Main/City/Profit/Lot2/ProfitOverlay(Clone)/ProfitAmount"));
 
 		game.Run("pause");
 		var again = new Game(game.Data);
-		Assert.True(again.Get<GameService>().EconomyRunners[2].myState.Active.Value);
-		Assert.False(Shown(unlock));
+		Assert.True(again.Lot(2).myState.Active.Value);
+		Assert.False(game.Shown(unlock));
 	}
 
 	[Fact]
@@ -66,13 +61,13 @@ public class LotTests
 		const string unlock = "Main/City/PowerUnlock/Lot1/PowerUnlockOverlay(Clone)";
 		game.Player.Money.Value = 24;
 		game.Run("click " + unlock);
-		Assert.False(Lot(1).myState.Automated.Value);
+		Assert.False(game.Lot().myState.Automated.Value);
 
 		game.Player.Money.Value = 40;
 		game.Run("click " + unlock);
 		Assert.Equal("15", game.Text(Money));
-		Assert.True(Lot(1).Automated.Value);
-		Assert.False(Shown(unlock));
+		Assert.True(game.Lot().Automated.Value);
+		Assert.False(game.Shown(unlock));
 		game.Run("click " + Toggles + "PowerToggle");
 		Assert.Equal("1", game.Text(Power1 + "/CurrentLevelText"));
 		// The round restarts by itself: three rounds of 5 pile up on the first collect's 1.
@@ -80,13 +75,13 @@ public class LotTests
 		Assert.Equal("16", game.Text("Main/City/Profit/Lot1/ProfitOverlay(Clone)/ProfitAmount"));
 
 		game.Run("pause");
-		Assert.True(new Game(game.Data).Get<GameService>().EconomyRunners[1].Automated.Value);
+		Assert.True(new Game(game.Data).Lot().Automated.Value);
 	}
 
 	[Fact]
 	public void HoldingConstructBuysLevelsAtTheirPricesAndAMilestoneDoublesTheProfit()
 	{
-		var runner = Lot(1);
+		var runner = game.Lot();
 		var profit = runner.currentRoundProfit.Value;
 		var price = runner.CurrentConstructionPrice.Value;
 		long level = 1;
@@ -111,27 +106,27 @@ public class LotTests
 		game.Run("frames 5");
 		Engine.PointerUp(Program.Find(Construct1));
 		Assert.Equal(reached + 1, level);
-		Assert.False(Program.Find(Construct1 + "/AddButton").GetComponent<Button>().interactable);
+		Assert.False(game.Interactable(Construct1 + "/AddButton"));
 	}
 
 	[Fact]
 	public void AShortageSuspendsAutomationUntilHeldPowerReachesItsRequirementAndPowerMilestonesCutTheRound()
 	{
-		var runner = Lot(1);
+		var runner = game.Lot();
 		runner.myState.PowerLevel.Value = 5;
 		runner.myState.ConstructionLevel.Value = 25;
 		// The construction milestone at 25 asks for the first power level priced above its own.
 		Assert.Equal(6, runner.PowerRequirement.Value);
 		Assert.True(runner.myState.Automated.Value);
 		Assert.False(runner.Automated.Value);
-		Assert.True(Shown(Shortage1) && Shown(Warning));
+		Assert.True(game.Shown(Shortage1) && game.Shown(Warning));
 
 		game.Player.Money.Value = 1000;
 		game.Run("click " + Toggles + "PowerToggle");
 		game.Run("hold " + Power1 + " 2");
 		Assert.InRange(runner.myState.PowerLevel.Value, 10, 24);
 		Assert.True(runner.Automated.Value);
-		Assert.False(Shown(Shortage1) || Shown(Warning));
+		Assert.False(game.Shown(Shortage1) || game.Shown(Warning));
 		Assert.Contains("Milestone! Production time 75%", banners);
 		// Two milestones of 0.75 cut the 2 s round.
 		Assert.InRange(runner.fullRoundLength.Value, 11249000, 11251000);
@@ -140,7 +135,7 @@ public class LotTests
 	[Fact]
 	public void AShortageIsPricedInSecondsOfTheCityEarningsAndFixedWithGems()
 	{
-		var runner = Lot(1);
+		var runner = game.Lot();
 		var service = game.Get<GameService>();
 		// A prestiged lot whose power unlock and six missing levels cost many seconds of earnings.
 		runner.myState.UpgradeCostMultiplier.Value = 1e6;
@@ -161,6 +156,6 @@ public class LotTests
 		Assert.Equal(3, game.Player.Gems.Value);
 		Assert.Equal(6, runner.myState.PowerLevel.Value);
 		Assert.True(runner.Automated.Value);
-		Assert.False(Shown("Main/Menus/InstaShortageManager") || Shown(Shortage1) || Shown(Warning));
+		Assert.False(game.Shown("Main/Menus/InstaShortageManager") || game.Shown(Shortage1) || game.Shown(Warning));
 	}
 }

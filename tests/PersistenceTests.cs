@@ -4,48 +4,22 @@ using System.Linq;
 using Big;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
 /// <summary>
-/// Issue 8: the save and its backup, the config cache and the session clock, with the classes
-/// bound as MainDependencyInstaller binds them, in a save folder of the test's own.
+/// Issue 8: the save and its backup, the config cache and the session clock, as the started game
+/// holds them.
 /// </summary>
 public class PersistenceTests
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "persistence-" + Guid.NewGuid());
-
-	DiContainer mainScene()
-	{
-		Engine.PersistentDataPath = dir;
-		var c = new DiContainer();
-		c.Bind<GameObject>("Root").ToInstance(new GameObject("Root"));
-		single<EncryptorImpl>(c);
-		c.Bind<GameSettings>().ToSingleFactory<GameSettingsFactory>();
-		single<TimeService>(c);
-		single<Economies>(c);
-		single<BuildingStateLoader>(c);
-		single<PlayerDataLoader>(c);
-		single<UpgradeParser>(c);
-		single<SuitCaseParser>(c);
-		single<SessionService>(c);
-		single<SaveLoad>(c);
-		single<StringCache>(c);
-		c.Bind<BaseData>().ToSingleFactory<PlayerDataFactory, PlayerData>();
-		c.Bind<PlayerData>().ToSingleFactory<PlayerDataFactory>();
-		return c;
-	}
-
-	static void single<T>(DiContainer c) where T : class { c.Bind<T>().ToSingle(); c.BindAllInterfacesToSingle<T>(); }
-
 	[Fact]
 	public void ANewPlayerSavesAndLoadsBackThroughPlayerDataLoader()
 	{
-		var scene = mainScene();
-		var player = scene.Resolve<PlayerData>();
+		var game = new Game();
+		var player = game.Player;
 		// A new player has the loader's fallbacks and a lot on every spot, the town hall built.
 		Assert.Equal(1, player.LifetimeConstructed.Value);
-		Assert.Equal(scene.Resolve<GameSettings>().NormalSuitcaseInitialCoinCost, player.SuitcasePrice.Value);
-		Assert.Equal(scene.Resolve<Economies>().BuildingSpots.Count, player.CityState.Count);
+		Assert.Equal(game.Get<GameSettings>().NormalSuitcaseInitialCoinCost, player.SuitcasePrice.Value);
+		Assert.Equal(game.Get<Economies>().BuildingSpots.Count, player.CityState.Count);
 		Assert.Single(player.CityState, l => l.ConstructionLevel.Value > 0);
 
 		var lot = player.CityState.Last();
@@ -60,15 +34,14 @@ public class PersistenceTests
 		player.Gems.Value = 42;
 		player.Language = "German";
 		player.AdsWatched.Add(new AdHistory { placement = AdPlacement.taxbreak, time = 638123456789012399L });
-		Engine.Run(1);
-		scene.Resolve<SaveLoad>().Save(player, "test");
-		Assert.DoesNotContain("Money", File.ReadAllText(Path.Combine(dir, "saveGame.idl")));
+		game.Get<SaveLoad>().Save(player, "test");
+		Assert.DoesNotContain("Money", File.ReadAllText(Path.Combine(game.Data, "saveGame.idl")));
 
-		var loaded = mainScene().Resolve<PlayerData>();
+		var loaded = (PlayerData)game.Get<SaveLoad>().Load();
 		Assert.Equal(player.playerId, loaded.playerId);
 		Assert.Equal("test", loaded.LastSavedBy);
-		// Save stamps the time it was made, a second after the player was.
-		Assert.InRange(TimeSpan.FromTicks(loaded.LastSaved - loaded.InstallTime).TotalSeconds, 0.9, 1.1);
+		// Save stamps the time it was made.
+		Assert.Equal(game.Get<TimeService>().NowTicks(), loaded.LastSaved);
 		Assert.Equal(BigDouble.create(1.5, 300), loaded.Money.Value);
 		Assert.Equal(42, loaded.Gems.Value);
 		Assert.Equal("German", loaded.Language);
@@ -89,19 +62,19 @@ public class PersistenceTests
 	[Fact]
 	public void ADamagedSaveLoadsTheBackupAndWithBothDamagedANewPlayer()
 	{
-		var scene = mainScene();
-		var saveLoad = scene.Resolve<SaveLoad>();
-		var player = scene.Resolve<PlayerData>();
+		var game = new Game();
+		var saveLoad = game.Get<SaveLoad>();
+		var player = game.Player;
 		player.Gems.Value = 7;
 		saveLoad.Save(player, "test");
 		// A write cut short leaves half a file.
-		var save = Path.Combine(dir, "saveGame.idl");
+		var save = Path.Combine(game.Data, "saveGame.idl");
 		File.WriteAllText(save, File.ReadAllText(save).Substring(0, 40));
 		var fromBackup = (PlayerData)saveLoad.Load();
 		Assert.Equal(player.playerId, fromBackup.playerId);
 		Assert.Equal(7, fromBackup.Gems.Value);
 
-		File.WriteAllText(Path.Combine(dir, "saveGameBak.idl"), "not a save");
+		File.WriteAllText(Path.Combine(game.Data, "saveGameBak.idl"), "not a save");
 		var fresh = (PlayerData)saveLoad.Load();
 		Assert.NotEqual(player.playerId, fresh.playerId);
 		Assert.Equal(0, fresh.Gems.Value);
@@ -110,7 +83,8 @@ public class PersistenceTests
 	[Fact]
 	public void TheConfigCacheIsSharedByEveryInstanceAndFallsBackToTheBundledData()
 	{
-		var cache = mainScene().Resolve<StringCache>();
+		Engine.PersistentDataPath = Game.NewFolder();
+		var cache = new StringCache();
 		var bundled = Resources.Load<TextAsset>("Config/texts").text;
 		Assert.Equal(bundled, cache.Get("Config/texts"));
 		Assert.Equal(Resources.Load<TextAsset>("Settings").text, cache.Get("Settings"));
@@ -126,24 +100,20 @@ public class PersistenceTests
 	[Fact]
 	public void SessionsStartOnLaunchAndOnResumeAndSumThePlayTimeUpToEachSave()
 	{
-		var scene = mainScene();
-		var player = scene.Resolve<PlayerData>();
-		var session = scene.Resolve<SessionService>();
-		session.Initialize();
-		Engine.Frame();
+		var game = new Game();
+		var player = game.Player;
+		var session = game.Get<SessionService>();
 		Assert.Equal(1, player.SessionNumber.Value);
 		Assert.True(session.newUser.Value);
 
-		Engine.Run(60);
-		scene.Resolve<SaveLoad>().Save(player, "app_pause");
-		Engine.SetPaused(true);
-		UnbiasedTime.Instance.secondsMovedForward += 3600;
-		Engine.SetPaused(false);
-		Engine.Frame();
-		Engine.Frame();
+		var start = player.LastSessionStart.Value;
+		game.Run("wait 60");
+		// The pause saves.
+		game.Run("away 3600");
 		Assert.Equal(2, player.SessionNumber.Value);
 		Assert.False(session.newUser.Value);
-		Assert.InRange(TimeSpan.FromTicks(player.SumOfPreviousSessionTimes.Value).TotalSeconds, 59.9, 60.1);
+		Assert.Equal(player.LastSaved - start, player.SumOfPreviousSessionTimes.Value);
+		Assert.InRange(TimeSpan.FromTicks(player.SumOfPreviousSessionTimes.Value).TotalSeconds, 60, 61);
 		Assert.InRange(TimeSpan.FromTicks(session.TicksSinceLastSave()).TotalSeconds, 3600, 3600.1);
 	}
 }

@@ -11,8 +11,6 @@ public class ProgressTests
 	const string Card = "Main/Menus/StructureSelectMenuManager/BusinessInventory/StructureCardRare(Clone)/";
 	const string Town = "Main/Menus/TownUpgrades/";
 
-	static bool Interactable(string path) { return Program.Find(path).GetComponent<Button>().interactable; }
-
 	/// <summary>A game whose town hall lot (earnings 32e16, cost multiplier 1.5) has the City Hall unlocked, its card open.</summary>
 	static Game ReplaceMenu(out LotState lot)
 	{
@@ -63,7 +61,7 @@ public class ProgressTests
 		Assert.Equal(BigString.ToString(love - 5000, 2), game.Text(Card + "LoveGained"));
 
 		game.Player.Money.Value = 2999;
-		Assert.False(Interactable(Card + "ReplaceButton"));
+		Assert.False(game.Interactable(Card + "ReplaceButton"));
 		game.Run("click " + Card + "ReplaceButton");
 		game.Run("wait 3");
 		Assert.Equal(2999, game.Player.Money.Value.ToFloat());
@@ -75,10 +73,10 @@ public class ProgressTests
 	public void CoinUpgradesCycleTheirPricesAndBoostTheLots()
 	{
 		var game = new Game();
-		var runner = game.Get<GameService>().EconomyRunners[1];
+		var runner = game.Lot();
 		var (profit, length) = (runner.currentRoundProfit.Value, runner.fullRoundLength.Value);
 		game.Run("call Main/HUD HudManager.OpenParentMenu TownUpgrades");
-		Assert.False(Interactable(Town + "CoinUpgradeManager/BuyButton"));
+		Assert.False(game.Interactable(Town + "CoinUpgradeManager/BuyButton"));
 		Assert.DoesNotContain("UpgradeNotification", game.Run("show Main/HUD/TownUpgradeManager"));
 		game.Player.Money.Value = 3e6;
 		Assert.Contains("UpgradeNotification", game.Run("show Main/HUD/TownUpgradeManager"));
@@ -95,7 +93,7 @@ public class ProgressTests
 		Assert.Equal("12%", game.Text(Town + "LoveInfoManager/BoostPerLovePoint"));
 		Assert.Equal(3, game.Player.CoinUpgrades.Value);
 		Assert.Equal(5e5, game.Player.Money.Value.ToFloat());
-		Assert.False(Interactable(Town + "CoinUpgradeManager/BuyButton"));
+		Assert.False(game.Interactable(Town + "CoinUpgradeManager/BuyButton"));
 	}
 
 	[Fact]

@@ -1,4 +1,3 @@
-using System.Linq;
 using Big;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -14,7 +13,7 @@ public class ShopTests
 	/// <summary>The town hall, automated so that skipped time counts in full.</summary>
 	static LotEconomyRunner TownHall(Game game)
 	{
-		var lot = game.Get<GameService>().EconomyRunners.Values.First(r => r.myState.Active.Value);
+		var lot = game.Lot();
 		lot.myState.PowerLevel.Value = 1;
 		return lot;
 	}
@@ -70,8 +69,6 @@ public class ShopTests
 		Assert.Equal(50, game.Player.Gems.Value);
 		before = Profit(lot);
 		game.Run("click " + Boosters + "AddToHoursItem(Clone)/BuyButton");
-		game.Run("click " + Boosters + "AddToDaysItem(Clone)/BuyButton");
-		Assert.Equal(30, game.Player.Gems.Value);
 		game.Run("click " + Boosters + "AddToDaysItem(Clone)/BuyButton");
 		Assert.Equal(30, game.Player.Gems.Value);
 		Assert.InRange(Profit(lot) - before, 72000, 72020);

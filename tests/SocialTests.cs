@@ -26,8 +26,6 @@ public class SocialTests
 
 	static string Banners(Game game) { return game.Run("show Main/HUD/NotificationBannerPoolTransform"); }
 
-	static bool Active(string path) { return Program.Find(path).activeInHierarchy; }
-
 	// Issue 30
 
 	[Fact]
@@ -38,7 +36,7 @@ public class SocialTests
 		Assert.Contains("Connected to Facebook", Banners(game));
 		Assert.Equal(3, game.Player.FBPlayers.Count);
 		Assert.True(File.Exists(Path.Combine(game.Data, "100000000000013.png")));
-		var lot = game.Get<GameService>().EconomyRunners.Values.First();
+		var lot = game.Lot();
 		lot.myState.ConstructionLevel.Value = 30;
 		var profit = lot.currentRoundProfit.Value.ToFloat();
 
@@ -49,13 +47,13 @@ public class SocialTests
 		Assert.Equal("2", game.Text("Main/HUD/FacebookManager/HUDPopulationAmount"));
 		Assert.Equal("4%", game.Text("Main/HUD/FacebookManager/CurrentProfitBoostAmount"));
 		Assert.Equal(Math.Round(profit * 1.04), lot.currentRoundProfit.Value.ToFloat());
-		Assert.True(Active("Main/City/SocialCar1"));
+		Assert.True(game.Shown("Main/City/SocialCar1"));
 
 		game.Run("call Main/HUD/SettingsPopupManager SettingsPopupManager.FacebookLogOut");
 		Assert.Contains("Logged out of Facebook", Banners(game));
 		Assert.Equal("0%", game.Text("Main/HUD/FacebookManager/CurrentProfitBoostAmount"));
 		Assert.Equal(profit, lot.currentRoundProfit.Value.ToFloat());
-		Assert.True(Active("Main/HUD/FacebookManager/FacebookLoginButton"));
+		Assert.True(game.Shown("Main/HUD/FacebookManager/FacebookLoginButton"));
 	}
 
 	[Fact]
@@ -68,7 +66,7 @@ public class SocialTests
 		game.Run("wait 1");
 		Assert.False(game.Get<FacebookService>().IsLoggedToFacebook.Value);
 		Assert.NotEqual(Menu.Population, game.Get<UIState>().MenuOpen.Value);
-		Assert.True(Active("Main/HUD/FacebookManager/FacebookLoginButton"));
+		Assert.True(game.Shown("Main/HUD/FacebookManager/FacebookLoginButton"));
 
 		game.Player.FBId.Value = "another account";
 		game.Player.FBPlayers.Add("1", new FBPlayer("1", "Stranger", true, true));
@@ -101,7 +99,7 @@ public class SocialTests
 		game.Until(() => gifting.ReceiveItems.Count == 0 && !gifting.BlockingState.Value);
 		Assert.Equal(3, rewards);
 		Assert.Equal(3, game.Player.LifeTimeGiftsOpened);
-		Assert.True(Active("Main/Menus/MailboxPopup/NoNewMailItem"));
+		Assert.True(game.Shown("Main/Menus/MailboxPopup/NoNewMailItem"));
 		game.Get<FacebookService>().GetAllRequests();
 		game.Until(() => game.Get<FacebookService>().GiftsFetched.Value);
 		Assert.Empty(game.Get<FacebookService>().GetGifts());
@@ -120,7 +118,7 @@ public class SocialTests
 		{
 			game.Run("network off");
 			game.Run("wait 1.1");
-			Assert.True(Active("Main/Menus/MailboxPopup/NoConnection"));
+			Assert.True(game.Shown("Main/Menus/MailboxPopup/NoConnection"));
 			var alice = gifting.ReceiveItems.First(i => i.Gift.FromName == "Alice Sample");
 			alice.OpenOne();
 			Assert.True(alice.FailedToOpen);
@@ -176,18 +174,16 @@ public class SocialTests
 
 	// Issue 32
 
-	static string Devices() { return Path.Combine(Path.GetTempPath(), "devices-" + Guid.NewGuid()); }
-
 	static CloudSyncPopupManager SyncPopup(Game game)
 	{
-		game.Until(() => Active("Main/Menus/CloudSyncPopup/CloudSyncPopupManager/ReadyToSync"));
+		game.Until(() => game.Shown("Main/Menus/CloudSyncPopup/CloudSyncPopupManager/ReadyToSync"));
 		return Program.Find("Main/Menus/CloudSyncPopup/CloudSyncPopupManager").GetComponent<CloudSyncPopupManager>();
 	}
 
 	[Fact]
 	public void KeepingTheLocalGameUploadsItAndTheOtherDeviceAdoptsItAtStart()
 	{
-		var devices = Devices();
+		var devices = Game.NewFolder();
 		var b = LoggedIn(Path.Combine(devices, "b"));
 		b.Run("pause");
 		// Logging in from Population finds the other device's cloud save: a conflict.
@@ -206,7 +202,7 @@ public class SocialTests
 	[Fact]
 	public void ASecondDevicesOwnProgressConflictsAtStartAndTakingTheCloudGameReloadsIt()
 	{
-		var devices = Devices();
+		var devices = Game.NewFolder();
 		var b = LoggedIn(Path.Combine(devices, "b"));
 		b.Player.Gems.Value = 77;
 		b.Run("pause");
@@ -224,7 +220,7 @@ public class SocialTests
 	[Fact]
 	public void ACloudSaveOfANewerFileVersionBringsUpTheForceUpdateDialogAtStart()
 	{
-		var b = LoggedIn(Path.Combine(Devices(), "b"));
+		var b = LoggedIn(Path.Combine(Game.NewFolder(), "b"));
 		b.Run("pause");
 		var file = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(b.Data), "cloud")).Single();
 		File.WriteAllText(file, File.ReadAllText(file).Replace("\"SaveFileVersion\":1", "\"SaveFileVersion\":2"));

@@ -46,7 +46,7 @@ public class StartTests
 		Engine.Version = "0.0.9";
 		try
 		{
-			Scenes.Start(Path.Combine(Path.GetTempPath(), "game-" + System.Guid.NewGuid(), "save"));
+			Scenes.Start(Path.Combine(Game.NewFolder(), "save"));
 			Engine.Run(30);
 			Assert.NotNull(MobileNativePopups.Open);
 			Assert.DoesNotContain(Engine.Roots, r => r.name == "Main");

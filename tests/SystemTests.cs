@@ -19,7 +19,7 @@ public class SystemTests
 
 	static void Unlock(Game game, int lot)
 	{
-		game.Get<GameService>().AddFundsGold(game.Get<GameService>().EconomyRunners[lot].ConstructUnlockPrice.Value);
+		game.Get<GameService>().AddFundsGold(game.Lot(lot).ConstructUnlockPrice.Value);
 		game.Run("click Main/City/Unlock/Lot" + lot + "/UnlockOverlay(Clone)");
 	}
 
@@ -154,11 +154,11 @@ public class SystemTests
 		{
 			var again = new Game(game.Data);
 			Assert.Equal("1.23K", again.Text("Main/HUD/PlayerMoneyText"));
-			Assert.True(again.Get<GameService>().EconomyRunners[2].myState.Active.Value);
+			Assert.True(again.Lot(2).myState.Active.Value);
 			Assert.True(Program.Find("Main/HUD/DebugManager/DebugButton").activeSelf);
 			again.Run("call Main/HUD/DebugManager DebugManager.ResetSave");
 			again.Until(() => again.Started && again.Player.Money.Value == 0);
-			Assert.False(again.Get<GameService>().EconomyRunners[2].myState.Active.Value);
+			Assert.False(again.Lot(2).myState.Active.Value);
 		}
 		finally { ConfigChannelServer.Failing = false; }
 	}
