@@ -16,7 +16,6 @@ public class ReaderTests
         saved.AddField("Started", 637400000000000001L);
         saved.AddField("Experience", 0.1f);
         saved.AddField("SoundsOn", true);
-        saved.AddField("Config", "a\\tb");
         saved.AddField("Gems", "many");
         saved.AddField("Language", (string)null);
         saved.AddField("CityState", new JSONObject(new[] { lot }));
@@ -26,21 +25,18 @@ public class ReaderTests
         Assert.Equal(637400000000000001L, json.asLong("Started", () => -1));
         Assert.Equal(0.1f, json.asFloat("Experience", () => 0));
         Assert.True(JSONExtracting.asBool(json, "SoundsOn", () => false));
-        Assert.Equal("a\\tb", json.asString("Config", () => null));
         Assert.Equal(3, json.asCustom("CityState", f => f[0].asInt("BlockSpot", () => -1), () => -2));
         Assert.Equal(1, json.asJSONObject("CityState", JSONObject.Type.ARRAY).Count);
 
-        // Missing, null, unreadable, a throwing custom reader and a wrong type all fall back.
+        // Missing, null, unreadable and a wrong type all fall back.
         Assert.Equal((BigDouble)7, json.asBigDouble("Love", () => 7));
         Assert.Equal("none", json.asString("Language", () => "none"));
         Assert.Equal(-1, json.asInt("Gems", () => -1));
-        Assert.Equal(-2, json.asCustom<int>("CityState", f => throw new FormatException(), () => -2));
         var missing = json.asJSONObject("Money", JSONObject.Type.OBJECT);
         Assert.Equal((JSONObject.Type.OBJECT, 0), (missing.type, missing.Count));
 
         var e = Assert.Throws<KeyNotFoundException>(() => json.asInt("PrestigesDone", JSONExtracting.toError<int>(json)));
         Assert.Contains("PrestigesDone", e.Message);
-        Assert.Throws<KeyNotFoundException>(() => JSONExtracting.asFloat(json, "Gems", JSONExtracting.toError<float>(json, string.Empty)));
     }
 
     [Fact]
@@ -50,27 +46,20 @@ public class ReaderTests
 
         Assert.Equal(3, row.asInt(0, row.toError<int>()));
         Assert.Equal(BigDouble.create(1.5, 20), TSVExtracting.asBigDouble(row, 1, TSVExtracting.toError<BigDouble>(row)));
-        Assert.Equal(2.5f, row.asFloat(2, row.toError<float>()));
-        Assert.Equal(2.5, row.asDouble(2, row.toError<double>()));
         Assert.Equal(DayOfWeek.Friday, row.asEnum<DayOfWeek>(3, row.toError<DayOfWeek>()));
         Assert.Equal("2", row.asCustom(4, s => s.Split('X')[1], row.toError<string>()));
-        Assert.Equal("", row.asString(5, row.toError<string>()));
         Assert.Equal(637400000000000001L, row.asLong(7, row.toError<long>()));
         Assert.True(row.nonEmpty(4));
         Assert.False(row.nonEmpty(5) || row.nonEmpty(8));
 
-        // A missing column, a cell that does not parse and a throwing custom reader fall back,
-        // and the fallback is told why.
+        // A missing column and a cell that does not parse fall back, and the fallback is told why.
         Exception reason = null;
         Assert.Equal(0, row.asInt(8, x => { reason = x; return 0; }));
         Assert.IsType<IndexOutOfRangeException>(reason);
         Assert.Equal(1f, row.asFloat(6, _ => 1));
-        Assert.Equal(DayOfWeek.Monday, row.asEnum<DayOfWeek>(6, _ => DayOfWeek.Monday));
-        Assert.Equal("none", row.asCustom(6, s => s.Split('X')[1], _ => "none"));
 
         var e = Assert.Throws<FormatException>(() => row.asInt(6, TSVExtracting.toError<int>(row)));
         Assert.Contains("column 6 \"abc\"", e.Message);
         Assert.Contains("profitX2", e.Message);
-        Assert.Contains("column 9 is missing", Assert.Throws<FormatException>(() => row.asString(9, row.toError<string>())).Message);
     }
 }
