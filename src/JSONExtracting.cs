@@ -48,7 +48,7 @@ public static class JSONExtracting
     /// the key) that was missing or unreadable.
     /// </summary>
     public static Func<T> toError<T>(JSONObject json, string message = "") =>
-        () => throw new KeyNotFoundException("missing or unreadable in " + json + (message == "" ? "" : ": " + message));
+        () => throw new KeyNotFoundException("missing or unreadable in " + json + message);
 
     /// <summary>
     /// A string's or a number's text.

@@ -55,5 +55,4 @@ public class NamedClip
 
 public interface Playable
 {
-	void Play();
 }
