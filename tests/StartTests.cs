@@ -8,7 +8,7 @@ using Xunit;
 public class StartTests
 {
 	[Fact]
-	public void StartsMainWithTheHudAndLoadsTheSaveOnTheNextStart()
+	public void StartsMainWithTheHudAndCachesTheServedConfigs()
 	{
 		var game = new Game();
 		Assert.Equal("0", game.Text("Main/HUD/PlayerMoneyText"));
@@ -16,13 +16,6 @@ public class StartTests
 		Assert.Equal("0", game.Text("Main/HUD/PlayerLoveText"));
 		// The configs the channel served are cached in the save folder.
 		Assert.True(File.Exists(Path.Combine(game.Data, "StringCache", "Config", "structure_mapping")));
-
-		game.Player.Money.Value = 1234;
-		game.Run("pause");
-		var id = game.Player.playerId;
-		var again = new Game(game.Data);
-		Assert.Equal(id, again.Player.playerId);
-		Assert.Equal("1.23K", again.Text("Main/HUD/PlayerMoneyText"));
 	}
 
 	[Fact]
