@@ -1,6 +1,5 @@
 // Shared by the ad SDK stand-ins (AdColony, AppLovin, Chartboost, Unity Ads): how the next shown ad ends, and the moment an ad plays for.
 using System;
-using UnityEngine;
 
 /// <summary>
 /// How a stand-in SDK's next ad ends. Each SDK has a static NextShow (default Watched) that a test
@@ -15,13 +14,7 @@ static class AdPlayback
 	/// <summary>Seconds of unscaled time an ad plays (the game sets Time.timeScale = 0 meanwhile).</summary>
 	public const float Seconds = 1f;
 
-	public static void After(Action done)
-	{
-		float end = Time.unscaledTime + Seconds;
-		Action tick = null;
-		tick = () => { if (Time.unscaledTime < end) return; Engine.Tick -= tick; done(); };
-		Engine.Tick += tick;
-	}
+	public static void After(Action done) => Later.After(Seconds, done);
 
 	/// <summary>Reads a NextShow setting and puts it back to Watched.</summary>
 	public static AdOutcome Take(ref AdOutcome next)

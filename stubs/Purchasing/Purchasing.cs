@@ -104,20 +104,11 @@ namespace UnityEngine.Purchasing
 		{
 			var store = new Store(listener, builder.products);
 			Debug.Log("UnityPurchasing: initialising with " + builder.products.Count + " products");
-			After(0, () =>
+			Later.After(0, () =>
 			{
 				if (builder.products.Count == 0) listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
 				else listener.OnInitialized(store, store);
 			});
-		}
-
-		/// <summary>Runs the action once at least that much unscaled time has passed (0: the next frame).</summary>
-		internal static void After(float seconds, Action action)
-		{
-			float end = Time.unscaledTime + seconds;
-			Action once = null;
-			once = () => { if (Time.unscaledTime < end) return; Engine.Tick -= once; action(); };
-			Engine.Tick += once;
 		}
 	}
 
@@ -147,19 +138,19 @@ namespace UnityEngine.Purchasing
 			if (!UnityPurchasing.NextPurchasePaid)
 			{
 				Debug.Log("UnityPurchasing: " + productId + " not paid");
-				UnityPurchasing.After(1, () => listener.OnPurchaseFailed(product, UnityPurchasing.UnpaidReason));
+				Later.After(1, () => listener.OnPurchaseFailed(product, UnityPurchasing.UnpaidReason));
 				return;
 			}
 			UnityPurchasing.NextPurchasePaid = false;
 			product.transactionID = "stand-in." + ++transactions;
 			product.receipt = CrossPlatformValidator.MakeReceipt(product.definition.storeSpecificId, product.transactionID);
 			Debug.Log("UnityPurchasing: " + productId + " paid, transaction " + product.transactionID);
-			UnityPurchasing.After(1, () => listener.ProcessPurchase(new PurchaseEventArgs(product)));
+			Later.After(1, () => listener.ProcessPurchase(new PurchaseEventArgs(product)));
 		}
 
 		public T GetExtension<T>() where T : IStoreExtension => (T)(IStoreExtension)this;
 
-		public void RestoreTransactions(Action<bool> callback) { UnityPurchasing.After(0, () => callback(true)); }
+		public void RestoreTransactions(Action<bool> callback) { Later.After(0, () => callback(true)); }
 
 		public void RegisterPurchaseDeferredListener(Action<Product> callback) { }
 	}
