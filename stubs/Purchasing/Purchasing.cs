@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that initialises with the products asked for, at the prices it is given, answers every purchase (a moment later, as the store's dialog takes) unpaid unless a test sets the next one paid, and has nothing to restore.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that initialises with the products asked for, at prices of 0.99, 1.99… in order, answers every purchase (a moment later, as the store's dialog takes) unpaid unless a test sets the next one paid, and has nothing to restore.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,10 +14,9 @@ namespace UnityEngine.Purchasing
 
 	public class ProductDefinition
 	{
-		public ProductDefinition(string id, ProductType type) { this.id = storeSpecificId = id; this.type = type; }
+		public ProductDefinition(string id, ProductType type) { this.id = storeSpecificId = id; }
 		public string id { get; }
 		public string storeSpecificId { get; }
-		public ProductType type { get; }
 	}
 
 	public class ProductMetadata
@@ -93,12 +92,8 @@ namespace UnityEngine.Purchasing
 
 	public static class UnityPurchasing
 	{
-		/// <summary>Prices by product id (a test's setting); a product not listed costs 0.99, 1.99, 2.99… in the order it was added.</summary>
-		public static Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
 		/// <summary>Only a test's own call sets this: the next purchase is paid and gets a signed receipt.</summary>
 		public static bool NextPurchasePaid;
-		/// <summary>What an unpaid purchase reports.</summary>
-		public static PurchaseFailureReason UnpaidReason = PurchaseFailureReason.PaymentDeclined;
 
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
@@ -127,8 +122,7 @@ namespace UnityEngine.Purchasing
 
 		static ProductMetadata Metadata(string id, int index)
 		{
-			decimal price;
-			if (!UnityPurchasing.Prices.TryGetValue(id, out price)) price = index + 0.99m;
+			decimal price = index + 0.99m;
 			return new ProductMetadata { localizedPrice = price, localizedPriceString = "$" + price.ToString("0.00", CultureInfo.InvariantCulture), localizedTitle = id, localizedDescription = "", isoCurrencyCode = "USD" };
 		}
 
@@ -138,7 +132,7 @@ namespace UnityEngine.Purchasing
 			if (!UnityPurchasing.NextPurchasePaid)
 			{
 				Debug.Log("UnityPurchasing: " + productId + " not paid");
-				Later.After(1, () => listener.OnPurchaseFailed(product, UnityPurchasing.UnpaidReason));
+				Later.After(1, () => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
 				return;
 			}
 			UnityPurchasing.NextPurchasePaid = false;

@@ -10,8 +10,6 @@ namespace UnityEngine.Purchasing.Security
 
 	class GooglePlayReceipt : IPurchaseReceipt { public string productID { get; set; } }
 
-	public class IAPSecurityException : Exception { public IAPSecurityException(string message) : base(message) { } }
-
 	/// <summary>The stand-in store's key, made anew each run.</summary>
 	public static class GooglePlayTangle
 	{
@@ -19,11 +17,8 @@ namespace UnityEngine.Purchasing.Security
 		public static byte[] Data() => data;
 	}
 
-	public static class AppleTangle
-	{
-		static readonly byte[] data = RandomNumberGenerator.GetBytes(32);
-		public static byte[] Data() => data;
-	}
+	/// <summary>Not read: the stand-in store signs only Google Play receipts.</summary>
+	public static class AppleTangle { public static byte[] Data() => new byte[0]; }
 
 	public class CrossPlatformValidator
 	{
@@ -41,9 +36,9 @@ namespace UnityEngine.Purchasing.Security
 		{
 			var receipt = JsonNode.Parse(unityIAPReceipt);
 			var payload = (string)receipt["Payload"];
-			if ((string)receipt["Signature"] != Sign(googleKey, payload)) throw new IAPSecurityException("Invalid signature");
+			if ((string)receipt["Signature"] != Sign(googleKey, payload)) throw new Exception("Invalid signature");
 			var purchase = JsonNode.Parse(payload);
-			if ((string)purchase["packageName"] != bundleId) throw new IAPSecurityException("Invalid bundle id");
+			if ((string)purchase["packageName"] != bundleId) throw new Exception("Invalid bundle id");
 			return new IPurchaseReceipt[] { new GooglePlayReceipt { productID = (string)purchase["productId"] } };
 		}
 
