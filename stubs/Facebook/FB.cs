@@ -10,7 +10,7 @@ namespace Facebook.Unity
 {
 	public delegate void FacebookDelegate<T>( T result ) where T : IResult;
 
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET, DELETE }
 
 	public enum OGActionType { SEND }
 
@@ -127,8 +127,7 @@ namespace Facebook.Unity
 				else {
 					S.LoggedIn = true;
 					Save();
-					r.AccessToken = AccessToken.CurrentAccessToken;
-					r.Set( new Dictionary<string, object> { { "user_id", MyId }, { "access_token", r.AccessToken.TokenString }, { "granted_permissions", permissions.ToList() } } );
+					r.Set( new Dictionary<string, object> { { "user_id", MyId }, { "access_token", AccessToken.CurrentAccessToken.TokenString }, { "granted_permissions", permissions.ToList() } } );
 				}
 				if ( callback != null ) callback( r );
 			} );

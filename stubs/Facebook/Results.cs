@@ -24,10 +24,7 @@ namespace Facebook.Unity
 		IEnumerable<string> To { get; }
 	}
 
-	public interface ILoginResult : IResult
-	{
-		AccessToken AccessToken { get; }
-	}
+	public interface ILoginResult : IResult { }
 
 	class Result : IGraphResult, IAppRequestResult, ILoginResult
 	{
@@ -36,7 +33,6 @@ namespace Facebook.Unity
 		public bool Cancelled { get; set; }
 		public Texture2D Texture { get; set; }
 		public IEnumerable<string> To { get; set; }
-		public AccessToken AccessToken { get; set; }
 
 		// Parsed from RawResult: objects are Dictionary<string, object>, arrays List<object>.
 		public IDictionary<string, object> ResultDictionary

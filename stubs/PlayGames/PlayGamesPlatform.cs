@@ -12,12 +12,9 @@ namespace GooglePlayGames
 		/// <summary>Ids of the achievements reported complete, in order.</summary>
 		public static readonly List<string> ReportedAchievements = new List<string>();
 
-		public ILocalUser localUser { get { return Social.localUser; } }
-
-		public static PlayGamesPlatform Activate()
+		public static void Activate()
 		{
 			Social.Active = Instance;
-			return Instance;
 		}
 
 		public void SignOut()

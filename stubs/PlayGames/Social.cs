@@ -17,10 +17,7 @@ namespace UnityEngine.SocialPlatforms
 		bool authenticated { get; }
 	}
 
-	public interface ISocialPlatform
-	{
-		ILocalUser localUser { get; }
-	}
+	public interface ISocialPlatform { }
 }
 
 namespace UnityEngine
