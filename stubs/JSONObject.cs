@@ -56,7 +56,6 @@ public class JSONObject
         }
     }
 
-    public void AddField(string name, int value) => AddField(name, (long)value);
     public void AddField(string name, long value) => AddField(name, new JSONObject(Type.NUMBER) { number = value.ToString(CultureInfo.InvariantCulture) });
     public void AddField(string name, bool value) => AddField(name, new JSONObject(Type.BOOL) { b = value });
     public void AddField(string name, string value) => AddField(name, value == null ? new JSONObject() : CreateStringObject(value));

@@ -11,10 +11,8 @@ public enum AdOutcome { Watched, Skipped, Failed }
 
 static class AdPlayback
 {
-	/// <summary>Seconds of unscaled time an ad plays (the game sets Time.timeScale = 0 meanwhile).</summary>
-	public const float Seconds = 1f;
-
-	public static void After(Action done) => Later.After(Seconds, done);
+	/// <summary>An ad plays for 1 s of unscaled time (the game sets Time.timeScale = 0 meanwhile).</summary>
+	public static void After(Action done) => Later.After(1, done);
 
 	/// <summary>Reads a NextShow setting and puts it back to Watched.</summary>
 	public static AdOutcome Take(ref AdOutcome next)

@@ -23,13 +23,11 @@ public class AudioEvent : IEvent
 	readonly string name;
 	readonly AUDIOEVENTACTION action;
 	public readonly float Value;
-	public readonly GameObject Target;
 
 	public AudioEvent(string name, AUDIOEVENTACTION action, GameObject target = null)
 	{
 		this.name = name;
 		this.action = action;
-		Target = target;
 	}
 
 	public AudioEvent(string name, float value, GameObject target = null) : this(name, AUDIOEVENTACTION.SetValue, target) { Value = value; }

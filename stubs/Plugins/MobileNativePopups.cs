@@ -3,31 +3,23 @@ using System;
 
 namespace TheNextFlow.UnityPlugins
 {
-	public class AlertDialog
-	{
-		public string Title, Message, Button;
-		internal Action OnClick;
-	}
-
 	public class MobileNativePopups
 	{
-		/// <summary>The open alert dialog, or null.</summary>
-		public static AlertDialog Open;
+		/// <summary>The open alert dialog's button action, or null.</summary>
+		public static Action Open;
 
 		public static void OpenAlertDialog(string title, string message, string button, Action onClick)
 		{
-			Open = new AlertDialog { Title = title, Message = message, Button = button, OnClick = onClick };
+			Open = onClick;
 			Console.WriteLine("[dialog] " + title + ": " + message + " [" + button + "]");
 		}
 
-		/// <summary>Presses the open dialog's button (for the player and tests): closes it and calls the game's callback; false when none is open.</summary>
-		public static bool PressButton()
+		/// <summary>Presses the open dialog's button (for tests): closes it and calls the game's callback.</summary>
+		public static void PressButton()
 		{
-			var dialog = Open;
-			if (dialog == null) return false;
+			var onClick = Open;
 			Open = null;
-			if (dialog.OnClick != null) dialog.OnClick();
-			return true;
+			onClick();
 		}
 	}
 }

@@ -18,21 +18,16 @@ public static class ConfigChannelServer
 		Engine.RegisterServer(Url, request => Failing ? new WWWResponse { status = 503, text = "" } : new WWWResponse { status = 200, text = Message() });
 	}
 
-	/// <summary>
-	/// Config holds every file under Resources/Config, keyed by its path there without extension
-	/// ("Ads/networks"); Settings is the bundled Settings JSON, when there is one.
-	/// </summary>
-	public static string Message()
+	// Config holds every file under Resources/Config, keyed by its path there without extension
+	// ("Ads/networks"); Settings is the bundled Settings.json.
+	static string Message()
 	{
 		var resources = Path.Combine(AppContext.BaseDirectory, "Resources");
 		var config = Path.Combine(resources, "Config");
-		var tables = !Directory.Exists(config) ? new string[0] : Directory.GetFiles(config, "*", SearchOption.AllDirectories)
+		var tables = Directory.GetFiles(config, "*", SearchOption.AllDirectories)
 			.OrderBy(f => f, StringComparer.Ordinal)
 			.Select(f => Quote(Path.ChangeExtension(Path.GetRelativePath(config, f), null).Replace('\\', '/')) + ":" + Quote(File.ReadAllText(f)));
-		var content = "{\"Config\":{" + string.Join(",", tables) + "}}";
-		var settings = new[] { "Settings", "Settings.json" }.Select(n => Path.Combine(resources, n)).FirstOrDefault(File.Exists);
-		if (settings != null) content += ",{\"Settings\":" + File.ReadAllText(settings) + "}";
-		return "{\"content\":[" + content + "]}";
+		return "{\"content\":[{\"Config\":{" + string.Join(",", tables) + "}},{\"Settings\":" + File.ReadAllText(Path.Combine(resources, "Settings.json")) + "}]}";
 	}
 
 	// ConfigLoader turns \t and \n back into tabs and line ends; carriage returns are dropped.
