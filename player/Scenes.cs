@@ -19,7 +19,7 @@ public static class Scenes {
   public static void Start(string data) {
     Directory.CreateDirectory(data);
     Engine.PersistentDataPath = Path.GetFullPath(data);
-    ConfigChannelServer.Register(ConfigChannelServer.Failing);
+    ConfigChannelServer.Register();
     CloudSaveServer.Register(CloudSyncUrl, Path.Combine(Path.GetDirectoryName(Engine.PersistentDataPath), "cloud"));
     Engine.RegisterScene("Init", BuildInit);
     Engine.RegisterScene("Main", BuildMain);

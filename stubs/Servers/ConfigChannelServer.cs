@@ -9,12 +9,11 @@ public static class ConfigChannelServer
 	/// <summary>Where the channel answers; Omniata.engagerUrl points here.</summary>
 	public const string Url = "http://engager.omniata.test/channel";
 
-	/// <summary>While true every request gets 503, so the game keeps the configs it has (a test's or the player's setting).</summary>
+	/// <summary>While true every request gets 503, so the game keeps the configs it has (a test's setting).</summary>
 	public static bool Failing;
 
-	public static void Register(bool failing = false)
+	public static void Register()
 	{
-		Failing = failing;
 		Engine.RegisterServer(Url, request => Failing ? new WWWResponse { status = 503, text = "" } : new WWWResponse { status = 200, text = Message() });
 	}
 
