@@ -1,6 +1,5 @@
 // Shared by the ad SDK stand-ins (AdColony, AppLovin, Chartboost, Unity Ads): how the next shown ad ends, and the moment an ad plays for.
 using System;
-using UnityEngine;
 
 /// <summary>
 /// How a stand-in SDK's next ad ends. Each SDK has a static NextShow (default Watched) that a test
@@ -12,16 +11,8 @@ public enum AdOutcome { Watched, Skipped, Failed }
 
 static class AdPlayback
 {
-	/// <summary>Seconds of unscaled time an ad plays (the game sets Time.timeScale = 0 meanwhile).</summary>
-	public const float Seconds = 1f;
-
-	public static void After(Action done)
-	{
-		float end = Time.unscaledTime + Seconds;
-		Action tick = null;
-		tick = () => { if (Time.unscaledTime < end) return; Engine.Tick -= tick; done(); };
-		Engine.Tick += tick;
-	}
+	/// <summary>An ad plays for 1 s of unscaled time (the game sets Time.timeScale = 0 meanwhile).</summary>
+	public static void After(Action done) => Later.After(1, done);
 
 	/// <summary>Reads a NextShow setting and puts it back to Watched.</summary>
 	public static AdOutcome Take(ref AdOutcome next)
