@@ -63,6 +63,7 @@ public static class Scenes {
     }
     var dropdown = Add(Get<DebugManager>(hud.transform).transform, "LanguageDropdown", typeof(Dropdown)).GetComponent<Dropdown>();
     foreach (var language in new[] { "English", "German", "Default" }) dropdown.options.Add(new Dropdown.OptionData(language));
+    dropdown.captionText = Add(dropdown.transform, "Label", typeof(Text)).GetComponent<Text>();
     var taxbreaks = Get<TaxBreaksWorldManager>(hud.transform);
     taxbreaks.TaxBreakEntry = Add(taxbreaks.transform, "TaxBreakEntry", typeof(Button)).GetComponent<Button>();
     taxbreaks.TaxBreakEntry.onClick.AddListener(() => hud.OpenMenu("TaxBreaks"));
