@@ -42,7 +42,7 @@ public class GemBoosterShopItem : MonoBehaviour
     {
         this.BuyButton
             .OnClickAsObservable()
-            .Select(_ => true)
+            .Select(_ => this.Player.Gems.Value >= this.Booster.Price)
             .Subscribe(canAfford =>
             {
                 if (canAfford)

@@ -39,7 +39,7 @@ public class InstaShortageManager : MonoBehaviour
         // InstaFixMinimumPrice. For example, 600 coins at 10 per second is 60 seconds.
         PriceInGems = shortagePrice.CombineLatest(this.gameService.TotalEarningsPerSecond, (coins, rate) => coins / rate).Select(secs => this.gameService.SecondsToGems(secs.ToFloat())).Select(price => System.Math.Max(this.gameSettings.InstaFixMinimumPrice, price)).ToReadOnlyReactiveProperty();
 
-        FixButton.OnClickAsObservable().Select(_ => true).Subscribe(canAfford =>
+        FixButton.OnClickAsObservable().Select(_ => playerData.Gems.Value >= PriceInGems.Value).Subscribe(canAfford =>
 		{
 			if(canAfford)
 				gameService.BuyWithGems(PriceInGems.Value, "InstaShortageFix", InstaFix);

@@ -22,9 +22,8 @@ public class PurchaseSuitcaseGoldManager : MonoBehaviour
 	[PostInject]
 	void Init()
 	{
-		// Clicks only ever map to true, so the false branch below never receives a value.
 		var enabled = GoldenSuitcaseButton.OnClickAsObservable()
-		.Select(_ => true).TakeUntilDestroy(this).ToReadOnlyReactiveProperty();
+		.Select(_ => playerData.Gems.Value >= gameSettings.GoldSuitcaseGemCost).TakeUntilDestroy(this).ToReadOnlyReactiveProperty();
 
 		enabled.Subscribe(_ =>
 		{

@@ -23,9 +23,8 @@ public class PurchaseSuitcaseSilverManager : MonoBehaviour
 	[PostInject]
 	void Init()
 	{
-		// Clicks only ever map to true, so the false branch below never receives a value.
 		var enabled = SilverSuitcaseButton.OnClickAsObservable()
-		.Select(_ => true).TakeUntilDestroy(this).ToReadOnlyReactiveProperty();
+		.Select(_ => playerData.Gems.Value >= gameSettings.SilverSuitcaseGemCost).TakeUntilDestroy(this).ToReadOnlyReactiveProperty();
 
 		enabled.Subscribe(_ =>
 		{

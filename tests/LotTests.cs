@@ -152,6 +152,7 @@ public class LotTests
 		Assert.Equal(0, runner.myState.PowerLevel.Value);
 
 		game.Player.Gems.Value = price + 3;
+		game.Run("click " + Toggles + "PowerToggle");
 		game.Run("click " + Fix + "FixButton");
 		Assert.Equal(3, game.Player.Gems.Value);
 		Assert.Equal(6, runner.myState.PowerLevel.Value);

@@ -71,6 +71,8 @@ public class ShopTests
 		game.Run("click " + Boosters + "AddToHoursItem(Clone)/BuyButton");
 		game.Run("click " + Boosters + "AddToDaysItem(Clone)/BuyButton");
 		Assert.Equal(30, game.Player.Gems.Value);
+		Assert.Equal(Menu.NotEnoughGems, game.Get<UIState>().MenuOpen.Value);
+		Assert.Equal("You need 70 more gems", game.Text("Main/Menus/NotEnoughGems/NotEnoughGemsManager/MissingGemsText"));
 		Assert.InRange(Profit(lot) - before, 72000, 72020);
 	}
 
