@@ -4,7 +4,8 @@
 /// </summary>
 public enum Menu
 {
-	None, Closed, Construct, Power, StructureSelect, ReplaceStructures, EmptySequencePopup, TaxBreaks, Carnival,
+	// Closed is another name for None: the planting toggles close their menu with it.
+	None, Closed = None, Construct, Power, StructureSelect, ReplaceStructures, EmptySequencePopup, TaxBreaks, Carnival,
 	CarnivalEvent, CarnivalSuccessfull, FacebookConnect, Population, MailboxPopup, CloudSyncPopup, NotEnoughGems,
 	SuitcaseOpening, SuitcaseInfo, WelcomeBackPopup, ReviewPopup, BlockingPopUp, AdFailedPopup, AdSkippedPopup,
 	AndroidQuitPopup, CrossPromo, TownUpgrades, BriefcasePopup

@@ -183,6 +183,9 @@ public class SystemTests
 		game.Run("back");
 		Assert.Equal(Menu.None, ui.MenuOpen.Value);
 		Assert.False(Program.Find("Main/HUD/PlantingTogglingManager/ConstructToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+		// Toggled open and closed again, the menu is closed and the back key offers to quit.
+		game.Run("click Main/HUD/PlantingTogglingManager/ConstructToggle");
+		game.Run("click Main/HUD/PlantingTogglingManager/ConstructToggle");
 
 		// Twice, so the popup's own back button has started by then.
 		for (int i = 0; i < 2; i++)
