@@ -115,10 +115,8 @@ public class FrequencyCaps
 
     public IObservable<bool> placementEnabledByCapping(AdPlacement placement)
     {
-        // A batch with no watches of this placement is dropped here, so the count is never 0, and
-        // the StartWith below covers the case of no watches today.
-        var relevantPlacements = placementsForCapping.Select(l => l.Where(p => p == placement))
-            .Where(l => l.Count() > 0);
+        // A batch with no watches of this placement today counts 0, as after the midnight reset.
+        var relevantPlacements = placementsForCapping.Select(l => l.Where(p => p == placement));
         var countOfRelevantWatches = relevantPlacements.Select(watched => watched.Count());
         var currentCaps = RangeChanges.Select(t => CurrentCap(t, placement));
         var spareCapspace = countOfRelevantWatches
