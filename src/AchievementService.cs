@@ -203,11 +203,10 @@ public class AchievementService :  IInitializable
                 ReportProgress( id );
             }
         }
-        // After that, each newly added id is taken as the last element of the list. A count of 1
-        // is filtered out, so the very first unlock is reported only through the difference check.
+        // After that, each newly added id is taken as the last element of the list.
         game.Player.UnlockedAchievementIDs
             .ObserveCountChanged()
-            .Where(count => count > 1)
+            .Where(count => count > 0)
             .Select(count => game.Player.UnlockedAchievementIDs[count-1])
             .Subscribe( (id) => ReportProgress( id.ToString() ))
             .AddTo(root);

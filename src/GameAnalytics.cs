@@ -179,8 +179,8 @@ public class GameAnalytics : IInitializable
 		Ads.AdsFailed.Subscribe(adFailed => trackEvent("Ad_Failed", adFailed.asDictionary())).AddTo(root);
 		Ads.AdsWatched.Subscribe(adWatched => trackEvent("Ad_Watched", adWatched.asDictionary())).AddTo(root);
 		// This takes the last element as the new ID, so a new achievement must be appended at the
-		// end. A change to a count of 1 or less is not reported.
-		game.Player.UnlockedAchievementIDs.ObserveCountChanged().Where(count => count > 1).Select(count => game.Player.UnlockedAchievementIDs[count-1]).Subscribe(id =>
+		// end. A change to a count of 0 is not reported.
+		game.Player.UnlockedAchievementIDs.ObserveCountChanged().Where(count => count > 0).Select(count => game.Player.UnlockedAchievementIDs[count-1]).Subscribe(id =>
 			trackEvent("Achievement_Unlocked",new Dictionary<string,string>(){{"Achievement_Name",id.ToString()}})
 		).AddTo(root);
         FBService.IsLoggedToFacebook.Skip(1).Subscribe(success =>

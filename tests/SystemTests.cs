@@ -55,14 +55,15 @@ public class SystemTests
 		Unlock(game, 2);
 		Unlock(game, 3);
 		Assert.Equal(new[] { "ach_open_3" }, game.Player.UnlockedAchievementIDs);
-		// The first unlock is reported by the check after the next sign-in; later ones at once.
-		Assert.Empty(PlayGamesPlatform.ReportedAchievements);
+		// Each unlock is reported at once, the first one too.
+		Assert.Equal(new[] { "ach_open_3" }, PlayGamesPlatform.ReportedAchievements);
+		Assert.Contains(AnalyticsLog.Events, e => e.StartsWith("Flurry.LogEvent Achievement_Unlocked {Achievement_Name=ach_open_3,"));
 		game.Get<GameService>().AddFundsGold(100000);
-		Assert.Equal(new[] { "ach_earn_100k" }, PlayGamesPlatform.ReportedAchievements);
+		Assert.Equal(new[] { "ach_open_3", "ach_earn_100k" }, PlayGamesPlatform.ReportedAchievements);
 		Assert.Contains(AnalyticsLog.Events, e => e.StartsWith("Flurry.LogEvent Achievement_Unlocked {Achievement_Name=ach_earn_100k,"));
 		game.Run("pause");
 		new Game(game.Data);
-		Assert.Equal(new[] { "ach_earn_100k", "ach_open_3" }, PlayGamesPlatform.ReportedAchievements);
+		Assert.Equal(new[] { "ach_open_3", "ach_earn_100k" }, PlayGamesPlatform.ReportedAchievements);
 	}
 
 	[Fact]
