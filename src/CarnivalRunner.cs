@@ -108,11 +108,12 @@ public class CarnivalRunner
     // The extra Return(true) sets the first booster before any event has run; this throws if
     // CarnivalBoosters is empty.
     NextMilestone = CarnivalStarts.Merge( Observable.Return( true ) ).Select( a => gameSettings.CarnivalBoosters.First() ).ToReactiveProperty();
-    // TriggerPoint is a fraction of MaxTaps. DistinctUntilChanged stops the same booster from
-    // firing on every tap until NextMilestone moves on.
-    MilestoneReached = Taps.Where( t => t >= NextMilestone.Value.TriggerPoint * MaxTaps.Value )
-                           .Select( t => NextMilestone.Value )
+    // TriggerPoint is a fraction of MaxTaps. Each tap maps to the booster it reaches, or null.
+    // DistinctUntilChanged stops the same booster from firing on every tap until NextMilestone
+    // moves on; the 0 that starts each event's Taps gives null, so each event starts afresh.
+    MilestoneReached = Taps.Select( t => t >= NextMilestone.Value.TriggerPoint * MaxTaps.Value ? NextMilestone.Value : null )
                            .DistinctUntilChanged()
+                           .Where( m => m != null )
                            .ToReadOnlyReactiveProperty();
 
     // proceed to the next milestone

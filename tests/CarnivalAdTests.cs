@@ -42,7 +42,7 @@ public class CarnivalAdTests
 	}
 
 	[Fact]
-	public void TapMilestonesAddGemsAndMultiplyEveryCoinAndResumingEndsTheEvent()
+	public void TapMilestonesAddGemsAndMultiplyEveryCoinInEachEventAndResumingEndsTheEvent()
 	{
 		var game = new Game();
 		var carnival = game.Get<CarnivalRunner>();
@@ -59,18 +59,23 @@ public class CarnivalAdTests
 		Assert.Equal(0, carnival.GemsClaimed.Value);
 		lot.MoneyCollects.OnNext(10); // 3 >= 0.3 x 9
 		Assert.Equal(1, carnival.GemsClaimed.Value);
-		Assert.Equal((BigDouble)30, carnival.MoneyCollected.Value);
-		lot.MoneyCollects.OnNext(10);
-		lot.MoneyCollects.OnNext(10); // 5 >= 0.5 x 9: x2 on all coins so far
-		Assert.Equal((BigDouble)100, carnival.MoneyCollected.Value);
 		Engine.Run(1.5f); // the tutorial's first reward is in
 		var gems = game.Player.Gems.Value;
 		game.Run("pause");
 		game.Run("resume");
 		Assert.False(carnival.CarnivalEventOn.Value);
 		Engine.Run(2);
-		Assert.Equal((BigDouble)100, game.Player.Money.Value);
+		Assert.Equal((BigDouble)30, game.Player.Money.Value);
 		Assert.Equal(gems + 1, game.Player.Gems.Value);
+
+		// The next event pays its milestones afresh, the first one too.
+		game.Watch("call Main/Menus/Carnival/CarnivalInfoManager CarnivalInfoManager.TryShowAd");
+		Assert.True(carnival.CarnivalEventOn.Value);
+		for (int i = 0; i < 3; i++) lot.MoneyCollects.OnNext(10);
+		Assert.Equal(1, carnival.GemsClaimed.Value);
+		lot.MoneyCollects.OnNext(10);
+		lot.MoneyCollects.OnNext(10); // 5 >= 0.5 x 9: x2 on all coins so far
+		Assert.Equal((BigDouble)100, carnival.MoneyCollected.Value);
 	}
 
 	[Fact]
