@@ -144,6 +144,9 @@ public static class Scenes {
     var briefcase = Add(menus, "BriefcasePopup", typeof(ParentMenuOpener));
     briefcase.GetComponent<ParentMenuOpener>().menus = new[] { Menu.BriefcasePopup };
     Children(briefcase.transform, typeof(CardCollectionManager), typeof(ZaltatiaPopupManager));
+    // The Zaltatia popup's info pages: a toggle a level, 1 to 3.
+    var zaltatia = Get<ZaltatiaPopupManager>(briefcase.transform);
+    zaltatia.Toggles = Enumerable.Range(1, 3).Select(i => Add(zaltatia.transform, "LevelToggle" + i, typeof(Toggle)).GetComponent<Toggle>()).ToArray();
     // The parent menus' back buttons first: a back key that closes a popup leaves its parent menu open.
     foreach (var panel in menus.Cast<Transform>().OrderBy(p => p.GetComponent<ParentMenuOpener>() == null).ToList())
       if (panel.GetComponent<ParentMenuOpener>() != null) CloseButton(panel, "CloseButton", typeof(AndroidBackButtonParentMenu), () => hud.CloseParentMenu("CloseButton"));

@@ -197,6 +197,8 @@ public class SuitcaseTests
 		var legendary = game.Run("show " + Cards + "LegendaryContainer");
 		Assert.Contains("CardLegendary(Clone)\n    BusinessName \"Zaltatia\"", legendary);
 		Assert.Contains("ZaltatiaButton", legendary);
+		// Its info pages unlock a level at a time.
+		Assert.Contains("LevelToggle1 (off) (button)\n  LevelToggle2 (off) (button, not interactable)", game.Run("show Main/Menus/BriefcasePopup/ZaltatiaPopupManager"));
 
 		// The indicator shows until the Zaltatia popup is opened.
 		Assert.Contains("ZaltatiaIndicatorManager", game.Run("show Main/HUD"));
