@@ -67,11 +67,12 @@ public static class Program {
     return "unknown command: " + words[0] + "\n";
   }
 
-  /// <summary>An object by path from a root: "Root/Child/Child".</summary>
+  /// <summary>An object by path from a root: "Root/Child/Child#2".</summary>
   public static GameObject Find(string path) {
     var names = path.Split('/');
     var t = Engine.Roots.Where(r => r.name == names[0]).Select(r => r.transform).FirstOrDefault();
-    foreach (var name in names.Skip(1)) t = t == null ? null : t.Cast<Transform>().FirstOrDefault(c => c.name == name);
+    // "Name#N" is the N-th child of that name.
+    foreach (var step in names.Skip(1).Select(n => n.Split('#'))) t = t == null ? null : t.Cast<Transform>().Where(c => c.name == step[0]).Skip(step.Length > 1 ? int.Parse(step[1]) - 1 : 0).FirstOrDefault();
     if (t == null) throw new ArgumentException("no object at " + path);
     return t.gameObject;
   }

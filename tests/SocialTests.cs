@@ -124,6 +124,10 @@ public class SocialTests
 			Assert.True(alice.FailedToOpen);
 			Assert.False(gifting.BlockingState.Value);
 			Assert.Contains("Connection error", Banners(game));
+			// Sending to all is refused offline too: nothing is sent.
+			game.Run("call Main/Menus/GiftingManager GiftingManager.SendGiftAllFriends");
+			game.Run("wait 1");
+			Assert.Equal(0, game.Player.LifeTimeGiftsSent);
 		}
 		finally { game.Run("network on"); }
 

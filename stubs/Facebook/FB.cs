@@ -149,6 +149,8 @@ namespace Facebook.Unity
 			return new Dictionary<string, object> { { "id", u.id }, { "name", u.name } };
 		}
 
+		const string Offline = "The Internet connection appears to be offline";
+
 		static Result Fail( Result r, string message )
 		{
 			r.Set( new Dictionary<string, object> { { "error", new Dictionary<string, object> { { "message", message } } } } );
@@ -160,6 +162,8 @@ namespace Facebook.Unity
 		static Result Graph( string query, HttpMethod method )
 		{
 			var r = new Result();
+			if ( Application.internetReachability == NetworkReachability.NotReachable )
+				return Fail( r, Offline );
 			if ( !IsLoggedIn )
 				return Fail( r, "An active access token must be used to query information about the current user." );
 			var s = S;
@@ -212,7 +216,9 @@ namespace Facebook.Unity
 				var filter = filters == null ? null : filters.OfType<string>().FirstOrDefault();
 				var ids = to != null ? to.ToList() : s.Friends.Where( f => ( filter != "app_users" || f.installed ) && ( filter != "app_non_users" || !f.installed )
 					&& !s.Requests.Any( x => x.from == s.Me.id && x.to == f.id && x.data == data ) ).Select( f => f.id ).ToList();
-				if ( !IsLoggedIn )
+				if ( Application.internetReachability == NetworkReachability.NotReachable )
+					Fail( r, Offline );
+				else if ( !IsLoggedIn )
 					Fail( r, "Not logged in" );
 				else if ( ids.Any( id => s.Friends.All( f => f.id != id ) ) )
 					Fail( r, "Invalid recipient" );
