@@ -110,11 +110,12 @@ public class CarnivalRunner
     NextMilestone = CarnivalStarts.Merge( Observable.Return( true ) ).Select( a => gameSettings.CarnivalBoosters.First() ).ToReactiveProperty();
     // TriggerPoint is a fraction of MaxTaps. Each tap maps to the booster it reaches, or null.
     // DistinctUntilChanged stops the same booster from firing on every tap until NextMilestone
-    // moves on; the 0 that starts each event's Taps gives null, so each event starts afresh.
+    // moves on; the 0 that starts each event's Taps gives null, so each event starts afresh. Share
+    // hands every subscriber each milestone, the same booster in a later event too.
     MilestoneReached = Taps.Select( t => t >= NextMilestone.Value.TriggerPoint * MaxTaps.Value ? NextMilestone.Value : null )
                            .DistinctUntilChanged()
                            .Where( m => m != null )
-                           .ToReadOnlyReactiveProperty();
+                           .Share();
 
     // proceed to the next milestone
     MilestoneReached.Select( m => gameSettings.CarnivalBoosters.FirstOrDefault( c => c.TriggerPoint > m.TriggerPoint ) )

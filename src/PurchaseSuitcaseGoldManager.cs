@@ -23,7 +23,7 @@ public class PurchaseSuitcaseGoldManager : MonoBehaviour
 	void Init()
 	{
 		var enabled = GoldenSuitcaseButton.OnClickAsObservable()
-		.Select(_ => playerData.Gems.Value >= gameSettings.GoldSuitcaseGemCost).TakeUntilDestroy(this).ToReadOnlyReactiveProperty();
+		.Select(_ => playerData.Gems.Value >= gameSettings.GoldSuitcaseGemCost).TakeUntilDestroy(this).Share();
 
 		enabled.Subscribe(_ =>
 		{

@@ -24,7 +24,7 @@ public class PurchaseSuitcaseSilverManager : MonoBehaviour
 	void Init()
 	{
 		var enabled = SilverSuitcaseButton.OnClickAsObservable()
-		.Select(_ => playerData.Gems.Value >= gameSettings.SilverSuitcaseGemCost).TakeUntilDestroy(this).ToReadOnlyReactiveProperty();
+		.Select(_ => playerData.Gems.Value >= gameSettings.SilverSuitcaseGemCost).TakeUntilDestroy(this).Share();
 
 		enabled.Subscribe(_ =>
 		{

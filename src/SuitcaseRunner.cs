@@ -45,7 +45,7 @@ public class SuitcaseRunner {
     var tutorialStep = economies.PlayerGoals.FindIndex(goal => goal.ID == "Build5");
     // Take(1) waits for the first step past that goal and only then subscribes to ads, collects
     // and replacements. Earlier triggers grant nothing.
-    var found = playerData.TutorialStep.Where(step => step > tutorialStep).Take(1).SelectMany(_ => Observable.Merge(AdsWatched(), suitcasesFromCollects, suitcasesFromPrestiges)).ToReadOnlyReactiveProperty();
+    var found = playerData.TutorialStep.Where(step => step > tutorialStep).Take(1).SelectMany(_ => Observable.Merge(AdsWatched(), suitcasesFromCollects, suitcasesFromPrestiges)).Share();
     SuitcasesFound = Observable.Merge(tutorialRunner.TutorialSuitcaseFound.AsObservable(), found);
     // Every found suitcase, tutorial ones included, adds one unopened suitcase for as long as root
     // lives.

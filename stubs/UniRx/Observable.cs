@@ -135,6 +135,8 @@ namespace UniRx
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext) { return Rx.Do(source, onNext); }
         public static IObservable<T> Catch<T, TException>(this IObservable<T> source, Func<TException, IObservable<T>> handler) where TException : Exception { return Rx.Catch(source, handler); }
         public static IObservable<T> Repeat<T>(this IObservable<T> source) { return Rx.Repeat(source); }
+        // One subscription to the source, shared by every subscriber while any is subscribed.
+        public static IObservable<T> Share<T>(this IObservable<T> source) { return Rx.RefCount(Rx.Publish(source)); }
 
         // Only errors of type TException are caught: the action runs and the stream completes.
         public static IObservable<T> CatchIgnore<T, TException>(this IObservable<T> source, Action<TException> errorAction) where TException : Exception

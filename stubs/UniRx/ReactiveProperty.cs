@@ -23,11 +23,11 @@ namespace UniRx
         public ReactiveProperty(T initialValue) { value = initialValue; }
 
         // Subscribes to source at once; without an initial value the property holds none until the source gives one.
-        internal ReactiveProperty(IObservable<T> source, bool hasInitial, T initialValue, bool distinct = true)
+        internal ReactiveProperty(IObservable<T> source, bool hasInitial, T initialValue)
         {
             value = initialValue;
             canPublishValueOnSubscribe = hasInitial;
-            source.Subscribe(new SourceObserver(this, distinct));
+            source.Subscribe(new SourceObserver(this));
         }
 
         public T Value
@@ -63,9 +63,8 @@ namespace UniRx
         sealed class SourceObserver : IObserver<T>
         {
             readonly ReactiveProperty<T> parent;
-            readonly bool distinct;
-            public SourceObserver(ReactiveProperty<T> parent, bool distinct) { this.parent = parent; this.distinct = distinct; }
-            public void OnNext(T value) { if (distinct) parent.Value = value; else parent.SetValueAndForceNotify(value); }
+            public SourceObserver(ReactiveProperty<T> parent) { this.parent = parent; }
+            public void OnNext(T value) { parent.Value = value; }
             public void OnError(Exception e) { parent.error = e; if (parent.publisher != null) parent.publisher.OnError(e); }
             public void OnCompleted() { }
         }
@@ -76,14 +75,13 @@ namespace UniRx
     [Serializable] public class FloatReactiveProperty : ReactiveProperty<float> { public FloatReactiveProperty() { } public FloatReactiveProperty(float initialValue) : base(initialValue) { } }
     [Serializable] public class BoolReactiveProperty : ReactiveProperty<bool> { public BoolReactiveProperty() { } public BoolReactiveProperty(bool initialValue) : base(initialValue) { } }
 
-    // The latest value of a source, read-only; every value of the source notifies, equal ones too, as the callers
-    // need (the suitcase buttons map each click to true, SuitcaseRunner's found suitcases repeat their source).
+    // The latest value of a source, read-only; equal values in a row notify once.
     public class ReadOnlyReactiveProperty<T> : IObservable<T>
     {
         readonly ReactiveProperty<T> inner;
         internal ReadOnlyReactiveProperty(IObservable<T> source, bool hasInitial, T initialValue)
         {
-            inner = new ReactiveProperty<T>(source, hasInitial, initialValue, false);
+            inner = new ReactiveProperty<T>(source, hasInitial, initialValue);
         }
         public T Value { get { return inner.Value; } }
         public IDisposable Subscribe(IObserver<T> observer) { return inner.Subscribe(observer); }
