@@ -190,8 +190,10 @@ public class LotEconomyRunner : IInitializable {
     public void TimeSkip(long ticks) {
         // The whole skip counts as taxbreak time when the taxbreak timer is still running.
         long secondsAwayWithTaxbreakTicks = player.TaxbreakTimer.Value > 0 ? ticks : 0;
-        myState.AccumulatedProfit.Value += calculateIdleProfits(secondsAwayWithTaxbreakTicks, ticks);
-        updateReadyRound(ticks);
+        // The skip adds to the part of the current cycle already done, as time away does.
+        var timeAway = timeService.NowTicks() - myState.Started.Value + ticks;
+        myState.AccumulatedProfit.Value += calculateIdleProfits(secondsAwayWithTaxbreakTicks, timeAway);
+        updateReadyRound(timeAway);
     }
 
     public BigDouble calculateFutureProfits(long ticksAwayWithTaxbreak, long appComesForegroundTimeTicks) {

@@ -37,14 +37,18 @@ public class ShopTests
 	{
 		var game = Started();
 		var lot = TownHall(game);
+		game.Run("wait 0.5");
 		Assert.Equal("Get 2 hours of profit now", game.Text(Boosters + "AddToHoursItem(Clone)/DescText"));
 		Assert.Equal("20", game.Text(Boosters + "AddToHoursItem(Clone)/PurchasePriceText"));
 		game.Player.Gems.Value = 50;
 		var before = Profit(lot);
+		var left = lot.timeLeft.Value;
 		game.Run("click " + Boosters + "AddToHoursItem(Clone)/BuyButton");
 		Assert.Equal(30, game.Player.Gems.Value);
-		// 3600 rounds of 2 s at 5 coins.
+		// 3600 rounds of 2 s at 5 coins, and the part of the round already done stays done.
 		Assert.InRange(Profit(lot) - before, 18000, 18005);
+		game.Run("frames 1");
+		Assert.InRange(lot.timeLeft.Value, left - 500000, left);
 		Assert.Equal("You skipped 2 hours!", game.Text(Banner));
 		Assert.Equal("+2 hours of profit", game.Text("Main/HUD/GemBoosterOverlay.addToHours/DescText"));
 	}
