@@ -63,10 +63,10 @@ public class GiftingService : IInitializable
         {
             GiftData gift = m_giftDatas[i];
             // Each gift owns a contiguous block of `weight` rolls starting right after the
-            // previous block's Maximum. With weights 3 and 5 the ranges are 1..4 and 5..10,
-            // because Maximum is roll + weight, so each block spans weight + 1 values.
+            // previous block's Maximum. With weights 3 and 5 the ranges are 1..3 and 4..8; a
+            // weight of 0 gives an empty range.
             int roll = m_giftRandomizer.Count <= 0 ? 1 : m_giftRandomizer.Last().Item1.Maximum + 1;
-            int range = roll + gift.weight;
+            int range = roll + gift.weight - 1;
             Range<int> rollRange = new Range<int> { Minimum = roll, Maximum = range };
             m_giftRandomizer.Add(new Tuple<Range<int>, int>(rollRange, i));
         }

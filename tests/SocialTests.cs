@@ -106,6 +106,11 @@ public class SocialTests
 		// Alice and Bruno got a gift back, so only Chen can be sent one.
 		Assert.Equal(2, game.Player.LifeTimeGiftsSent);
 		Assert.Equal(new[] { "Chen Sample" }, gifting.SendItems.Select(i => i.GiftItm.ToName));
+
+		// Gifts are drawn by the table's weights: love and hours 5 each of the 30 left once
+		// suitcases are drawn again.
+		var draws = Enumerable.Range(0, 50000).Select(_ => gifting.RandomizeGift().reward.Type).ToList();
+		Assert.InRange(draws.Count(t => t == RewardType.multiplyLove || t == RewardType.addToHours) / 50000.0, 0.323, 0.343);
 	}
 
 	[Fact]
