@@ -142,12 +142,14 @@ public class FacebookService : IInitializable
 	private void OnLoggedIn() {
 		Debuggable.debug(this, "FBService.OnLoggedIn. " + AccessToken.CurrentAccessToken.UserId);
 		
-		// A different account signed in, so the stored friends belong to someone else. They are
-		// cleared before the new id is stored.
+		// A different account signed in, so the stored friends, and the friends invited with them,
+		// belong to someone else. They are cleared before the new id is stored.
 		if ( game.Player.FBId.Value != AccessToken.CurrentAccessToken.UserId ) {
 			if ( game.Player.FBPlayers.Count > 0 ) {
 				Debuggable.debug( this, "Different FB ID. Deleting existing friend players." );
 				game.Player.FBPlayers.Clear();
+				FriendsInTheCity.Clear();
+				game.Player.FriendsInvited.Value = 0;
 			}
 			game.Player.FBId.Value = AccessToken.CurrentAccessToken.UserId;
 		}
@@ -303,10 +305,12 @@ public class FacebookService : IInitializable
 				fbAPI.LoadFriendAPI( id, FBFriendDelegate );
 			else
 			{
+				// A friend invited before is not counted again.
+				if ( !game.Player.FBPlayers[id].Invited )
+					game.Player.FriendsInvited.Value++;
 				game.Player.FBPlayers[id].Invited = true;
 				if ( !FriendsInTheCity.Contains( id ) )
 					FriendsInTheCity.Add( id );
-				game.Player.FriendsInvited.Value++;
 			}
 		}
 		// This only sees friends added synchronously. Ones loaded through LoadFriendAPI arrive

@@ -48,6 +48,10 @@ public class SocialTests
 		Assert.Equal("4%", game.Text("Main/HUD/FacebookManager/CurrentProfitBoostAmount"));
 		Assert.Equal(Math.Round(profit * 1.04), lot.currentRoundProfit.Value.ToFloat());
 		Assert.True(game.Shown("Main/City/SocialCar1"));
+		// Inviting an invited friend again counts no one new.
+		FB.AppRequest("again", new[] { game.Player.FBPlayers.Values.First(p => p.Invited).Id }, null, "invite", "", game.Get<FacebookService>().AppRequestDelegate);
+		game.Run("wait 1");
+		Assert.Equal(2, game.Player.FriendsInvited.Value);
 
 		game.Run("call Main/HUD/SettingsPopupManager SettingsPopupManager.FacebookLogOut");
 		Assert.Contains("Logged out of Facebook", Banners(game));
