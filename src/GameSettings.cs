@@ -164,10 +164,14 @@ public class GameSettings : BaseSettings
     public string MinimumSupportedVersionIos = "0.1";
     public string MinimumSupportedVersionAndroid = "0.1";
     /// <summary>
-    /// Returns the Android value.
+    /// Returns the value for the platform the game is built for.
     /// </summary>
     public string MinimumSupportedVersion {
+#if UNITY_IOS
+        get { return MinimumSupportedVersionIos; }
+#else
         get { return MinimumSupportedVersionAndroid; }
+#endif
     }
     public string IosUpdateUrl = "itms-apps://itunes.apple.com/app/idYOUR_APP_STORE_ID";
     public string AndroidUpdateUrl = "market://details?id=com.selnevan.city";
