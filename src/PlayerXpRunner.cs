@@ -39,7 +39,8 @@ public class PlayerXpRunner
       .Select(xp => Levels.TakeWhile(xpLevel => xpLevel.level <= xp).ToArray().Length)
       .ToReactiveProperty();
 
-    NextLevel =  PlayerLevel.Select(lvl => Levels[lvl]).ToReactiveProperty();
+    // Past the last threshold the last level stays the next one.
+    NextLevel =  PlayerLevel.Select(lvl => Levels[Mathf.Min(lvl, Levels.Count - 1)]).ToReactiveProperty();
     CurrentLevel =  PlayerLevel.Select(lvl => Levels[lvl - 1]).ToReactiveProperty();
     LevelProgress = Game.Player.Experience.Select(exp =>
     {

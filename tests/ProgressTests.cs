@@ -182,5 +182,11 @@ public class ProgressTests
 		Assert.Equal((start + 35 - 25) / 50, Program.Find("Main/HUD/PlayerXPManager/XPSlider").GetComponent<Slider>().value, 4);
 		game.Run("wait 3.5");
 		Assert.False(Program.Find("Main/HUD/LevelUpManager/LevelUpEffect").activeSelf);
+
+		// Past the last level the bar stays full.
+		game.Player.Experience.Value = 2000000000f;
+		game.Run("frames 1");
+		Assert.Equal("7", game.Text("Main/HUD/PlayerXPManager/PlayerLevel"));
+		Assert.Equal(1, Program.Find("Main/HUD/PlayerXPManager/XPSlider").GetComponent<Slider>().value);
 	}
 }
