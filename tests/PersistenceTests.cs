@@ -57,6 +57,22 @@ public class PersistenceTests
 		var ad = Assert.Single(loaded.AdsWatched);
 		Assert.Equal(AdPlacement.taxbreak, ad.placement);
 		Assert.Equal(638123456789012399L, ad.time);
+
+		// A building that the data no longer holds is left out with the lot it stood on, and the
+		// rest of the save loads.
+		var old = (PlayerData)game.Get<PlayerDataLoader>().Create();
+		var retired = new Building { id = "Bsns_Retired" };
+		var kept = old.BuildingStates.First(b => b.Level.Value == 0).Building.id;
+		old.BuildingStates.First(b => b.Level.Value == 0).Level.Value = 4;
+		old.BuildingStates.Add(new BuildingState { Building = retired });
+		old.BuildingStates.Last().Level.Value = 2;
+		old.CityState.Last().Building.Value = retired;
+		old.CityState.Last().ConstructionLevel.Value = 3;
+		game.Get<SaveLoad>().Save(old, "test");
+		loaded = (PlayerData)game.Get<SaveLoad>().Load();
+		Assert.Equal(old.BuildingStates.Count - 1, loaded.BuildingStates.Count);
+		Assert.Equal(4, loaded.BuildingStates.Single(b => b.Building.id == kept).Level.Value);
+		Assert.Equal(0, loaded.CityState.Single(l => l.BlockSpot == old.CityState.Last().BlockSpot).ConstructionLevel.Value);
 	}
 
 	[Fact]

@@ -17,7 +17,9 @@ public class BuildingStateLoader
     {
         // Deferred query: every later enumeration of actives re-parses the JSON and builds fresh
         // state objects, including each FirstOrDefault probe in the filters below.
-        var actives = json.list.Select(bs => parseLotState(bs)); // save data
+        // A saved lot whose building the data no longer holds is left out, so its spot gets the
+        // default lot.
+        var actives = json.list.Select(bs => parseLotState(bs)).Where(l => l.Building.Value != null); // save data
         // A spot gets a default lot only when no saved lot has its id, so saved lots always win
         // and no spot appears twice.
         var defaults = economies.BuildingSpots.Where(b => actives.FirstOrDefault(a => a.BlockSpot == b.id) == null) // load data
@@ -38,10 +40,10 @@ public class BuildingStateLoader
 
     public List<BuildingState> LoadBuildingStates(JSONObject json)
     { 
-        var actives = json.list.Select(bs => parseBuildingState(bs)); // save data
+        // A saved entry whose building id is not found in Economies is left out.
+        var actives = json.list.Select(bs => parseBuildingState(bs)).Where(bs => bs.Building != null); // save data
 
-        // Matches on Building.id, so a saved entry whose building id is not found in Economies has
-        // a null Building and throws here.
+        // Matches on Building.id.
         var defaults = economies.Buildings.Where(b => actives.FirstOrDefault(a => a.Building.id == b.id) == null)// load data
                                             .Select(b => new BuildingState() { Building = b });
 
