@@ -28,6 +28,7 @@ public class AchievementService :  IInitializable
     public Dictionary< string, IAchievement > Achievements;
     public Dictionary< string, RaksaAchievement > Items;
     private List<string> reportedAchievementIDs = new List<string>();
+    private IDisposable unlockReports;
 
     /// <summary>
     /// Builds a list of ids from a JSON array. A null object gives an empty list, not null.
@@ -203,8 +204,11 @@ public class AchievementService :  IInitializable
                 ReportProgress( id );
             }
         }
-        // After that, each newly added id is taken as the last element of the list.
-        game.Player.UnlockedAchievementIDs
+        // After that, each newly added id is taken as the last element of the list. A later
+        // sign-in replaces the reporting of the one before.
+        if( unlockReports != null )
+            unlockReports.Dispose();
+        unlockReports = game.Player.UnlockedAchievementIDs
             .ObserveCountChanged()
             .Where(count => count > 0)
             .Select(count => game.Player.UnlockedAchievementIDs[count-1])

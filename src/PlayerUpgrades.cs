@@ -33,8 +33,8 @@ public class PlayerUpgrades
 	[PostInject]
 	void Init()
 	{
-		// The level is the count of items bought, so the next item is at index level; First throws
-		// once every item is bought.
+		// The level is the count of items bought, so the next item is at index level; upgradeItems
+		// never ends, so there always is one.
 		NextCoinItem = playerData.CoinUpgrades.Select(lvl => economies.CoinUpgrades.upgradeItems().Skip(lvl).First()).ToReactiveProperty();
 		NextLoveItem = playerData.LoveUpgrades.Select(lvl => economies.LoveUpgrades.upgradeItems().Skip(lvl).First()).ToReactiveProperty();
 		
