@@ -25,9 +25,10 @@ public class BuildingManager : LotSpecificManager
 
 	private void bindHouseCreating()
 	{
-		// Instantiates a new house every time the visual level changes while the lot is active.
+		// Instantiates a new house every time the visual level changes while the lot is active;
+		// Switch keeps one level subscription however often the lot turns active.
 		myState.Active.Where(a => a)
-		       .SelectMany(_ => economyRunner.currentVisualLevel)
+		       .Select(_ => economyRunner.currentVisualLevel).Switch()
 		       .Subscribe(l => addBuilding(l))
 		       .AddTo(this);
 	}

@@ -42,7 +42,7 @@ public class CarnivalManager : MonoBehaviour
     carnivalRunner.MoneyCollected.Select( m => m.ToString( 2 ) ).Delay( System.TimeSpan.FromSeconds( 0.5 ) ).SubscribeToText( CoinsCollected ).AddTo( this );
     carnivalRunner.Taps.Subscribe( t => TapSlider.value = t ).AddTo( this );
     carnivalRunner.MaxTaps.Subscribe( t => TapSlider.maxValue = t ).AddTo( this );
-    carnivalRunner.GemsClaimed.SubscribeToText( GemsCollected );
+    carnivalRunner.GemsClaimed.SubscribeToText( GemsCollected ).AddTo( this );
 
     // update the milestones
     gameSettings.CarnivalBoosters.ToList().ForEach( cb =>

@@ -36,6 +36,6 @@ public class CarnivalSuccessManager : MonoBehaviour
 
         carnivalRunner.MoneyCollected.Select(m => BigString.ToString(m, 2)).SubscribeToText(CoinsCollected).AddTo(this);
 
-        carnivalRunner.GemsClaimed.SubscribeToText(GemsCollected);
+        carnivalRunner.GemsClaimed.SubscribeToText(GemsCollected).AddTo(this);
     }
 }

@@ -71,16 +71,15 @@ public class DebugManager : MonoBehaviour
 
     public void AddLove(long times)    
     {
-        // The assignment sets Love to the computed grant before AddFundsLove receives that same
-        // value.
-        game.AddFundsLove( player.Love.Value = (BigDouble)times * BigDouble.Max( 50, player.Love.Value * 4 )); 
+        // Each call adds times × the larger of 50 and four times the current love.
+        game.AddFundsLove( (BigDouble)times * BigDouble.Max( 50, player.Love.Value * 4 )); 
     }
 
     public void AddGems(long times)
     {
-        // Gems are first set to the computed value, e.g. 1 × max(50, 100×1.3) = 130 at 100 gems,
-        // then that value is passed to AddFundsGems; the long cast truncates the fraction.
-        game.AddFundsGems(player.Gems.Value = (long)(times * Mathf.Max(50f, player.Gems.Value * 1.3f)), "DebugMenu");
+        // Each call adds, e.g., 1 × max(50, 100×1.3) = 130 at 100 gems; the long cast truncates
+        // the fraction.
+        game.AddFundsGems((long)(times * Mathf.Max(50f, player.Gems.Value * 1.3f)), "DebugMenu");
     }
 
     public void AddSuitcase(int amount)    

@@ -79,10 +79,12 @@ public class FacebookManager : MonoBehaviour
 	        .DelayFrame(150)
 	        .Subscribe(showCar2 => SocialCar2.SetActive(showCar2)).AddTo(this);
 	    
-	    // SelectMany waits for the login to complete before routing the menu, and uses the button
-	    // that was recorded as the source.
+	    // Switch waits for the login to complete before routing the menu, for the latest click
+	    // only, and uses the button that was recorded as the source. Skip(1) drops the empty value
+	    // held before any click.
 	    LoginButtonClickedFrom
-	        .SelectMany(_ => fb.IsLoggedToFacebook)
+	        .Skip(1)
+	        .Select(_ => fb.IsLoggedToFacebook).Switch()
             .Where(logged => logged)
 	        .Subscribe(_ => 
 	        {
@@ -155,7 +157,7 @@ public class FacebookManager : MonoBehaviour
         this.debug("got fbID "+fbID);
 	    if( player.FBPlayers.ContainsKey( fbID ) )
         {
-	        LoadProfilePictureForID( fbID, im, carIndex != 0 ? m_profilePicTex2 : m_profilePicTex1 );
+	        LoadProfilePictureForID( fbID, im, carIndex );
     	}
    }
 
@@ -184,24 +186,28 @@ public class FacebookManager : MonoBehaviour
         return m_currentSocialCarIDs[ carIndex ];
     }
     
-    private void LoadProfilePictureForID( string id, Image im, Texture2D tex )
+    private void LoadProfilePictureForID( string id, Image im, int carIndex )
     {
+        var tex = carIndex != 0 ? m_profilePicTex2 : m_profilePicTex1;
         if( tex != null )
         {
-            DestroyTextureAndLoadNextFrame( id, im, tex );
+            DestroyTextureAndLoadNextFrame( id, im, tex, carIndex );
         }
         else
         {
-            LoadProfilePicture( id, im, tex );
+            LoadProfilePicture( id, im, carIndex );
         }
     }
     
-    private void LoadProfilePicture( string id, Image im, Texture2D tex)
+    private void LoadProfilePicture( string id, Image im, int carIndex )
     {
         // Only a texture of exactly 120 by 120 is applied, and any other size leaves the sprite
-        // unchanged. The new texture is assigned to a local parameter, so the fields are never
-        // updated.
-        tex = SaveLoad.LoadPNGAsTexture2D( id+".png", 120, 120 );
+        // unchanged. The new texture is kept in the car's field, so the next change destroys it.
+        var tex = SaveLoad.LoadPNGAsTexture2D( id+".png", 120, 120 );
+        if( carIndex != 0 )
+            m_profilePicTex2 = tex;
+        else
+            m_profilePicTex1 = tex;
         if( tex != null )
         {
             if( tex.height == 120 && tex.width == 120 )
@@ -214,10 +220,10 @@ public class FacebookManager : MonoBehaviour
     /// <summary>
     /// The old texture is destroyed first, and the reload is deferred by one frame.
     /// </summary>
-    private void DestroyTextureAndLoadNextFrame( string id, Image im, Texture2D tex )
+    private void DestroyTextureAndLoadNextFrame( string id, Image im, Texture2D tex, int carIndex )
     {
         Destroy( tex );
-        Observable.NextFrame().Subscribe(_ => LoadProfilePicture( id, im, tex )).AddTo(this);
+        Observable.NextFrame().Subscribe(_ => LoadProfilePicture( id, im, carIndex )).AddTo(this);
         
     }
 }

@@ -162,4 +162,11 @@ public class GiftMenuItem : MonoBehaviour
             Destroy(m_ProfilePicTex);
         gifting.GiftOpenedFromID.SetValueAndForceNotify(Gift.FromID);
     }
+
+    //an item destroyed unopened, as on a refresh or a logout, frees its picture here
+    void OnDestroy()
+    {
+        if (m_ProfilePicTex != null)
+            Destroy(m_ProfilePicTex);
+    }
 }

@@ -85,4 +85,11 @@ public class SendGiftMenuItem : MonoBehaviour
     }
 
     #endregion
+
+    //an item destroyed unsent, as on a refresh or a logout, frees its picture here
+    void OnDestroy()
+    {
+        if (m_ProfilePicTex != null)
+            Destroy(m_ProfilePicTex);
+    }
 }

@@ -24,15 +24,15 @@ public class ShowHideOnPowerUpgradeAvailable : MonoBehaviour {
         var erunner = m_gameService.EconomyRunners[m_spotIndex];
 
         // Below power level 1 the unlock price applies; after that it is the upgrade price.
-        // SelectMany keeps old price streams subscribed after a level change.
+        // Switch drops the old price stream after a level change.
         IObservable<BigDouble> myPrice =
-            erunner.myState.PowerLevel.SelectMany(level =>
+            erunner.myState.PowerLevel.Select(level =>
             {
                 if (erunner.myState.PowerLevel.Value < 1)
                     return erunner.PowerUnlockPrice.AsObservable();
                 else
                     return erunner.CurrentPowerPrice.AsObservable();
-        });
+        }).Switch();
 
         // With a factor of 2 and a price of 50 the hint shows from 100 money.
         m_playerData.Money.CombineLatest(myPrice, (money, price) => (money >= (price * factor)))

@@ -44,7 +44,8 @@ public abstract class SingletonMonoPersistent<T> : MonoBehaviour
 
 	protected virtual void Awake()
 	{
-		if (m_instance == null)
+		// Instance may already have found this object before its Awake.
+		if (m_instance == null || m_instance == this)
 		{
 			// Make persistent
 			m_instance = this as T;

@@ -48,7 +48,8 @@ public class StructureSelectManager : LotSpecificManager
         }).AddTo(this);
 
         info.MaxLove.Select(love => love.ToString(2))
-            .SubscribeToText(MaximumLove);
+            .SubscribeToText(MaximumLove)
+            .AddTo(this);
     }
 }
 

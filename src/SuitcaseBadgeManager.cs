@@ -12,6 +12,6 @@ public class SuitcaseBadgeManager : MonoBehaviour
 	void Init()
 	{
 		// The badge is shown only while the runner reports unopened cases.
-		suitcaseRunner.HasSuitcases.SubscribeToActive(gameObject);
+		suitcaseRunner.HasSuitcases.SubscribeToActive(gameObject).AddTo(this);
 	}
 }

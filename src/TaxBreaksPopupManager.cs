@@ -35,8 +35,8 @@ public class TaxBreaksPopupManager : MonoBehaviour
 	[PostInject]
 	void Init()
 	{
-		taxbreakRunner.TaxbreakProfitMultiplierText.SubscribeToText(InActiveMultiplier);
-		taxbreakRunner.TaxbreakProfitMultiplierText.SubscribeToText(TaxbreakMultiplierText);
+		taxbreakRunner.TaxbreakProfitMultiplierText.SubscribeToText(InActiveMultiplier).AddTo(this);
+		taxbreakRunner.TaxbreakProfitMultiplierText.SubscribeToText(TaxbreakMultiplierText).AddTo(this);
 		InActiveDuration.text = localization.Text("taxbreaks.duration.short", TaxBreaksWorldManager.hours(gameSettings.TaxbreakDuration));
 		TaxbreakExtendPopupDescriptionText.text = localization.Text("taxbreaks.extend.description", TaxBreaksWorldManager.hours(gameSettings.TaxbreakExtendTime), TaxBreaksWorldManager.hours(gameSettings.TaxbreakMaxDuration));
 		taxbreakRunner.TaxbreakEventOn.Subscribe(isOn =>

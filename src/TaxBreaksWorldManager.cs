@@ -34,16 +34,17 @@ public class TaxBreaksWorldManager : MonoBehaviour
 		// Ready, NotAvailable and Active cover every pair of values, so exactly one of the three
 		// objects is shown at a time.
 		Observable.CombineLatest(taxbreakRunner.TaxBreaksAvailable, taxbreakRunner.TaxbreakEventOn, (available, isOn) => available && !isOn)
-			.SubscribeToActive(TaxBreakReady);
+			.SubscribeToActive(TaxBreakReady)
+			.AddTo (this);
 		// The entry stays clickable whenever taxbreaks are available, even while an event runs.
-		taxbreakRunner.TaxBreaksAvailable.SubscribeToInteractable(TaxBreakEntry);
+		taxbreakRunner.TaxBreaksAvailable.SubscribeToInteractable(TaxBreakEntry).AddTo(this);
 		Observable.CombineLatest(taxbreakRunner.TaxBreaksAvailable, taxbreakRunner.TaxbreakEventOn, (available, isOn) => !available && !isOn)
 			.SubscribeToActive(TaxBreakNotAvailable)
 			.AddTo (this);
 		taxbreakRunner.TaxbreakEventOn.SubscribeToActive(TaxBreakActive).AddTo(this);
 		taxbreakRunner.TaxbreakEventOn.Subscribe(isOn => TaxbreakTimer.SetActive(isOn)).AddTo(this);
 		taxbreakRunner.TimerText.SubscribeToText(TaxbreakTimerText).AddTo(this);
-		taxbreakRunner.TaxbreakProfitMultiplierText.SubscribeToText(TaxbreakMultiplierText);
+		taxbreakRunner.TaxbreakProfitMultiplierText.SubscribeToText(TaxbreakMultiplierText).AddTo(this);
 	}
 
 	/// <summary>

@@ -55,7 +55,7 @@ public class TrafficMoveSocialCar : MonoBehaviour {
 		if (Vector3.Distance (startMarker, endMarker) > 0.1f) {
 			Vector3 heading = endMarker - startMarker;
 			heading.Normalize ();
-			transform.Translate (heading.x * speed * Time.deltaTime, heading.y * speed * Time.deltaTime, heading.z * speed * Time.deltaTime);
+			transform.Translate (heading.x * speed * Time.deltaTime, heading.y * speed * Time.deltaTime, heading.z * speed * Time.deltaTime, Space.World);
 			return;
 		}
 
@@ -63,10 +63,11 @@ public class TrafficMoveSocialCar : MonoBehaviour {
 			Pause ();
 			Invoke ("Pause", currentWaypoint.waitSeconds);
 		}
-		// speedOut applies only to the leg leaving this waypoint; the earlier speed returns at the
-		// next waypoint without one.
+		// speedOut applies only to the leg leaving this waypoint; the speed from before the first
+		// of such waypoints in a row returns at the next waypoint without one.
 		if (currentWaypoint.speedOut > 0) {
-			speedStorage = speed;
+			if (speedStorage == 0)
+				speedStorage = speed;
 			speed = currentWaypoint.speedOut;
 		} else if (speedStorage != 0) {
 			speed = speedStorage;

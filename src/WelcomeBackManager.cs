@@ -49,7 +49,7 @@ public class WelcomeBackManager : MonoBehaviour
 		}).AddTo(this);
 
         // use the daily caps to determin ad needed
-        DailyAdReady = Ads.AdReady.CombineLatest(AdCaps.placementEnabledByCapping(AdPlacement.dailydouble), (l, r) => (l ? r : false)).ToReactiveProperty();
+        DailyAdReady = Ads.AdReady.CombineLatest(AdCaps.placementEnabledByCapping(AdPlacement.dailydouble), (l, r) => (l ? r : false)).TakeUntilDestroy(this).ToReactiveProperty();
 
         m_notCollected = new ReactiveProperty<BigDouble>(new BigDouble(0));
 
@@ -57,6 +57,7 @@ public class WelcomeBackManager : MonoBehaviour
 			.Select(m => m.Value.myState.AccumulatedProfit)
 			.CombineLatest()
 			.Select((vals) => vals.Aggregate(new BigDouble(0), (a, b) => a + b))
+			.TakeUntilDestroy(this)
 			.ToReactiveProperty();
 
 		m_profitRollValue = new ReactiveProperty<BigDouble>(0);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using TheNextFlow.UnityPlugins;
+using UniRx;
 using UnityEngine;
 using Xunit;
 
@@ -58,6 +59,15 @@ public class SocialTests
 		Assert.Equal("0%", game.Text("Main/HUD/FacebookManager/CurrentProfitBoostAmount"));
 		Assert.Equal(profit, lot.currentRoundProfit.Value.ToFloat());
 		Assert.True(game.Shown("Main/HUD/FacebookManager/FacebookLoginButton"));
+
+		// Signing in again routes to the last button's menu once.
+		var closes = 0;
+		game.Get<UIState>().MenuCloses.Skip(1).Subscribe(_ => closes++);
+		game.Run(Fb + "SetLoginButtonClicked MailboxPopup");
+		game.Run(Fb + "Login");
+		game.Run("wait 1");
+		Assert.Equal(Menu.MailboxPopup, game.Get<UIState>().MenuOpen.Value);
+		Assert.Equal(1, closes);
 	}
 
 	[Fact]

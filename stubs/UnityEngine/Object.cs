@@ -171,7 +171,8 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void Translate(float x, float y, float z) { position = position + new Vector3(x, y, z); }
+        // No transform here is rotated, so self and world space are the same.
+        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { position = position + new Vector3(x, y, z); }
     }
 
     public sealed class RectTransform : Transform

@@ -90,6 +90,9 @@ namespace UnityEngine.UI
 					for(int j = 0; j < 6; j++)
 					{
 						int index = charCount * 6 + j;
+						// Rich-text tags and clipped characters have no vertices.
+						if (index >= verts.Count)
+							return;
 						UIVertex tempVert = verts[index];
 						
 						tempVert.position += tempAddVector;
