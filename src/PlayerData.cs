@@ -64,7 +64,8 @@ public class PlayerData : BaseData {
 
 	/// <summary>
 	/// Shifts stored tick timestamps back by offset. Values not greater than offset are left as is,
-	/// so none turns zero or negative: offset 100 turns 150 into 50 but leaves 80 at 80.
+	/// so none turns zero or negative: offset 100 turns 150 into 50 but leaves 80 at 80. A lot's
+	/// Started of 0 or less is left as is for a negative offset too.
 	/// </summary>
 	public static BaseData CloudSaveOffsetAdjuster(long offset, BaseData baseData) {
 		PlayerData playerData = (PlayerData)baseData;
@@ -74,7 +75,7 @@ public class PlayerData : BaseData {
 		}
 
 		foreach (LotState state in playerData.CityState) {
-			if (state.Started.Value > offset) {
+			if (state.Started.Value > 0 && state.Started.Value > offset) {
 				state.Started.Value -= offset;
 			}
 		}

@@ -238,6 +238,9 @@ public class SocialTests
 		popup.ConfirmCloudProgress();
 		a.Until(() => a.Started && a.Player.Gems.Value == 77);
 		Assert.Equal("77", a.Text("Main/HUD/PlayerGemsText"));
+		// The town hall's waiting round comes over as it was, with no round added.
+		a.Run("frames 5");
+		Assert.Equal((Big.BigDouble)1, a.Lot().myState.AccumulatedProfit.Value);
 	}
 
 	[Fact]
