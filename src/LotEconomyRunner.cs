@@ -346,10 +346,11 @@ public class LotEconomyRunner : IInitializable {
     }
 
     public void UnlockLot() {
-        // Unlocking sets both the construction level and the building's blueprint level to 1.
+        // Unlocking sets the construction level to 1 and the building's blueprint level to at least
+        // 1, keeping blueprints it already has.
         myState.ConstructionLevel.Value = 1;
         var state = player.BuildingStates.Find(bs => bs.Building == myState.Building.Value);
-        state.Level.Value = 1;
+        state.Level.Value = Math.Max(1, state.Level.Value);
         ++player.LifetimeConstructed.Value;
     }
 }

@@ -48,6 +48,13 @@ public class LotTests
 		Assert.True(game.Shown("Main/City/ConstructMenu/Construct/Lot2/ConstructOverlay(Clone)"));
 		game.Run("wait 3.1");
 		Assert.Equal("10", game.Text("Main/City/Profit/Lot2/ProfitOverlay(Clone)/ProfitAmount"));
+		// A building that already has blueprints keeps them when its lot is unlocked.
+		var cafe = player.BuildingStates.Find(b => b.Building.id == "Bsns_Cafe");
+		cafe.Level.Value = 3;
+		player.Money.Value = 1000000;
+		game.Run("click Main/City/Unlock/Lot3/UnlockOverlay(Clone)");
+		Assert.True(game.Lot(3).myState.Active.Value);
+		Assert.Equal(3, cafe.Level.Value);
 
 		game.Run("pause");
 		var again = new Game(game.Data);
