@@ -54,10 +54,12 @@ public class SuitcaseRunner {
   }
 
   IObservable<SuitcaseSource> AdsWatched() {
-    var obs = ads.AdsWatched.Where(_ => random.NextDouble() <= gameSettings.NormalSuitcaseChanceFromAd)
+    // When AdResults already holds a finished ad, AdsWatched replays it first, and that replay is
+    // skipped before the chance is rolled.
+    var obs = ads.AdsWatched.Skip(ads.AdResults.Value != null && ads.AdResults.Value.result == AdService.V2PShowResult.Finished ? 1 : 0)
+      .Where(_ => random.NextDouble() <= gameSettings.NormalSuitcaseChanceFromAd)
       .Select(_ => SuitcaseSource.Ads);
-    // When AdResults already holds a value, the first AdsWatched emission is skipped.
-    return obs.Skip(ads.AdResults.Value == null ? 0 : 1);
+    return obs;
   }
 
   public Suitcase RandomSuitcase() {

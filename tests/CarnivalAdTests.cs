@@ -152,5 +152,12 @@ public class CarnivalAdTests
 			Assert.Equal(watched, game.Player.AdsInLifetime);
 		}
 		finally { Advertisement.NextShow = AdColony.NextShow = AppLovin.NextShow = Chartboost.NextShow = AdOutcome.Watched; }
+
+		// Past the Build5 goal, the first ad watched after the skipped one can find a suitcase.
+		game.Get<GameSettings>().NormalSuitcaseChanceFromAd = 1;
+		game.Player.TutorialStep.Value = game.Get<Economies>().PlayerGoals.FindIndex(g => g.ID == "Build5") + 1;
+		var suitcases = game.Player.UnopenedSuitcases.Value;
+		game.Watch("call Main/HUD/AdManager AdManager.ShowTaxbreakAd");
+		Assert.Equal(suitcases + 1, game.Player.UnopenedSuitcases.Value);
 	}
 }
