@@ -62,8 +62,8 @@ public class PersistenceTests
 		// rest of the save loads.
 		var old = (PlayerData)game.Get<PlayerDataLoader>().Create();
 		var retired = new Building { id = "Bsns_Retired" };
-		var kept = old.BuildingStates.First(b => b.Level.Value == 0).Building.id;
-		old.BuildingStates.First(b => b.Level.Value == 0).Level.Value = 4;
+		var kept = old.BuildingStates.First(b => b.Level.Value == 0);
+		kept.Level.Value = 4;
 		old.BuildingStates.Add(new BuildingState { Building = retired });
 		old.BuildingStates.Last().Level.Value = 2;
 		old.CityState.Last().Building.Value = retired;
@@ -71,7 +71,7 @@ public class PersistenceTests
 		game.Get<SaveLoad>().Save(old, "test");
 		loaded = (PlayerData)game.Get<SaveLoad>().Load();
 		Assert.Equal(old.BuildingStates.Count - 1, loaded.BuildingStates.Count);
-		Assert.Equal(4, loaded.BuildingStates.Single(b => b.Building.id == kept).Level.Value);
+		Assert.Equal(4, loaded.BuildingStates.Single(b => b.Building.id == kept.Building.id).Level.Value);
 		Assert.Equal(0, loaded.CityState.Single(l => l.BlockSpot == old.CityState.Last().BlockSpot).ConstructionLevel.Value);
 	}
 

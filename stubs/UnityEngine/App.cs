@@ -8,7 +8,7 @@ namespace UnityEngine
     public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
     public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
     public enum SystemLanguage { English = 10, French = 14, German = 15 }
-    public enum Space { World = 0, Self = 1 }
+    public enum Space { World = 0 }
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
 
     public sealed class Application

@@ -171,8 +171,8 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        // No transform here is rotated, so self and world space are the same.
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { position = position + new Vector3(x, y, z); }
+        // No transform here is rotated, so world space is the transform's own.
+        public void Translate(float x, float y, float z, Space relativeTo) { position = position + new Vector3(x, y, z); }
     }
 
     public sealed class RectTransform : Transform
