@@ -106,7 +106,7 @@ public class ConfigLoader
 	/// <returns></returns>
 	protected List<KeyValuePair<string, string>> gameSettings(List<JSONObject> messages)
 	{
-		var cc = new List<KeyValuePair<string, string>>();
+		var settingsPairs = new List<KeyValuePair<string, string>>();
 
 		JSONObject settingsJSON = JSONObject.obj;
 
@@ -120,9 +120,9 @@ public class ConfigLoader
 		
 		// When no message has settings, no "Settings" pair is returned.
 		if (settingsJSON.list.Count() > 0)
-			cc.Add(new KeyValuePair<string, string>("Settings", settingsJSON.ToString()));
+			settingsPairs.Add(new KeyValuePair<string, string>("Settings", settingsJSON.ToString()));
 		
-		return cc;
+		return settingsPairs;
 	}
 
 	/// <summary>

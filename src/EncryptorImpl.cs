@@ -23,7 +23,7 @@ using System.Text;
 
 		public string Decrypt(string toDecrypt)
 		{
-			byte[] toEncryptArray = Convert.FromBase64String(toDecrypt);
+			byte[] toDecryptArray = Convert.FromBase64String(toDecrypt);
 
 
 			RijndaelManaged rDel = new RijndaelManaged ();
@@ -31,7 +31,7 @@ using System.Text;
 			rDel.Mode = CipherMode.ECB;
 			rDel.Padding = PaddingMode.PKCS7;
 			ICryptoTransform cTransform = rDel.CreateDecryptor();
-			byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+			byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
 
 
 			return Encoding.UTF8.GetString(resultArray);

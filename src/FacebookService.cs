@@ -177,13 +177,13 @@ public class FacebookService : IInitializable
 	#region Data retrieval and callbacks
 	//Callback to fetching own data
 
-	public void MyFBDataCallback(FBPlayer fbf, List<object> friends) {
-		Debuggable.debug(this, "FBService - MyFBDataCallback : " + fbf.Id + " " + fbf.Name);
+	public void MyFBDataCallback(FBPlayer me, List<object> friends) {
+		Debuggable.debug(this, "FBService - MyFBDataCallback : " + me.Id + " " + me.Name);
 
 		// The profile picture sprite is built only in debug builds.
 		if (game.settings.DebugBuild)
 		{
-			var pic = fbf.ProfilePicture;
+			var pic = me.ProfilePicture;
 			ProfilePicture.Value = Sprite.Create(pic as Texture2D,new Rect(0, 0, pic.width, pic.height), new Vector2(0.5f, 0.5f));
 		}
 

@@ -78,7 +78,7 @@ public class FrequencyCaps
     /// </summary>
     private IObservable<long> frequencyTriggers(long startingMinutes)
     {
-        var cs = 
+        var laterTierStarts = 
         capStartMinutes.Select(m => m - startingMinutes)
             .SkipWhile(m => m <= 0)
             .Select(delayMinutes => TimeSpan.FromMinutes(delayMinutes))
@@ -86,18 +86,18 @@ public class FrequencyCaps
         
         return Observable.Concat(
                 Observable.Return(startingMinutes), 
-                Observable.Merge(cs));
+                Observable.Merge(laterTierStarts));
     }
 
     public IObservable<bool> adWatchedChangesAndDailyResets()
     {
         var nowDate = new DateTime(timeService.NowTicks());
         // This is the time left until local midnight, when the daily counts reset.
-        var timeUntilResetMinutes = nowDate.Date.Add(TimeSpan.FromDays(1)).Subtract(nowDate);
+        var timeUntilReset = nowDate.Date.Add(TimeSpan.FromDays(1)).Subtract(nowDate);
         var adsWatchChanges = baseData.AdsWatched.ObserveCountChanged(true).Select(_ => true);
         var dailyTimerResets = Observable.Concat(
             Observable.Concat(Observable.Return(0L), 
-                    Observable.Return(timeUntilResetMinutes.Ticks).Delay(timeUntilResetMinutes)),
+                    Observable.Return(timeUntilReset.Ticks).Delay(timeUntilReset)),
             Observable.Interval(TimeSpan.FromDays(1))
         );
         return Observable.Merge(dailyTimerResets.Select(_ => true), adsWatchChanges);

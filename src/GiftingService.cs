@@ -310,10 +310,10 @@ public class GiftingService : IInitializable
 
             // This is a snapshot of all send items, matched against the sent IDs; no item is
             // removed here.
-            List<SendGiftMenuItem> itemsToRemove = SendItems.ToList();
+            List<SendGiftMenuItem> sendItems = SendItems.ToList();
             foreach (string sent in sentTo)
             {
-                foreach (SendGiftMenuItem itm in itemsToRemove)
+                foreach (SendGiftMenuItem itm in sendItems)
                 {
                     if (itm.GiftItm.ToID == sent)
                     {
@@ -355,16 +355,16 @@ public class GiftingService : IInitializable
             else
             {
                 //return data with the biggest value in the rand list
-                int pintsWeight = 0;
+                int maxWeight = 0;
 
                 //need to set to *something* otherwise we'd get a compiler error that points to this
                 GiftData forcedData = data;
                 for (int i = 0; i < m_giftDatas.Count; i++)
                 {
-                    if (m_giftDatas[i].weight > pintsWeight)
+                    if (m_giftDatas[i].weight > maxWeight)
                     {
                         forcedData = m_giftDatas[i];
-                        pintsWeight = forcedData.weight;
+                        maxWeight = forcedData.weight;
                     }
                 }
                 return forcedData;

@@ -189,10 +189,10 @@ public class LotEconomyRunner : IInitializable {
 
     public void TimeSkip(long ticks) {
         // The whole skip counts as taxbreak time when the taxbreak timer is still running.
-        long secondsAwayWithTaxbreakTicks = player.TaxbreakTimer.Value > 0 ? ticks : 0;
+        long ticksAwayWithTaxbreak = player.TaxbreakTimer.Value > 0 ? ticks : 0;
         // The skip adds to the part of the current cycle already done, as time away does.
         var timeAway = timeService.NowTicks() - myState.Started.Value + ticks;
-        myState.AccumulatedProfit.Value += calculateIdleProfits(secondsAwayWithTaxbreakTicks, timeAway);
+        myState.AccumulatedProfit.Value += calculateIdleProfits(ticksAwayWithTaxbreak, timeAway);
         updateReadyRound(timeAway);
     }
 
@@ -283,14 +283,14 @@ public class LotEconomyRunner : IInitializable {
 
         // Polling starts at launch and again on each resume, two frames later, and stops when the
         // app pauses.
-        var readys = Observable.Return(true).Merge(Observable.EveryApplicationPause().Where(p => !p))
+        var polledTimeLeft = Observable.Return(true).Merge(Observable.EveryApplicationPause().Where(p => !p))
         .DelayFrame(2)
         .Select(_ => timeLeftObs.TakeUntil(Observable.EveryApplicationPause().Where(p => p == true)))
         .Switch();
 
         // This fires on every polled frame where the cycle is over and one is running. The Started
         // reset below ends the repeats.
-        var roundComesReady = readys.Where(tl => tl <= 0 && myState.Started.Value > 0).Select(_ => timeService.NowTicks());
+        var roundComesReady = polledTimeLeft.Where(tl => tl <= 0 && myState.Started.Value > 0).Select(_ => timeService.NowTicks());
 
 
         roundReadies = roundComesReady

@@ -140,7 +140,7 @@ public class PlayerGoalItemReplaceBuilding : PlayerGoalItem {
 			.DelayFrame(1);
 		Progress = uiState.BuildingReplaced
 			.TakeUntil(Completed)
-			.Select(menu => new BigDouble(1))
+			.Select(_ => new BigDouble(1))
 			.StartWith(0);
 	}
 }
@@ -151,9 +151,9 @@ public class PlayerGoalItemPowerUnlocks : PlayerGoalItem {
 
 		GoalData = data;
 
-		var runnerMilestones = gameService.EconomyRunners.Values
+		var runnerPowerLevels = gameService.EconomyRunners.Values
 			.Select(runner => runner.myState.PowerLevel.AsObservable());
-		var numUnlocks = runnerMilestones
+		var numUnlocks = runnerPowerLevels
 			.CombineLatest()
 			.Select(levels => levels.Aggregate(0, (unlocks, lvl) => unlocks + (lvl > 0 ? 1 : 0)));
 

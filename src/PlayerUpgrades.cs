@@ -62,7 +62,7 @@ public class PlayerUpgrades
 		// missing the index is -1 and the step check always passes.
 		var tutorialStep = economies.PlayerGoals.FindIndex(goal => goal.ID == "LoveUpgrade1");
 		IsAllowedToBuyNextLoveItem = NextLoveItem
-			.CombineLatest(playerData.Love, (item, money) => money >= item.price)
+			.CombineLatest(playerData.Love, (item, love) => love >= item.price)
 			.CombineLatest(playerData.TutorialStep, (canAffordNow, step) => canAffordNow && step >= tutorialStep)
 			.DistinctUntilChanged();
 		

@@ -18,9 +18,9 @@ public static class PlayerXPParser
     {
 
         // Row one is a header; column 0 must parse as a long or long.Parse throws.
-        IEnumerable<string[]> eligibiltyRows = TSVParser.parser.parseResource("player_xp").Skip(1);
+        IEnumerable<string[]> levelRows = TSVParser.parser.parseResource("player_xp").Skip(1);
         
-        IEnumerable<PlayerXpLevel> playerXp = eligibiltyRows.Select(xp =>
+        IEnumerable<PlayerXpLevel> playerXp = levelRows.Select(xp =>
 
             { 
                 return new PlayerXpLevel(long.Parse(xp[0]), xp[1]);
@@ -38,8 +38,8 @@ public static class PlayerXPParser
           PlayerXpSource levelSource = TSVExtracting.asEnum<PlayerXpSource>(row, 0, TSVExtracting.toError<PlayerXpSource>(row));
           // The reward is the field after the first X, so "X25" gives 25. A repeated source throws
           // on Add.
-          string[] clientNote = row[1].Split("X".ToCharArray());
-          int xpReward = TSVExtracting.asInt(clientNote, 1, TSVExtracting.toError<int>(clientNote));
+          string[] rewardFields = row[1].Split("X".ToCharArray());
+          int xpReward = TSVExtracting.asInt(rewardFields, 1, TSVExtracting.toError<int>(rewardFields));
 
           returnSet.Add(levelSource,xpReward);
         }

@@ -152,7 +152,7 @@ public class SuitcaseRunner {
 
   public IEnumerable<Suitcase> TutorialSuitcases() {
     var blueprintReward = new Reward {Type = RewardType.FirstBlueprintRare, Amount = 1};
-    var coinsReward = new Reward {Type = RewardType.addToGems, Amount = 3};
+    var gemsReward = new Reward {Type = RewardType.addToGems, Amount = 3};
     var cashReward = new Reward {Type = RewardType.multiplyCoins, Amount = 2};
     BuildingState building1 = null;
     var bps = applicableBuildings(blueprintReward).ToArray();
@@ -164,7 +164,7 @@ public class SuitcaseRunner {
     }
     return new Suitcase[] {
       new Suitcase { BuildingState = building1, Reward = blueprintReward },
-      new Suitcase { BuildingState = null, Reward = coinsReward },
+      new Suitcase { BuildingState = null, Reward = gemsReward },
       new Suitcase { BuildingState = null, Reward = cashReward },
     };
   }

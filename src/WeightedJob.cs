@@ -59,14 +59,14 @@ internal class WeightedJob
 		float itemScale = 1f - startStep;
 		float max = jobs.Aggregate(0f, (accu, wj) => accu + wj.Weight);
 
-		var jobs2 = jobs.Aggregate(new Tuple<float, IObservable<float>>(0f, Observable.Return(0f)),
+		var chained = jobs.Aggregate(new Tuple<float, IObservable<float>>(0f, Observable.Return(0f)),
 			(agg, sj) => {
 				return new Tuple<float, IObservable<float>>(agg.Item1 + sj.Weight,
 					agg.Item2.Concat(sj.weightedJob().Select(p => itemScale * p + agg.Item1 + startStep)));
 			}
 		);
 
-		return jobs2.Item2.Select(progress => progress / max);
+		return chained.Item2.Select(progress => progress / max);
 	}
 
 	public static IObservable<float> ActionToObservable(Action a)

@@ -53,7 +53,7 @@ namespace Facebook.Unity
 		static bool hooked;
 
 		// The store of the current save folder: read on first use, seeded when there is no file yet.
-		static Store S
+		static Store CurrentStore
 		{
 			get
 			{
@@ -88,9 +88,9 @@ namespace Facebook.Unity
 			File.WriteAllText( loadedPath, JsonSerializer.Serialize( store, Options ) );
 		}
 
-		internal static string MyId { get { return S.Me.id; } }
+		internal static string MyId { get { return CurrentStore.Me.id; } }
 
-		public static bool IsInitialized { get { return S != null && initialized; } }
+		public static bool IsInitialized { get { return CurrentStore != null && initialized; } }
 
 		public static bool IsLoggedIn { get { return IsInitialized && store.LoggedIn; } }
 
@@ -111,7 +111,7 @@ namespace Facebook.Unity
 
 		public static void Init( Action onInitComplete )
 		{
-			if ( S != null )
+			if ( CurrentStore != null )
 				initialized = true;
 			Later( () => { if ( onInitComplete != null ) onInitComplete(); } );
 		}
@@ -125,7 +125,7 @@ namespace Facebook.Unity
 					Fail( r, "Login failed" );
 				}
 				else {
-					S.LoggedIn = true;
+					CurrentStore.LoggedIn = true;
 					Save();
 					r.Set( new Dictionary<string, object> { { "user_id", MyId }, { "access_token", AccessToken.CurrentAccessToken.TokenString }, { "granted_permissions", permissions.ToList() } } );
 				}
@@ -135,7 +135,7 @@ namespace Facebook.Unity
 
 		public static void LogOut()
 		{
-			S.LoggedIn = false;
+			CurrentStore.LoggedIn = false;
 			Save();
 		}
 
@@ -166,7 +166,7 @@ namespace Facebook.Unity
 				return Fail( r, Offline );
 			if ( !IsLoggedIn )
 				return Fail( r, "An active access token must be used to query information about the current user." );
-			var s = S;
+			var s = CurrentStore;
 			var q = query.Split( '?' );
 			var path = q[0].Trim( '/' ).Split( '/' );
 			var fieldsArg = q.Length > 1 ? q[1].Split( '&' ).FirstOrDefault( a => a.StartsWith( "fields=" ) ) : null;
@@ -211,7 +211,7 @@ namespace Facebook.Unity
 		public static void AppRequest( string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null )
 		{
 			Later( () => {
-				var s = S;
+				var s = CurrentStore;
 				var r = new Result();
 				var filter = filters == null ? null : filters.OfType<string>().FirstOrDefault();
 				var ids = to != null ? to.ToList() : s.Friends.Where( f => ( filter != "app_users" || f.installed ) && ( filter != "app_non_users" || !f.installed )
