@@ -227,15 +227,15 @@ public class AchievementService :  IInitializable
 				.Where(a => a)
 				.Subscribe(_ => {
 					var count = game.EconomyRunners.Values.Where(runner => runner.myState.Active.Value == true).Count();
-					CheckForAchievements(AchievementType.unlockBlock, (long)count);
+					CheckForAchievements(AchievementType.unlockBlock, count);
 				}).AddTo(root);
         }
 		
-		PlayerXp.PlayerLevel.Subscribe(level => CheckForAchievements(AchievementType.playerLevel, (long)level)).AddTo(root);
+		PlayerXp.PlayerLevel.Subscribe(level => CheckForAchievements(AchievementType.playerLevel, level)).AddTo(root);
 
         game.Player.LifetimeMoney.Subscribe(money => CheckForAchievements(AchievementType.cityEarnings, money)).AddTo(root);
 
-        game.Player.BuildingsErected.Subscribe(erections => CheckForAchievements(AchievementType.unlockBlock, (long)erections)).AddTo(root);
+        game.Player.BuildingsErected.Subscribe(erections => CheckForAchievements(AchievementType.unlockBlock, erections)).AddTo(root);
     }
 
     /// <summary>

@@ -90,8 +90,7 @@ public class ConfigLoader
 	{
 		var json = JSONObject.Create(content);
 
-		var o = json.asJSONObject("content", JSONObject.Type.ARRAY);
-		var messages = o.list as List<JSONObject>;
+		var messages = json.asJSONObject("content", JSONObject.Type.ARRAY).list;
 
 		// All "Config/" entries come before the single "Settings" entry, and loadConfigs caches
 		// them in this order.

@@ -184,7 +184,7 @@ public class FacebookService : IInitializable
 		if (game.settings.DebugBuild)
 		{
 			var pic = me.ProfilePicture;
-			ProfilePicture.Value = Sprite.Create(pic as Texture2D,new Rect(0, 0, pic.width, pic.height), new Vector2(0.5f, 0.5f));
+			ProfilePicture.Value = Sprite.Create(pic,new Rect(0, 0, pic.width, pic.height), new Vector2(0.5f, 0.5f));
 		}
 
 		uiState.Notifications.OnNext( localization.Text("CODE.Facebook.LoggedIn.Text") );

@@ -168,7 +168,7 @@ public class LotEconomyRunner : IInitializable {
     long powerRequirementLevel(MilestoneLevel constructionMilestone) {
         var constructPrice = constructionMilestone.requirementMultiplier * constructionPrice(Economy.Value, myState.UpgradeCostMultiplier.Value, constructionMilestone.level);
 
-        if(constructPrice < (BigDouble) 0.1)
+        if(constructPrice < 0.1)
             return 0;
         else {
             long i = 1;

@@ -32,7 +32,7 @@ public class RewardService
         {
             case RewardType.addToGems:
                 return AddResourceReward(reward, 
-                    () => (BigDouble)playerData.Gems.Value, 
+                    () => playerData.Gems.Value, 
                     () => gameService.AddFundsGems(reward.Amount(), incomeType.ToString())
                 );
 
@@ -59,7 +59,7 @@ public class RewardService
 
             case RewardType.addToExp:
                 return AddResourceReward(reward,
-                    () => (BigDouble)playerData.Experience.Value,
+                    () => playerData.Experience.Value,
                     () => gameService.AddXP(reward.Amount())
                 );
 

@@ -19,7 +19,7 @@ public class UIState {
 	public void CloseMenus(string ReasonForClosingMenu) {
 		// The close event is set before resetting, so it names the menu that was open; calling
 		// with no menu open still emits "None".
-		MenuCloses.Value = new MenuClosed(((Menu)MenuOpen.Value).ToString(),ReasonForClosingMenu);
+		MenuCloses.Value = new MenuClosed(MenuOpen.Value.ToString(),ReasonForClosingMenu);
 		MenuOpen.Value = Menu.None;
 	}
 
@@ -38,7 +38,7 @@ public class UIState {
 
 	public void CloseParentMenu(string ReasonForClosingMenu) {
 		// Same ordering as CloseMenus: the event names the parent menu before it is cleared.
-		MenuCloses.Value = new MenuClosed(((Menu)ParentMenuOpen.Value).ToString(),ReasonForClosingMenu);
+		MenuCloses.Value = new MenuClosed(ParentMenuOpen.Value.ToString(),ReasonForClosingMenu);
 		ParentMenuOpen.Value = Menu.None;
 	}
 }

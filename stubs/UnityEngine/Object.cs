@@ -22,7 +22,7 @@ namespace UnityEngine
         public static bool operator ==(Object x, Object y) { return Dead(x) ? Dead(y) : !Dead(y) && ReferenceEquals(x, y); }
         public static bool operator !=(Object x, Object y) { return !(x == y); }
         public static implicit operator bool(Object exists) { return !Dead(exists); }
-        public override bool Equals(object o) { return o is Object ? this == (Object)o : (object)o == null && destroyed; }
+        public override bool Equals(object o) { return o is Object ? this == (Object)o : o == null && destroyed; }
         public override int GetHashCode() { return base.GetHashCode(); }
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
