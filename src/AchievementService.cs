@@ -70,17 +70,14 @@ public class AchievementService :  IInitializable
     /// </summary>
     private void parse()
     {
-        var p = TSVParser.parser;
         var result = from a in
-            p.parseResource("achievements").Skip(1)
+            TSVParser.parser.parseResource("achievements").Skip(1)
             select new RaksaAchievement(
                 a[2],
                 AchievementData.parseAchievement(a[0])
                 );
 
-        var newitems =  result.ToList();
-
-        Items = newitems.ToDictionary(
+        Items = result.ToList().ToDictionary(
             (a) => a.id,
             (a) => a
             );

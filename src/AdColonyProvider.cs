@@ -52,8 +52,7 @@ public class AdColonyProvider : AdProvider
 				{
 					Time.timeScale = 1f;
 					AudioListener.pause = false;
-					AdService.V2PShowResult nextValue = (!didFinish) ? AdService.V2PShowResult.Skipped : AdService.V2PShowResult.Finished;
-					subscriber.OnNext(nextValue);
+					subscriber.OnNext((!didFinish) ? AdService.V2PShowResult.Skipped : AdService.V2PShowResult.Finished);
 					subscriber.OnCompleted();
 				};
 				// The game pauses only when the result is subscribed, not when Show is called.

@@ -135,19 +135,18 @@ public class AdService
                 .TakeUntil(AdReady.Where(r => r))
             ).Switch();
 
-        var preloadResult = CurrentProviders.Merge(cantCacheProviders).Select(providers =>
+        CurrentProviders.Merge(cantCacheProviders).Select(providers =>
                 {
-                    var list = providers;
                     // The staggered delay is 7 seconds times the number of providers ahead in the
                     // queue, so the third provider waits 14 seconds. Its preload is cancelled if
                     // it or any earlier provider becomes ready first. Switch abandons pending
                     // preloads whenever a new queue arrives.
-                    return list.Select(p => Tuple.Create(p, list.TakeWhile(pr => pr != p))).ToObservable()
+                    return providers.Select(p => Tuple.Create(p, providers.TakeWhile(pr => pr != p))).ToObservable()
                         .SelectMany(pair => Observable.Return(pair).Delay(
                             TimeSpan.FromSeconds(preloadWaitingPeriod  * pair.Item2.Count())).TakeUntil(previousOrMeGotReady(pair.Item1, pair.Item2)));
                 }).Switch()
-                .Subscribe(pair => { preload(pair.Item1); });
-        preloadResult.AddTo(root);
+                .Subscribe(pair => { preload(pair.Item1); })
+                .AddTo(root);
     }
 
     private IObservable<bool> previousOrMeGotReady(AdProvider provider, IEnumerable<AdProvider> previousProviders) =>

@@ -40,10 +40,9 @@ public class AppLovinProvider : AdProvider
 		AppLovin.SetUnityAdListener("AppLovin");
 		// Any of these means no cached ad is left, so readiness drops. Only LOADEDINTER raises it.
 		string[] loadAgainEvents = new string[] { "LOADINTERFAILED", "DISPLAYEDINTER", "HIDDENINTER", "CLICKED" };
-		IObservable<string> src = from e in this.AppLovinEvents
+		(from e in this.AppLovinEvents
 			where loadAgainEvents.Contains(e)
-			select e;
-		src.Select((string _) => false).Merge(this.AppLovinEvents.Where((string e) => e == "LOADEDINTER").Select((string _) => true)).Subscribe(delegate(bool ready)
+			select e).Select((string _) => false).Merge(this.AppLovinEvents.Where((string e) => e == "LOADEDINTER").Select((string _) => true)).Subscribe(delegate(bool ready)
 		{
 			this.adReady.Value = ready;
 		}).AddTo(this.root);

@@ -12,7 +12,7 @@ public class BuildingEconomyParser
 
 		var data = TSVParser.parser.parseResource("structure_economies").Skip(1);
 
-		var economies = data.Select(line => new BuildingEconomy()
+		return data.Select(line => new BuildingEconomy()
 		{
 
 			economyID = TSVExtracting.asInt(line, 0, TSVExtracting.toError<int>(line)),
@@ -26,8 +26,6 @@ public class BuildingEconomyParser
 			baseProductionTime = TSVExtracting.asLong(line, 8, TSVExtracting.toError<long>(line)),
 			inflationCoefficient = TSVExtracting.asFloat(line, 9, TSVExtracting.toError<float>(line)),
 		}).ToList();
-
-		return economies;
     }
     
 	public static List<BuildingSpot> parseBuildingSpots()

@@ -82,8 +82,7 @@ public class CarnivalRunner
 
     // Coins are reset on every start so the payout only covers this event.
     CarnivalStarts.Subscribe( a => coinsCollected.Value = 0 ).AddTo( root );
-    var collect = CarnivalStarts.SelectMany( a => collectsDuringEvent() );
-    collect.Subscribe( m =>
+    CarnivalStarts.SelectMany( a => collectsDuringEvent() ).Subscribe( m =>
     { 
       coinsCollected.Value += m;
     } ).AddTo( root );

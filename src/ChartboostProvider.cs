@@ -55,8 +55,7 @@ public class ChartboostProvider : AdProvider
 				{
 					Time.timeScale = 1f;
 					AudioListener.pause = false;
-					AdService.V2PShowResult nextValue = AdService.V2PShowResult.Finished;
-					subscriber.OnNext(nextValue);
+					subscriber.OnNext(AdService.V2PShowResult.Finished);
 					subscriber.OnCompleted();
 					if (listener != null)
 					{

@@ -201,8 +201,7 @@ public class FacebookService : IInitializable
 				var id = (string) _dic["id"];
 				if (game.Player.FBPlayers.ContainsKey(id))
 				{
-					FBPlayer _player = game.Player.FBPlayers[(string)_dic["id"]];
-					_player.Playing = true; //Mark friends gotten from API as playing even if they didn't
+					game.Player.FBPlayers[(string)_dic["id"]].Playing = true; //Mark friends gotten from API as playing even if they didn't
 				}
 				else 
 					newFBIDs.Add(id); //We will need the data of those friends who are not stored locally yet
@@ -289,8 +288,7 @@ public class FacebookService : IInitializable
 
 		if (!string.IsNullOrEmpty(result.RawResult))
 		{
-			string _result = "Success Response:" + result.RawResult;
-			FBAppInviteSuccess.Value = _result;
+			FBAppInviteSuccess.Value = "Success Response:" + result.RawResult;
 		}
 
 		//Add friends

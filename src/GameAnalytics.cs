@@ -164,7 +164,7 @@ public class GameAnalytics : IInitializable
 		game.EconomyRunners.ToList().ForEach(KVP =>
 			KVP.Value.myState.Active.Take(1).SelectMany(active => 
 				active ? Observable.Never<bool>() : 
-				KVP.Value.myState.Active.Where(a => {bool t = true; return a == t;}).Take(1)
+				KVP.Value.myState.Active.Where(a => a).Take(1)
 			).Subscribe(a => 
 					trackEvent("Plot_Unlocked", new Dictionary<string,string>(){{"PlotID",KVP.Key.ToString()},{"BuildingPlaced",KVP.Value.myState.Building.Value.id}})
 			).AddTo(root)

@@ -260,15 +260,14 @@ public class GameSettings : BaseSettings
 	/// of carnival progress. Keep that order when editing.
 	/// </summary>
 	public static List<CarnivalBooster> DefaultCarnivalBoosters() {
-        CarnivalBooster[] result = new CarnivalBooster[] {
+        return new CarnivalBooster[] {
             new CarnivalBooster { Type = CarnivalBoosterType.Gems, TriggerPoint = 0.3f, Amount = 1 },
             new CarnivalBooster { Type = CarnivalBoosterType.Multiplier, TriggerPoint = 0.5f, Amount = 2 },
             new CarnivalBooster { Type = CarnivalBoosterType.Gems, TriggerPoint = 0.6f, Amount = 1 },
             new CarnivalBooster { Type = CarnivalBoosterType.Multiplier, TriggerPoint = 0.7f, Amount = 3 },
             new CarnivalBooster { Type = CarnivalBoosterType.Gems, TriggerPoint = 0.8f, Amount = 1 },
             new CarnivalBooster { Type = CarnivalBoosterType.Multiplier, TriggerPoint = 0.95f, Amount = 5 },
-        };
-        return result.ToList();
+        }.ToList();
     }
     
     
@@ -278,7 +277,7 @@ public class GameSettings : BaseSettings
     /// be distinct, or the dictionary initializer throws.
     /// </summary>
     public static PiecewiseLinearFunction DefaultTimeToGems() {
-        PiecewiseLinearFunction result = new PiecewiseLinearFunction {
+        return new PiecewiseLinearFunction {
             DataPoints = new Dictionary<float, float> {
                 { 0, 15 },
                 { TimeUtil.MINUTE, 15 },
@@ -289,7 +288,6 @@ public class GameSettings : BaseSettings
                 { TimeUtil.YEAR * 1, 5000 }
             }
         };
-        return result;
     }
 
     

@@ -23,8 +23,7 @@ public class GameSettingsFactory : IFactory<GameSettings>
         {
             var settingsJson = c.Get("Settings");
             var settings = JSONObject.Create(settingsJson);
-            var result = GameSettings.JSONToSettings(settings,defaultSettings);
-            return result;
+            return GameSettings.JSONToSettings(settings,defaultSettings);
         } catch(Exception)
         { 
         }

@@ -200,9 +200,7 @@ public class LotEconomyRunner : IInitializable {
         // Time away is measured from the start of the current cycle, not from when the app went to
         // background.
         long timeAway = appComesForegroundTimeTicks - myState.Started.Value;
-        long timeAwayWithTaxbreak = ticksAwayWithTaxbreak;
-
-        return calculateIdleProfits(timeAwayWithTaxbreak, timeAway);
+        return calculateIdleProfits(ticksAwayWithTaxbreak, timeAway);
     }
 
     void advanceIdle(long ticksAwayWithTaxbreak) {

@@ -22,8 +22,7 @@ public class OmniataChannels : IInitializable
 	
 	public IObservable<WWW> configChannel ()
 	{
-		var id=settings.OmniataChannelConfigId;
-		return omniataChannel(id);
+		return omniataChannel(settings.OmniataChannelConfigId);
 	}
 	
 	public void Initialize ()

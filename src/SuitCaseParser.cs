@@ -12,7 +12,7 @@ public class SuitCaseParser
 
 		// Rows whose reward fails to parse become NOT_IMPLEMENTED and are removed; a bad weight
 		// raises an error instead.
-		var rewards = lines
+		return lines
 			.Select(line => new WeightedObject<Reward>
 			{
 				value = line.asCustom(0, s => Reward.parseReward(s), _ => Reward.NOT_IMPLEMENTED),
@@ -20,9 +20,6 @@ public class SuitCaseParser
 			})
 			.Where ( wo => wo.value != Reward.NOT_IMPLEMENTED )
 			.ToList ();
-
-
-		return rewards;
 	}
 
     public List<BlueprintLevel> parseBlueprintLevels()
@@ -32,7 +29,7 @@ public class SuitCaseParser
                              .Skip(2);
 
         // Every column is required; a missing or bad cell raises an error through toError.
-        var blueprintLevels = lines
+        return lines
             .Select(line => new BlueprintLevel
             {
                 StructureLevel = line.asInt(0, line.toError<int>()),
@@ -40,7 +37,5 @@ public class SuitCaseParser
                 ProfitMultiplier = line.asFloat(2, line.toError<float>()),
             })
             .ToList();
-
-        return blueprintLevels;
     }
 }

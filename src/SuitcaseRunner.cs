@@ -56,10 +56,9 @@ public class SuitcaseRunner {
   IObservable<SuitcaseSource> AdsWatched() {
     // When AdResults already holds a finished ad, AdsWatched replays it first, and that replay is
     // skipped before the chance is rolled.
-    var obs = ads.AdsWatched.Skip(ads.AdResults.Value != null && ads.AdResults.Value.result == AdService.V2PShowResult.Finished ? 1 : 0)
+    return ads.AdsWatched.Skip(ads.AdResults.Value != null && ads.AdResults.Value.result == AdService.V2PShowResult.Finished ? 1 : 0)
       .Where(_ => random.NextDouble() <= gameSettings.NormalSuitcaseChanceFromAd)
       .Select(_ => SuitcaseSource.Ads);
-    return obs;
   }
 
   public Suitcase RandomSuitcase() {

@@ -56,9 +56,8 @@ public class UnityAdProvider : AdProvider
 				{
 					Time.timeScale = 1f;
 					AudioListener.pause = false;
-					AdService.V2PShowResult nextValue = result == ShowResult.Finished ? AdService.V2PShowResult.Finished
-						: result == ShowResult.Skipped ? AdService.V2PShowResult.Skipped : AdService.V2PShowResult.Failed;
-					subscriber.OnNext(nextValue);
+					subscriber.OnNext(result == ShowResult.Finished ? AdService.V2PShowResult.Finished
+						: result == ShowResult.Skipped ? AdService.V2PShowResult.Skipped : AdService.V2PShowResult.Failed);
 					subscriber.OnCompleted();
 				} });
 				return new BooleanDisposable();

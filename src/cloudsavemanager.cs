@@ -184,8 +184,6 @@ public class CloudSaveManager
 
     public BaseData CloudJSONToBaseData(JSONObject envelope, BaseData localData, TimeOffsetAdjuster offsetAdjuster)
     {
-        var Body = envelope;
-
         // A missing entry gives 0, so almost any local save counts as a conflict in
         // HasLocalProgress.
         var originatorLastSave = JSONExtracting.asLong(envelope, "OriginatorDeviceTicks-" + localData.originatorId, () =>
@@ -193,7 +191,7 @@ public class CloudSaveManager
             return 0L;
         });
 
-        var baseData = saveLoad.JSONToBaseData(JSONExtracting.asJSONObject(Body, "Body", JSONObject.Type.OBJECT));
+        var baseData = saveLoad.JSONToBaseData(JSONExtracting.asJSONObject(envelope, "Body", JSONObject.Type.OBJECT));
 
         baseData.OriginatorLastSaveCloud = originatorLastSave;
 
