@@ -8,13 +8,13 @@ using UnityEngine;
 public static class BluePrintLevelExt {
 
   public static bool isPlatinumLevel(this BlueprintLevel bpl) {
-    return bpl.StructureLevel > 4;
+    return bpl.StructureLevel > GameSettings.MAX_VISUAL_BUILDING_LEVEL;
   }
 
   public static int PlatinumLevel(this BlueprintLevel bpl) {
     if (bpl.isPlatinumLevel()) {
       // StructureLevel 6 gives platinum level 2.
-      return bpl.StructureLevel - 4;
+      return bpl.StructureLevel - GameSettings.MAX_VISUAL_BUILDING_LEVEL;
     } else {
       return 0;
     }
@@ -22,7 +22,7 @@ public static class BluePrintLevelExt {
 
   public static int CurrentVisualLevel(this BlueprintLevel bpl) {
     if (bpl.isPlatinumLevel()) {
-      return 4;
+      return GameSettings.MAX_VISUAL_BUILDING_LEVEL;
     } else {
       // Level 0 still shows as visual level 1.
       return System.Math.Max(bpl.StructureLevel, 1);
@@ -31,7 +31,7 @@ public static class BluePrintLevelExt {
 
   public static int PreviousVisualLevel(this BlueprintLevel bpl) {
     if (bpl.isPlatinumLevel()) {
-      return 4;
+      return GameSettings.MAX_VISUAL_BUILDING_LEVEL;
     } else {
       return System.Math.Max(0, bpl.StructureLevel - 1);
     }

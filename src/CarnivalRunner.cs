@@ -166,8 +166,8 @@ public class CarnivalRunner
 
   float expectedMaxTapsForPlot( LotEconomyRunner r )
   {
-    // The per-plot tap rate is capped by 10000000 / fullRoundLength, so a long round allows fewer
+    // The per-plot tap rate is capped by TicksInOneSec / fullRoundLength, so a long round allows fewer
     // taps.
-    return gameSettings.CarnivalDuration * Mathf.Min( gameSettings.CarnivalMaxTapsPerSecondsPerPlot, 10000000f / r.fullRoundLength.Value );
+    return gameSettings.CarnivalDuration * Mathf.Min( gameSettings.CarnivalMaxTapsPerSecondsPerPlot, (float)Utils.TicksInOneSec / r.fullRoundLength.Value );
   }
 }

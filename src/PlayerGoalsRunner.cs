@@ -4,7 +4,7 @@ using UnityEngine;
 using Zenject;
 
 /// <summary>
-/// Its Init does nothing; the injected fields are not used by the shown code.
+/// Its Init does nothing; the injected fields are not used.
 /// </summary>
 public class PlayerGoalsRunner
 {

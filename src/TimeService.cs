@@ -41,7 +41,7 @@ public class TimeService
     {
         // Ticks are 100 ns: 1.5 s since the last sync adds 15,000,000. Clock changes are ignored
         // until the next sync.
-        return zeroTicks + System.Convert.ToInt64(((Time.unscaledTime - zeroUnityTime) * 10000000));
+        return zeroTicks + System.Convert.ToInt64(((Time.unscaledTime - zeroUnityTime) * Utils.TicksInOneSec));
     }
 
     void SyncUnbiasedTime()

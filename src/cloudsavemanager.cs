@@ -163,8 +163,8 @@ public class CloudSaveManager
                     // throw; a missing one counts as 0 and loads.
                     var saveFileVersion = SaveFileVersionFromJSON(JSONExtracting.asJSONObject(jsonEnvelope, "Body", JSONObject.Type.OBJECT));
                     Debug.Log("LOADED GAME WITH VERSION:" + saveFileVersion);
-                    if (saveFileVersion > 1L)
-                        throw new SaveFileVersionException("Received too new version: " + saveFileVersion + ", only support up to " + 1L);
+                    if (saveFileVersion > GameSettings.SAVE_FILE_VERSION)
+                        throw new SaveFileVersionException("Received too new version: " + saveFileVersion + ", only support up to " + GameSettings.SAVE_FILE_VERSION);
 
                     var returnData = CloudJSONToBaseData(jsonEnvelope, localData, adjuster);
                     Debug.Log("Loaded cloud save in " + (Time.time - startTime));
