@@ -33,9 +33,9 @@ public class CardCollectionManager : MonoBehaviour
                     {
                         // The replacement card takes the old card's sibling slot so the collection
                         // order holds.
-                        var temp = card.transform.GetSiblingIndex();
+                        var siblingIndex = card.transform.GetSiblingIndex();
                         var newCard = InitSingle(bs);
-                        newCard.transform.SetSiblingIndex(temp);
+                        newCard.transform.SetSiblingIndex(siblingIndex);
                         card.DestroyAndNotify();
                     });
             }

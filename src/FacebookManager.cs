@@ -145,10 +145,10 @@ public class FacebookManager : MonoBehaviour
 
 	public void Apprequest()
     {
-        string toGrant = loc.Text("CODE.Facebook.AddedFriendToCity.Text");
-        string text = loc.Text("FacebookConnectPopup.title.Text");
+        string message = loc.Text("CODE.Facebook.AddedFriendToCity.Text");
+        string title = loc.Text("FacebookConnectPopup.title.Text");
         
-        fb.SendAppRequestFriendSelector( toGrant, text );
+        fb.SendAppRequestFriendSelector( message, title );
 	}
     
     public void ChangeProfilePic( Image im, int carIndex )

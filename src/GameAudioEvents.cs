@@ -62,8 +62,8 @@ public class GameAudioEvents : MonoBehaviour
             .Select(runner => runner.myState.Active
                 .Select(active => active ? 1 : 0))
             .CombineLatest()
-            .Select(lvls => lvls.Aggregate(0, (a, b) => a + b))
-            .Select(lvls => lvls / maxBlocks);
+            .Select(open => open.Aggregate(0, (a, b) => a + b))
+            .Select(openCount => openCount / maxBlocks);
 
         publishFloated(blocksOpen, BlocksOpenEventName);
 

@@ -171,13 +171,13 @@ public class GiftingManager : MonoBehaviour {
 				string friendName = string.Empty;
 				string giftID;
 				
-				object lala;
+				object sender;
 				// A gift without "from" keeps an empty sender id and name, so all such gifts merge
 				// into one item.
-				if (gift.TryGetValue("from", out lala))
+				if (gift.TryGetValue("from", out sender))
 				{
-					friendName = (string)((Dictionary<string, object>)lala)["name"];
-					friendID = (string)((Dictionary<string, object>)lala)["id"];
+					friendName = (string)((Dictionary<string, object>)sender)["name"];
+					friendID = (string)((Dictionary<string, object>)sender)["id"];
 				}
 				
 				//Gift id cannot be empty afaik
@@ -360,25 +360,25 @@ public class GiftingManager : MonoBehaviour {
 	/// Every list item needs a Button component; GetComponent returns null otherwise and the
 	/// assignment throws.
 	/// </summary>
-	void toggleBlockingState (bool blocking)
+	void toggleBlockingState (bool interactable)
 	{
 		//Toggle all interactable
 
 		//Receive menu items
 		foreach (GiftMenuItem item in gifting.ReceiveItems)
 		{
-			item.gameObject.GetComponent<Button>().interactable = blocking;
+			item.gameObject.GetComponent<Button>().interactable = interactable;
 		}
 
 		//Send menu items
 		foreach (SendGiftMenuItem item in gifting.SendItems)
 		{
-			item.gameObject.GetComponent<Button>().interactable = blocking;
+			item.gameObject.GetComponent<Button>().interactable = interactable;
 		}
 
-		InboxToggle.interactable = blocking;
-		SendboxToggle.interactable = blocking;
-		BackButtonSpecial.interactable = blocking;
+		InboxToggle.interactable = interactable;
+		SendboxToggle.interactable = interactable;
+		BackButtonSpecial.interactable = interactable;
 
 	}
 

@@ -18,11 +18,11 @@ public class HideAfterCollect : MonoBehaviour
 
 		// Every collect hides the object at once; Throttle shows it again only after m_delay
 		// seconds pass with no further collect.
-		var deleteSignal = m_gameService.EconomyRunners[m_spotIndex].MoneyCollects.Select(_ => false);
+		var hideSignal = m_gameService.EconomyRunners[m_spotIndex].MoneyCollects.Select(_ => false);
 		var visibleSignal = m_gameService.EconomyRunners[m_spotIndex].MoneyCollects.Throttle(TimeSpan.FromSeconds(m_delay))
 		  .Select(_ => true);
 
-		Observable.Merge(deleteSignal, visibleSignal).SubscribeToActive(gameObject).AddTo(gameObject);
+		Observable.Merge(hideSignal, visibleSignal).SubscribeToActive(gameObject).AddTo(gameObject);
 	}
 
 }

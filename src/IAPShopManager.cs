@@ -39,12 +39,12 @@ public class IAPShopManager : MonoBehaviour {
     protected void SetupItems() {
         foreach (var pair in IAPService.Items) {
             var iapItem = pair.Value;
-            var IAPimage = (GameObject)Instantiator.Instantiate(PrefabIAPShopItem.gameObject); // Instantiate Prefab item UI
+            var itemObject = (GameObject)Instantiator.Instantiate(PrefabIAPShopItem.gameObject); // Instantiate Prefab item UI
 
-            IAPimage.transform.SetParent(ConentNode.transform, false);
+            itemObject.transform.SetParent(ConentNode.transform, false);
 
 
-            var item = IAPimage.GetComponent<IAPShopItem>();
+            var item = itemObject.GetComponent<IAPShopItem>();
             // Hard-coded product IDs decide which entries show the popular and valuable badges.
             item.Init(iapItem, iapItem.ProductID == "com.selnevan.city.iap3", iapItem.ProductID == "com.selnevan.city.iap5");
 

@@ -101,11 +101,11 @@ public class InitializationManager : MonoBehaviour
 			.CatchObserverErrors()
 			.SelectMany(list =>
 			{
-				var ooo = new WeightedJob[] { }
+				var jobs = new WeightedJob[] { }
 				.Concat(RXExt.Yield(new WeightedJob(() => configCache.Empty())))
 				.Concat(list.Select(kv => new WeightedJob(() => configLoader.cache(kv))))
 				.Concat(RXExt.Yield(new WeightedJob(() => reloadSettings())));
-				return WeightedJob.AsObservable(ooo);
+				return WeightedJob.AsObservable(jobs);
 			});
 	}
 

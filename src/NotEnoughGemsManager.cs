@@ -51,15 +51,15 @@ public class NotEnoughGemsManager : MonoBehaviour
     {
         QuickBuyItem = null;
 
-        foreach (var IAPItem in IAPService.Items)
+        foreach (var pair in IAPService.Items)
         {
             // With 30 missing and packs of 20, 50 and 100, the 20 is replaced by 50, and 100
             // replaces it only if cheaper.
             if (QuickBuyItem == null ||
-                 (IAPItem.Value.Reward.Amount >= missingGems && IAPItem.Value.PriceOrDefault < QuickBuyItem.PriceOrDefault) ||
-                    (missingGems > QuickBuyItem.Reward.Amount && IAPItem.Value.Reward.Amount > QuickBuyItem.Reward.Amount))
+                 (pair.Value.Reward.Amount >= missingGems && pair.Value.PriceOrDefault < QuickBuyItem.PriceOrDefault) ||
+                    (missingGems > QuickBuyItem.Reward.Amount && pair.Value.Reward.Amount > QuickBuyItem.Reward.Amount))
             {
-                QuickBuyItem = IAPItem.Value;
+                QuickBuyItem = pair.Value;
             }
         }
 

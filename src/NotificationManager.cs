@@ -68,7 +68,7 @@ public class NotificationManager : MonoBehaviour
 
         Debuggable.debug(this, "Initialising NotificationService.");
 
-        m_messageTimings = SetTimings();
+        m_messageTimings = parseTimings();
 
         Items = parseLocalNotifications();
 
@@ -109,7 +109,7 @@ public class NotificationManager : MonoBehaviour
     /// Reads column 3 of the same table as hours; blank or unparsable cells become 0 and are
     /// dropped, so rows without a timing add no slot.
     /// </summary>
-    List<int> SetTimings()
+    List<int> parseTimings()
     {
         var data = TSVParser.parser.parseResource("LocalNotifications").Skip(1);
 

@@ -84,8 +84,8 @@ public class StructureSelectMenuManager : MonoBehaviour
 
         // Locked buildings are weighted by 1e1000 so they sort after every unlocked one while
         // keeping cost order among themselves.
-        var nlvl = s.Level.Value != 0 ? BigDouble.create(1, 1) : BigDouble.create(1, 1000);
-        return nlvl * economy.structureCost ;
+        var weight = s.Level.Value != 0 ? BigDouble.create(1, 1) : BigDouble.create(1, 1000);
+        return weight * economy.structureCost ;
     }
 
 

@@ -121,7 +121,7 @@ public class SuitcaseOpeningManager : MonoBehaviour {
 
         IObservable<RewardGiven> buildingReward = openedSuitcase.Where(s => s.Reward.isBuildingReward());
         IObservable<BuildingRewardedSuitcase> buildingSuitcase = buildingReward.Select(s => (BuildingRewardedSuitcase)s);
-        IObservable<RewardGiven> buildingUpgrade = openedSuitcase.Where(s => !s.Reward.isBuildingReward());
+        IObservable<RewardGiven> resourceReward = openedSuitcase.Where(s => !s.Reward.isBuildingReward());
 
         buildingSuitcase
             .Select(suitcase => $"x{suitcase.Reward.Amount()}")
@@ -129,17 +129,17 @@ public class SuitcaseOpeningManager : MonoBehaviour {
 
         // Switch drops the level ticker of a previous suitcase, so a fast tap into the next card
         // never mixes two counts.
-        var pause = buildingSuitcase.Select(s => suitcaseLevels(s, levelSkip(animationTriggers, s))).Switch().TakeUntilDestroy(this);
+        var levelTicker = buildingSuitcase.Select(s => suitcaseLevels(s, levelSkip(animationTriggers, s))).Switch().TakeUntilDestroy(this);
         // Fires once the count reaches the final level, either by ticking there or because a
         // "BlueprintFinished" tap jumped straight to it.
         var levelUpAnimation = buildingSuitcase.Select(s => suitcaseLevels(s, levelSkip(animationTriggers, s)).Where(l => l == s.After.ToInt())).Switch();
         // Non-building rewards have no level count, so a fixed initial delay stands in for it
         // unless the player taps to "BlueprintFinished" first.
-        IObservable<int> savedLevels = buildingUpgrade.Select(rs => Observable.Timer(TimeSpan.FromSeconds(LevelIncrementDelayInitial)).TakeUntil(animationTriggers.Where(t => t == "BlueprintFinished"))).Switch().Select(_ => 1);
+        IObservable<int> resourceRewardFinished = resourceReward.Select(rs => Observable.Timer(TimeSpan.FromSeconds(LevelIncrementDelayInitial)).TakeUntil(animationTriggers.Where(t => t == "BlueprintFinished"))).Switch().Select(_ => 1);
 
         // Skipped when already in the finished state, so a player tap and the automatic end do not
         // set the trigger twice.
-        Observable.Merge(levelUpAnimation, new[] { savedLevels }).Where(a => animator.GetCurrentAnimatorStateInfo(0).fullPathHash != animationStateHashes[animationStateHashes.Length - 1]).Subscribe(_ => animator.SetTrigger("BlueprintFinished"));
+        Observable.Merge(levelUpAnimation, new[] { resourceRewardFinished }).Where(a => animator.GetCurrentAnimatorStateInfo(0).fullPathHash != animationStateHashes[animationStateHashes.Length - 1]).Subscribe(_ => animator.SetTrigger("BlueprintFinished"));
 
         // Subtracting the reward amount gives the blueprint count before this suitcase, so the
         // level shown starts from where the player was.
@@ -166,21 +166,21 @@ public class SuitcaseOpeningManager : MonoBehaviour {
 
         structureLevel.SubscribeToText(CurrentBlueprintLevel);
 
-        pause.Select(level => $"{level}/{nextLevel.Value}")
+        levelTicker.Select(level => $"{level}/{nextLevel.Value}")
             .SubscribeToText(BlueprintRequirementText);
 
         // Fraction of the way between the two requirements; with previous 10, next 20 and level 15
         // the slider shows 0.5.
-        pause.Select(level => ((float)(level - previousLevel.Value) / (nextLevel.Value - previousLevel.Value)))
+        levelTicker.Select(level => ((float)(level - previousLevel.Value) / (nextLevel.Value - previousLevel.Value)))
             .Subscribe(sliderLevel => BlueprintAmountSlider.value = sliderLevel);
 
         // A step from 0 to 1 blueprints means the card was just found, and that case shows the
         // new-card notice instead of a level-up.
-        var newCardFounds = pause.CombineLatest(pause.Previous(), (current, previous) => current == 1 && previous == 0)
+        var newCardFounds = levelTicker.CombineLatest(levelTicker.Previous(), (current, previous) => current == 1 && previous == 0)
             .DistinctUntilChanged()
             .ToReadOnlyReactiveProperty(false);
 
-        var levelUps = pause.Where(level => level == nextLevel.Value && !newCardFounds.Value)
+        var levelUps = levelTicker.Where(level => level == nextLevel.Value && !newCardFounds.Value)
             .ToReadOnlyReactiveProperty();
         // Reaching the requirement moves the level forward, which updates previousLevel and
         // nextLevel for the rest of the count.

@@ -61,13 +61,13 @@ public class WelcomeBackManager : MonoBehaviour
 			.ToReactiveProperty();
 
 		m_profitRollValue = new ReactiveProperty<BigDouble>(0);
-		var List_profitRollValue = m_profitRollValue
+		var shownProfitValue = m_profitRollValue
 			.Select(r => r <= 0)
 			.DistinctUntilChanged()
 			.Select(regular => regular ? m_notCollected : m_profitRollValue)
 			.Switch();
 
-		var profitAsStringValue = List_profitRollValue
+		var profitAsStringValue = shownProfitValue
 			.Select(value => BigString.ToString(value, 2));
 
 		profitAsStringValue.SubscribeToText(GoldEarnedText).AddTo(this);
