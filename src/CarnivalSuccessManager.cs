@@ -27,7 +27,7 @@ public class CarnivalSuccessManager : MonoBehaviour
         var success = carnivalRunner.CarnivalEnds.Delay(TimeSpan.FromSeconds(1)).TakeUntilDestroy(this);
 
         // At most 7 coins fly, 0.05 s apart, so the seventh starts at 0.3 s.
-        success.SelectMany(money => Enumerable.Range(0, (int)BigDouble.Min((BigDouble)7L, carnivalRunner.MoneyCollected.Value).numerator)).SelectMany(i => Observable.Timer(TimeSpan.FromSeconds(i * 0.05)))
+        success.SelectMany(money => Enumerable.Range(0, (int)BigDouble.Min(7, carnivalRunner.MoneyCollected.Value).numerator)).SelectMany(i => Observable.Timer(TimeSpan.FromSeconds(i * 0.05)))
                .Subscribe(_ => CoinSlerps.SlerpFromHud(CoinsCollectedSource.transform.position));
 
         // One uncapped flight per gem, 0.1 s apart; 5 gems have all started by 0.4 s.

@@ -118,7 +118,7 @@ public class FacebookManager : MonoBehaviour
     {
         // A save-version mismatch shows the force update dialog. Any other error is ignored, and
         // no conflict is raised in that case.
-        cloudSaveManager.GetCloudSavedGame( player, new CloudSaveManager.TimeOffsetAdjuster( PlayerData.CloudSaveOffsetAdjuster ) )
+        cloudSaveManager.GetCloudSavedGame( player, PlayerData.CloudSaveOffsetAdjuster )
 	    .CatchIgnore( ( SaveFileVersionException dve ) => { cloudSaveManager.ShowForceUpdateDialog(); } )//User needs to update the app and won't get to the cloud sync
         .CatchIgnore((System.Exception e2) => {})//User can't watch the cloud save, but that's fine.
 		.Subscribe( cloudSave => 

@@ -39,7 +39,7 @@ public class IAPShopManager : MonoBehaviour {
     protected void SetupItems() {
         foreach (var pair in IAPService.Items) {
             var iapItem = pair.Value;
-            var itemObject = (GameObject)Instantiator.Instantiate(PrefabIAPShopItem.gameObject); // Instantiate Prefab item UI
+            var itemObject = Instantiator.Instantiate(PrefabIAPShopItem.gameObject); // Instantiate Prefab item UI
 
             itemObject.transform.SetParent(ConentNode.transform, false);
 

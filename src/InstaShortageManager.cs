@@ -46,7 +46,7 @@ public class InstaShortageManager : MonoBehaviour
 			else
 				GemsRunner.NotEnoughGems(PriceInGems.Value - playerData.Gems.Value);
 		}).AddTo(this);
-        PriceInGems.Select(c => BigString.ToString((BigDouble)(long)c, 2)).SubscribeToText(GemAmount).AddTo(this);
+        PriceInGems.Select(c => BigString.ToString(c, 2)).SubscribeToText(GemAmount).AddTo(this);
         // Shows the gem amount when the price is above zero, otherwise the free marker.
         var shouldDisplay = PriceInGems.Select(price => price > 0).DistinctUntilChanged().TakeUntilDestroy(this);
         shouldDisplay.SubscribeToActive(this.GemAmount.gameObject);

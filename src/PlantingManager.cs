@@ -107,7 +107,7 @@ public abstract class PlantingManager : LotSpecificManager
 
     events.Where(e => e.isDownOrHold())
           .Select(e => e.Amount)
-          .Select(amount => (long)(amount * Price.Value > player.Money.Value ? 1 : amount))
+          .Select(amount => amount * Price.Value > player.Money.Value ? 1 : amount)
           .Subscribe(amount =>
           {
             gameService.BuyWithGold(amount * Price.Value, () =>

@@ -29,7 +29,7 @@ public class PowerUnlockManager : LotSpecificManager {
 
 	void bindUnlocking() =>
 		// on button click, unlock the site for this power plant
-		((this as Component).gameObject.GetComponent<Button>()
+		(gameObject.GetComponent<Button>()
 			.OnClickAsObservable())
 				.Subscribe(_ => gameService.BuyWithGold(economyRunner.PowerUnlockPrice.Value,
 						() => myState.PowerLevel.Value = 1))
@@ -39,13 +39,13 @@ public class PowerUnlockManager : LotSpecificManager {
 		// show unlock only if the site is active and not automated
 		myState.Active
 			.And(myState.Automated.Select(auto => !auto))
-				.SubscribeToActive((this as Component).gameObject)
+				.SubscribeToActive(gameObject)
 				.AddTo(this);
 
 	void bindUnlockEnabled() =>
 		// enable the button if the user can afford the unlock
 		player.Money.CombineLatest(economyRunner.PowerUnlockPrice, (m,p) => m >= p)
 			.DistinctUntilChanged()
-			.SubscribeToInteractable((this as Component).gameObject.GetComponent<Button>())
+			.SubscribeToInteractable(gameObject.GetComponent<Button>())
 			.AddTo(this);
 }

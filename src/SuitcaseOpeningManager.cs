@@ -218,7 +218,7 @@ public class SuitcaseOpeningManager : MonoBehaviour {
         // Icons fly after the initial delay or on the "BlueprintLevels" tap, whichever comes
         // first; Take(1) stops a second start.
         received.SelectMany(a => Observable.Merge(Observable.Timer(TimeSpan.FromSeconds(LevelIncrementDelayInitial)).Select(b => a), triggers.Where(t => t == "BlueprintLevels").Select(b => a)).Take(1))
-            .SelectMany(amnt => Enumerable.Range(0, BigDouble.Min((BigDouble)10L, amnt).ToInt()))
+            .SelectMany(amnt => Enumerable.Range(0, BigDouble.Min(10, amnt).ToInt()))
             .SelectMany(i => Observable.Timer(TimeSpan.FromSeconds(i * 0.05)))
             .Subscribe(a => slerps.SlerpFromHud(card.transform.position))
             .AddTo(this);
