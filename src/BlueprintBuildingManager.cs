@@ -183,10 +183,9 @@ public class BlueprintBuildingManager : MonoBehaviour
         // type not listed throws.
         if (suitcase.Reward.isBuildingReward())
         {
-            var buildingSuitcases = (BuildingRewardedSuitcase) suitcase;
-            BuildingState state = buildingSuitcases.BuildingState;
+            var buildingSuitcase = (BuildingRewardedSuitcase) suitcase;
 
-            return $"businessName.{state.Building.id}";
+            return $"businessName.{buildingSuitcase.BuildingState.Building.id}";
         }
 
         if (suitcase.Reward.Type == RewardType.addToGems)

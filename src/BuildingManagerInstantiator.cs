@@ -21,7 +21,6 @@ public class BuildingManagerInstantiator : MonoBehaviour
 
     void InitSingle(int id, GameObject go)
     {
-        BuildingManager buildingManager = go.GetComponent<BuildingManager>();
-        buildingManager.Init(id);
+        go.GetComponent<BuildingManager>().Init(id);
     }
 }

@@ -19,8 +19,7 @@ public class CardManager : MonoBehaviour, ICardManagerCard
 
     public void Init(BuildingState state)
     {
-        var building = state.Building;
-        BusinessName.text = localization.Text("businessName." + building.id);
+        BusinessName.text = localization.Text("businessName." + state.Building.id);
         // Only a change of visual level rebuilds the icon, not every level gain.
         state.Level.Select(lvl => blueprintLevels.CurrentLevel(lvl).CurrentVisualLevel())
             .DistinctUntilChanged()

@@ -41,7 +41,7 @@ public class GameAudioEvents : MonoBehaviour
         float maxBlocks = economies.BuildingSpots.Count();
         // Each building spot is assumed to have up to 4 visual levels; with 10 spots the sum of
         // levels is divided by 40.
-        float maxLevels = 4 * maxBlocks;
+        float maxLevels = GameSettings.MAX_VISUAL_BUILDING_LEVEL * maxBlocks;
 
         var visualProgression = gameService.EconomyRunners.Values
             .Select(runner =>

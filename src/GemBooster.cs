@@ -74,8 +74,7 @@ public class GemBoosterManager : MonoBehaviour
                 item = instantiator.Instantiate(AddToHoursItem);
                 break;
         }
-        GemBoosterShopItem boosterItem = item.GetComponent<GemBoosterShopItem>();
-        boosterItem.SetupBooster(b);
+        item.GetComponent<GemBoosterShopItem>().SetupBooster(b);
         item.transform.SetParent(parent, false);
         return item;
     }

@@ -60,13 +60,11 @@ public class InstaShortageManager : MonoBehaviour
     {
         var unlockPrice = runner.myState.Automated.Select(a => a ? Observable.Return((BigDouble)0L) : runner.PowerUnlockPrice).Switch();
 
-        var totalPowerPrice = runner.myState.PowerLevel.CombineLatest(runner.PowerRequirement,
+        return runner.myState.PowerLevel.CombineLatest(runner.PowerRequirement,
             (powerLevel, requirement) => requirement - powerLevel
         ).Select(
             neededUpgrades => geometricSequence(runner.Economy.Value.powerCostMultiplier, neededUpgrades) * runner.CurrentPowerPrice.Value
         ).CombineLatest(unlockPrice, (a, b) => a + b);
-
-        return totalPowerPrice;
     }
 
     /// <summary>

@@ -69,8 +69,7 @@ public class ProfitManager: LotSpecificManager
 			.Select(enabled =>
 			{
 				if (enabled) {
-					var a = collectTriggers;
-					return a;
+					return collectTriggers;
 				}
 				else {
 					return Observable.Empty<bool>();

@@ -44,10 +44,6 @@ public class ReplacingCardManager : MonoBehaviour, ICardManager {
         ToBeReplaced = toBeReplaced;
         var building = state.Building;
 
-
-    
-        var erunner = uiState.BuildingToBeReplaced.Select(b => gameService.EconomyRunners[b.BlockSpot]);
-        
 		// Price and love gained come from the economy runner of the lot being replaced, not from
 		// the new building.
 		info = Container.Instantiate<BuildingReplacingInfo>().Init(state, gameService.EconomyRunners[toBeReplaced.BlockSpot]);
@@ -116,7 +112,7 @@ public class ReplacingCardManager : MonoBehaviour, ICardManager {
         RollLoveinCurrencyHUD(loveGained);
         // Tied to root rather than this card, so the delayed purchase still runs after the card is
         // closed and destroyed.
-        var seq = Observable.Timer(TimeSpan.FromSeconds(2)).Subscribe(a =>{
+        Observable.Timer(TimeSpan.FromSeconds(2)).Subscribe(a =>{
             // Love is granted and the lot rebuilt only inside the success callback of the gold
             // purchase.
             gameService.BuyWithGold(info.Price.Value, () => {

@@ -159,8 +159,7 @@ public class SuitcaseOpeningManager : MonoBehaviour {
                 // after parenting or it would remove the new icon too.
                 var instance = instantiator.Instantiate(iconPath);
                 BuildingIconContainer.DestroyAndNotifyChildren();
-                var t = instance.transform;
-                t.SetParent(BuildingIconContainer.transform, false);
+                instance.transform.SetParent(BuildingIconContainer.transform, false);
             })
             .AddTo(this);
 
