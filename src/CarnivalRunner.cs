@@ -166,8 +166,8 @@ public class CarnivalRunner
 
   float expectedMaxTapsForPlot( LotEconomyRunner r )
   {
-    // The per-plot tap rate is capped by TicksInOneSec / fullRoundLength, so a long round allows fewer
-    // taps.
+    // The per-plot tap rate is capped by TicksInOneSec / fullRoundLength, so a long round allows
+    // fewer taps.
     return gameSettings.CarnivalDuration * Mathf.Min( gameSettings.CarnivalMaxTapsPerSecondsPerPlot, (float)Utils.TicksInOneSec / r.fullRoundLength.Value );
   }
 }

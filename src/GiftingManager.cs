@@ -105,8 +105,7 @@ public class GiftingManager : MonoBehaviour {
 			NotConnectedToFacebook.SetActive(!logged);
 		}).AddTo(this);
 
-		// Disabling happens at once, but re-enabling waits one frame. The argument goes straight
-		// to interactable, so false here disables.
+		// Disabling happens at once, but re-enabling waits one frame.
 		gifting.BlockingState.Where(blocking => blocking == true).Subscribe(_ => toggleBlockingState(false)).AddTo(this);
 		
 		gifting.BlockingState.Where(blocking => blocking == false).DelayFrame(1).Subscribe(_ => toggleBlockingState(true)).AddTo(this);
